@@ -1,0 +1,13 @@
+namespace Ixvotor.Core.Model.ChannelMap
+{
+    public enum JudgeType
+    {
+        /// <summary>
+        /// None means no judgement is made.
+        /// </summary>
+        None = 0,
+        Average = 1,
+        Max = 2,
+        Min = 3
+    }
+}

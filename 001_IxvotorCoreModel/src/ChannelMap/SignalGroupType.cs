@@ -1,0 +1,16 @@
+using System;
+
+namespace Ixvotor.Core.Model.ChannelMap
+{
+    /// <summary>
+    /// All equals All_Supply|All_IO, which is 1|2 = 3.
+    /// </summary>
+    [Flags]
+    public enum SignalGroupType : byte
+    {
+        Normal = 0,
+        All_Supply = 1,
+        All_IO = 2,
+        All = 3
+    }
+}

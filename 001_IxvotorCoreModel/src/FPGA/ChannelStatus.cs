@@ -1,0 +1,11 @@
+namespace Ixvotor.Core.Model.FPGA
+{
+    public enum ChannelStatus
+    {
+        /// <summary>
+        /// Init is the default state.
+        /// </summary>
+        Init,
+        Changed
+    }
+}

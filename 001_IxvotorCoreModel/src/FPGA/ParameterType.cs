@@ -1,0 +1,14 @@
+namespace Ixvotor.Core.Model.FPGA
+{
+    public enum ParameterType
+    {
+        /// <summary>
+        /// These are the timing edge kinds of a channel.
+        /// </summary>
+        DriverOn = 0,
+        DriverOff = 1,
+        DriverData = 2,
+        DriverReturn = 3,
+        CompareStrobe = 4
+    }
+}

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using Newtonsoft.Json;
+using Ixvotor.Core.Common.Attributes;
+using Ixvotor.Core.Model.Pattern;
+using System.Collections.Generic;
+using System.Linq;
+using System.Collections.Concurrent;
+
+namespace Ixvotor.Core.Model
+{
+    /// <summary>
+    /// Groups settings per slot, one list per slot number; within a slot each pattern name is kept
+    /// at most once by UpdateInfos.
+    /// </summary>
+    [DocBrowsableAttribute(DocBrowsableState.Never)]
+    public class InfoStorageWithSlot<T> where T : IPatternNameProperty
+    {
+        public ConcurrentDictionary<int, IList<T>> ListInfoDic = new ConcurrentDictionary<int, IList<T>>();
+        private string JsonName;
+        public InfoStorageWithSlot(string name)
+        {
+            JsonName = name;
+        }
+
+        public void Clear()
+        {
+            // Replaces the dictionary instead of emptying it, so a caller holding the old instance
+            // keeps the old data.
+            ListInfoDic = new ConcurrentDictionary<int, IList<T>>();
+        }
+
+        /// <summary>
+        /// The index is zero-based while slot keys are one-based: index 0 reads slot 1. Throws if
+        /// two entries in the slot share a pattern name.
+        /// </summary>
+        public Dictionary<string, T> this[int index]
+        {
+            get
+            {
+                if (ListInfoDic.ContainsKey(index + 1))
+                {
+                    // Returns a new dictionary, so edits to it do not change the stored list.
+                    return ListInfoDic[index + 1].ToDictionary(x => x.PatternName);
+                }
+                return new Dictionary<string, T>();
+            }
+        }
+
+        public void UpdateInfos(T captureInfoInfo, int slotNo)
+        {
+            // The lists inside are plain List<T> and not thread-safe, so updates and deletes lock
+            // on this instance.
+            lock (this)
+            {
+                if (!ListInfoDic.ContainsKey(slotNo))
+                {
+                    ListInfoDic.TryAdd(slotNo, new List<T>());
+                }
+                var pattern = ListInfoDic[slotNo].FirstOrDefault(x => x?.PatternName == captureInfoInfo.PatternName);
+                if (pattern != null)
+                {
+                    // Replaces in place so the pattern keeps its position in the slot list.
+                    ListInfoDic[slotNo][ListInfoDic[slotNo].IndexOf(pattern)] = captureInfoInfo;
+                }
+                else
+                {
+                    ListInfoDic[slotNo].Add(captureInfoInfo);
+                }
+            }
+        }
+
+        public void Delete(string Name, int slotNo)
+        {
+            lock (this)
+            {
+                if (ListInfoDic.ContainsKey(slotNo))
+                {
+                    var pattern = ListInfoDic[slotNo].FirstOrDefault(x => x?.PatternName == Name);
+                    if (pattern != null)
+                    {
+                        ListInfoDic[slotNo].Remove(pattern);
+                    }
+                }
+            }
+        }
+
+        public void SaveInfos(string Path)
+        {
+            // Writes one file per slot, named "<JsonName>_<slot>.json"; slot 3 of "Capture" gives
+            // "Capture_3.json".
+            foreach (var item in ListInfoDic)
+            {
+                SaveToJson(Path, string.Format("{0}_{1}", JsonName, item.Key), item.Value);
+            }
+        }
+
+        /// <summary>
+        /// A missing or unreadable file leaves the slot as it was, or empty if it did not exist.
+        /// </summary>
+        public void LoadInfos(int slotNo, string path)
+        {
+            if (!ListInfoDic.ContainsKey(slotNo))
+            {
+                ListInfoDic.TryAdd(slotNo, new List<T>());
+            }
+            IList<T> captureSettingInfoList = LoadFromJson<IList<T>>(path, string.Format("{0}_{1}", JsonName, slotNo));
+            if (captureSettingInfoList != null)
+            {
+                ListInfoDic[slotNo] = captureSettingInfoList;
+            }
+        }
+
+        public IList<T> GetInfoByPatNameWithSlot(string patName, int slotNo)
+        {
+            if (ListInfoDic.ContainsKey(slotNo))
+            {
+                return ListInfoDic[slotNo].Where(x => x.PatternName == patName).ToList();
+            }
+            return new List<T>();;
+        }
+
+        public IList<T> GetInfosBySlot(int slotNo)
+        {
+            if (ListInfoDic.ContainsKey(slotNo))
+            {
+                return ListInfoDic[slotNo].ToList();
+            }
+            return new List<T>();;
+        }
+        private static object LockObj = new object();
+
+        /// <summary>
+        /// The lock is static, so writes from every storage of the same T are serialized.
+        /// </summary>
+        public void SaveToJson<T0>(string path, string param, T0 source)
+        {
+            lock (LockObj)
+            {
+                if (!Directory.Exists(path)) Directory.CreateDirectory(path);
+                // The path is joined by plain concatenation, so it must end with a directory
+                // separator.
+                using(StreamWriter file = File.CreateText(path + param + ".json"))
+                {
+                    JsonSerializer json = new JsonSerializer();
+                    json.Serialize(file, source);
+                }
+            }
+        }
+
+        public T0 LoadFromJson<T0>(string path, string param)
+        {
+            if (!Directory.Exists(path)) Directory.CreateDirectory(path);
+            string jsonPath = path + param + ".json";
+            // A missing file, and any read or parse error below, all yield default (null for
+            // lists).
+            if (!File.Exists(jsonPath)) return default(T0);
+            try
+            {
+                T0 source = JsonConvert.DeserializeObject<T0>(File.ReadAllText(jsonPath));
+                return source;
+            }
+            catch(Exception)
+            {
+                return default(T0);
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Ixvotor.Core.Model.Interfaces;
+using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Common.Tool;
+
+namespace Ixvotor.Core.Model.MixSignal
+{
+    public enum AnalogMode
+    {
+        /// <summary>
+        /// HP is 0 and is the default value. HS is 1.
+        /// </summary>
+        HP=0,
+        HS
+    }
+}

@@ -1,0 +1,15 @@
+using Ixvotor.Core.Model.Interfaces;
+using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Common.Tool;
+
+namespace Ixvotor.Core.Model.MixSignal
+{
+    public enum AxisType
+    {
+        /// <summary>
+        /// Both values are explicit, and 0 is unnamed.
+        /// </summary>
+        Frequency=1,
+        Period=2
+    }
+}

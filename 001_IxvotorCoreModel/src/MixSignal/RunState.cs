@@ -1,0 +1,15 @@
+using Ixvotor.Core.Model.Interfaces;
+using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Common.Tool;
+
+namespace Ixvotor.Core.Model.MixSignal
+{
+    public enum RunState
+    {
+        /// <summary>
+        /// Start is 1 and Stop is 2. Default 0 is unnamed.
+        /// </summary>
+        Start=1,
+        Stop
+    }
+}

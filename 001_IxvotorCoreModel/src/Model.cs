@@ -1,0 +1,3 @@
+namespace Ixvotor.Core.Model
+{
+}

@@ -1,0 +1,14 @@
+namespace Ixvotor.Core.Model.Relay
+{
+    public enum RelayState
+    {
+        /// <summary>
+        /// Implicit values 0 to 4 follow declaration order; keep the order stable.
+        /// </summary>
+        OPEN,
+        PPMU,
+        FPGA,
+        ISMARK,
+        SHORT,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixvotor.Core.Model.Shmoo
+{
+    public enum PatternSearchMode
+    {
+        /// <summary>
+        /// Implicit values 0 and 1 follow declaration order.
+        /// </summary>
+        X,
+        Y
+    }
+}

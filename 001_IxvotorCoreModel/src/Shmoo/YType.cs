@@ -1,0 +1,21 @@
+namespace Ixvotor.Core.Model.Shmoo
+{
+    public enum YType
+    {
+        /// <summary>
+        /// Value 2 is skipped and CompareStrobe is forced to 11, so 10 is unused and FreeRunning is
+        /// 12.
+        /// </summary>
+        Period = 0,
+        DPS,
+        VIH = 3,
+        VIL,
+        VOH,
+        VOL,
+        DriverOn,
+        DriverData,
+        DriverReturn,
+        CompareStrobe = 11,
+        FreeRunning
+    }
+}
