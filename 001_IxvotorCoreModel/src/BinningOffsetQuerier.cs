@@ -1,4 +1,3 @@
-using AutoMapper;
 using Newtonsoft.Json.Linq;
 using NLog;
 using System;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.Binning;
-using Ixvotor.Core.Model.Converter;
-using Ixvotor.Core.Model.Factory;
 
 
 namespace Ixvotor.Core.Model

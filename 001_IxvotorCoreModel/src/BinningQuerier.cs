@@ -9,7 +9,7 @@ using Ixvotor.Core.Model.BinMap;
 namespace Ixvotor.Core.Model
 {
 
-    internal class BinningQuerier : IFlowBinningQuerier
+    internal class BinningQuerier : IFlowBinningQuery
     {
         readonly IFlowCatalog _Catalog;
 

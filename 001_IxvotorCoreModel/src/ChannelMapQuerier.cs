@@ -5,6 +5,7 @@ using System.Linq;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.ChannelMap;
+using ChannelMapBySlotQuerier = Ixvotor.Core.Model.ChannelMapBySlotQuery;
 
 namespace Ixvotor.Core.Model
 {

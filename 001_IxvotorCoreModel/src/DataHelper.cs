@@ -37,7 +37,7 @@ namespace Ixvotor.Core.Model
             return new Dictionary<T, V>(source);
         }
 
-        public static T[] CopyArray<T>(T[] array)
+        public static T[] CopyArray<T>(this T[] array)
         {
             // copy array.
             if (array == null)
@@ -54,7 +54,7 @@ namespace Ixvotor.Core.Model
         /// Each element is copied into a fresh T through UpdateFrom, so the result never shares
         /// element instances with the source.
         /// </summary>
-        public static List<T> CopyList<T>(List<T> list) where T : ICopiable<T>, new()
+        public static List<T> CopyList<T>(this List<T> list) where T : ICopiable<T>, new()
         {
             if (list == null)
             {
@@ -69,7 +69,7 @@ namespace Ixvotor.Core.Model
             }).ToList();
         }
 
-        public static T Copy<T>(T obj) where T : ICopiable<T>, new()
+        public static T Copy<T>(this T obj) where T : ICopiable<T>, new()
         {
             if (obj == null)
             {
@@ -85,7 +85,7 @@ namespace Ixvotor.Core.Model
         /// Use this overload when T has no parameterless constructor or the copy's concrete type
         /// depends on the source; createFunc builds the target and UpdateFrom then fills it.
         /// </summary>
-        public static T Copy<T>(T obj, Func<T, T> createFunc) where T : ICopiable<T>
+        public static T Copy<T>(this T obj, Func<T, T> createFunc) where T : ICopiable<T>
         {
             if (obj == null)
             {
@@ -97,7 +97,7 @@ namespace Ixvotor.Core.Model
             return created;
         }
 
-        public static List<T> CopyList<T>(List<T> list, Func<T, T> createFunc) where T : ICopiable<T>
+        public static List<T> CopyList<T>(this List<T> list, Func<T, T> createFunc) where T : ICopiable<T>
         {
             if (list == null)
             {
@@ -116,7 +116,7 @@ namespace Ixvotor.Core.Model
         /// Replaces the contents in place so that other holders of the same list see the new
         /// values; newValues must not be this list, because it is cleared first.
         /// </summary>
-        public static void Reset<T>(List<T> list, IEnumerable<T> newValues)
+        public static void Reset<T>(this List<T> list, IEnumerable<T> newValues)
         {
             list.Clear();
             list.AddRange(newValues);

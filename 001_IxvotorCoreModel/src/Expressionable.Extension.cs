@@ -235,7 +235,7 @@ namespace Ixvotor.Core.Model
                 if (duplicatedSignals.Any())
                 {
                     var duplicatedSignalsNames = string.Join(",", duplicatedSignals);
-                    throw new IxvotorException(Level.FatalError, Module.Core_Model, "_70179", parameters: new object[] { name.Key, duplicatedSignalsNames });
+                    throw new IxvotorException(Level.FatalError, Module.Core_Model, "_70179", args: new object[] { name.Key, duplicatedSignalsNames });
                 }
 
                 // IndexOf finds the first equal item, so all items of one name must be distinct
@@ -251,7 +251,7 @@ namespace Ixvotor.Core.Model
                     // error reports them as 3 and 5, counting from one.
                     if (nextindex - prevIndex != 1)
                     {
-                        throw new IxvotorException(Level.FatalError, Module.Core_Model, "_70180", parameters: new object[] { name.Key, prevIndex + 1, nextindex + 1 });
+                        throw new IxvotorException(Level.FatalError, Module.Core_Model, "_70180", args: new object[] { name.Key, prevIndex + 1, nextindex + 1 });
                     }
                 }
             }

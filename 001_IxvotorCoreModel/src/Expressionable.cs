@@ -100,6 +100,14 @@ namespace Ixvotor.Core.Model
             return _EvaluatedValue.ToString();
         }
 
+        /// <summary>
+        /// A single value has nothing to separate, so this is the ToString text.
+        /// </summary>
+        public string Format(char separator = ',')
+        {
+            return ToString();
+        }
+
         public override bool Equals(object obj)
         {
             if (obj == null)

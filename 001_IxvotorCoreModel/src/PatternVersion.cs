@@ -9,6 +9,7 @@ namespace Ixvotor.Core.Model
         Origin_TTR = 0x0001,
         Origin_K7_Sync = 0x0002,
         K7_Sync_V2 = 0x0003,
-        K7_Sync_V3 = 0x0004
+        K7_Sync_V3 = 0x0004,
+        Level16_K7_sync = 0x0005
     }
 }

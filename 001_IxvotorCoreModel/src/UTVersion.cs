@@ -1,6 +1,4 @@
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Extensions;
-using Ixvotor.Core.Common.Threading.MsgParsing;
 using Ixvotor.Core.Model.LoadBoard;
 
 namespace Ixvotor.Core.Model

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.Extension;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Model.Validation;
 

@@ -1,5 +1,4 @@
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.Extension;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Model.ACTiming

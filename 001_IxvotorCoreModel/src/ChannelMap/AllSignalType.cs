@@ -38,6 +38,9 @@ namespace Ixvotor.Core.Model.ChannelMap
         /// <summary>
         /// UT has no comment or alias here.
         /// </summary>
-        UT = 6
+        UT = 6,
+        All_IO = IO,
+        All_Supply = Power,
+        Supply = Power
     }
 }

@@ -2,7 +2,6 @@ namespace Ixvotor.Core.Model.ChannelMap
 {
     using System.Collections.Generic;
     using Ixvotor.Core.Common;
-    using Constant;
 
     /// <summary>
     /// Represent a normal pin or pin sequence to which DPS should be connected, and not for triggering.

@@ -6,7 +6,6 @@ namespace Ixvotor.Core.Model.ChannelMap
     using Ixvotor.Core.Common.Attributes;
     using Ixvotor.Core.Model.Enums;
     using Ixvotor.Core.Model.Ppmu;
-    using Constant;
 
     /// <summary>
     /// Digital I/O channel with its PPMU, DC level, AC timing and timing offset settings.

@@ -5,7 +5,6 @@ namespace Ixvotor.Core.Model.ChannelMap
     using System.Linq;
     using Ixvotor.Core.Common;
     using static Ixvotor.Core.Common.ICopiableComparer;
-    using Constant;
 
     /// <summary>
     /// A tree of signal groups that holds signals directly. Enumerating a group yields every pin in

@@ -11,6 +11,10 @@ namespace Ixvotor.Core.Model.ChannelMap
         Normal = 0,
         All_Supply = 1,
         All_IO = 2,
-        All = 3
+        All = 3,
+        Undefined = Normal,
+        BuildIn_OnlyGroup = All,
+        BuildIn_IO = All_IO,
+        BuildIn_Supply = All_Supply
     }
 }

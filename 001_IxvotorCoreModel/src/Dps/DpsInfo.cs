@@ -150,7 +150,7 @@ namespace Ixvotor.Core.Model.Dps
         /// </summary>
         public DpsInfo Clone()
         {
-            return Ixvotor.Core.Common.DataHelper.Copy(this);
+            return DataHelper.Copy(this);
         }
 
         private void UpdatePayloadFieldsFrom(DpsInfo source)
@@ -170,7 +170,7 @@ namespace Ixvotor.Core.Model.Dps
             Limit = source.Limit;
             VRange = source.VRange;
             Unit = source.Unit;
-            SignalGroup = Ixvotor.Core.Common.DataHelper.Copy(source.SignalGroup);
+            SignalGroup = DataHelper.Copy(source.SignalGroup);
         }
 
         public void CopyFrom(DpsInfo source)

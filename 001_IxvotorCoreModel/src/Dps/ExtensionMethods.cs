@@ -1,6 +1,5 @@
 using Ixvotor.Core.Common.Attributes;
 using Ixvotor.Core.Model.Enums;
-using Ixvotor.Core.Model.UTRelay;
 
 namespace Ixvotor.Core.Model.Dps
 {

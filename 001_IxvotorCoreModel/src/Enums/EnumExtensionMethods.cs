@@ -1,11 +1,8 @@
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Model.Dib;
 using Ixvotor.Core.Model.DCLevel;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Flow;
 using Ixvotor.Core.Model.LoadBoard;
-using Ixvotor.Core.Model.UTRelay;
-using Ixvotor.Core.Model.Vi;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Measure;
 

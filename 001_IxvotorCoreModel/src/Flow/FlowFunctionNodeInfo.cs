@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Extensions;
 
 namespace Ixvotor.Core.Model.Flow
 {

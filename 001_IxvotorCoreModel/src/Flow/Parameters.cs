@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ACTiming;
-using Ixvotor.Core.Model.RegPlus;
 using Ixvotor.Core.Model.Relay;
 using Ixvotor.Core.Model.DCLevel;
 using Ixvotor.Core.Model.Dps;

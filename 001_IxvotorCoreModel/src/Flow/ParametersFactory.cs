@@ -124,22 +124,21 @@ namespace Ixvotor.Core.Model.Flow
 
         private static FlowFunctionParameters Shmoo(string tag)
         {
-            var patterName = new FlowFunctionParameter<string>(nameof(ShmooParameter.PatternName), null);
-            var dcLevelName = new FlowFunctionParameter<string>(nameof(ShmooParameter.DCLevelName), null);
-            var acTimingName = new FlowFunctionParameter<string>(nameof(ShmooParameter.ACTimingName), null);
-            var xTestSuiteName = new FlowFunctionParameter<string>(nameof(ShmooParameter.TestSuiteName), null);
-            var xSpecName = new FlowFunctionParameter<string>(nameof(ShmooParameter.XSpecName), null);
-            var xType = new FlowFunctionParameter<XType>(nameof(ShmooParameter.XType), XType.DPS);
-            // These field names are literal strings, not nameof, so renaming a ShmooParameter
-            // member does not change them.
+            var patterName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.PatternName, null);
+            var dcLevelName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.DCLevelName, null);
+            var acTimingName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.ACTimingName, null);
+            var xTestSuiteName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.TestSuiteName, null);
+            var xSpecName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.XSpecName, null);
+            var xType = new FlowFunctionParameter<XType>(Parameters.FlowShmoo.XType, XType.DPS);
+            // These field names are literal strings, not Parameters.FlowShmoo constants.
             var xSpecFrom = CreateExpressionableParameter<double>("XSpecForm", 0);
             var xSpecTo = CreateExpressionableParameter<double>("XSpecTo", 0);
             // Step counts are ints while the From and To bounds are doubles. None of these sweep
             // fields has a range check.
             var xStep = CreateExpressionableParameter<int>("XSpecStep", 0);
             var xDUTPinNames = new FlowFunctionParameter<string>("X_DUT_PinNames", null);
-            var yPutName = new FlowFunctionParameter<string>(nameof(ShmooParameter.YSpecName), null);
-            var yType = new FlowFunctionParameter<YType>(nameof(ShmooParameter.YSpecType), YType.DPS);
+            var yPutName = new FlowFunctionParameter<string>(Parameters.FlowShmoo.YSpecName, null);
+            var yType = new FlowFunctionParameter<YType>(Parameters.FlowShmoo.YType, YType.DPS);
             var ySpecFrom = CreateExpressionableParameter<double>("YSpecForm", 0);
             var ySpecTo = CreateExpressionableParameter<double>("YSpecTo", 0);
             var yStep = CreateExpressionableParameter<int>("YSpecStep", 0);
@@ -155,16 +154,16 @@ namespace Ixvotor.Core.Model.Flow
         private static FlowFunctionParameters PinMargin(string tag)
         {
             // This constructor takes no default value.
-            var patterName = new FlowFunctionParameter<string>(nameof(PinMarginParameter.PatternName));
-            var acTiming = new FlowFunctionParameter<string>(nameof(PinMarginParameter.ACTimingName));
-            var testSuite = new FlowFunctionParameter<string>(nameof(PinMarginParameter.TestSuiteName));
-            var specName = new FlowFunctionParameter<string>(nameof(PinMarginParameter.SpecName));
-            var specType = new FlowFunctionParameter<YType>(nameof(PinMarginParameter.SpecType), YType.CompareStrobe);
-            var specFrom = CreateExpressionableParameter<double>(nameof(PinMarginParameter.SpecForm), 0);
-            var specTo = CreateExpressionableParameter<double>(nameof(PinMarginParameter.SpecTo), 0);
-            var specStep = CreateExpressionableParameter<int>(nameof(PinMarginParameter.SpecStep), 0);
-            var roff = CreateExpressionableParameter<double>(nameof(PinMarginParameter.Roff), 0);
-            var pin = new FlowFunctionParameter<string>(nameof(PinMarginParameter.Pin));
+            var patterName = new FlowFunctionParameter<string>(Parameters.PinMargin.PatternName);
+            var acTiming = new FlowFunctionParameter<string>(Parameters.PinMargin.ACTimingName);
+            var testSuite = new FlowFunctionParameter<string>(Parameters.PinMargin.TestSuiteName);
+            var specName = new FlowFunctionParameter<string>(Parameters.PinMargin.SpecName);
+            var specType = new FlowFunctionParameter<YType>(Parameters.PinMargin.SpecType, YType.CompareStrobe);
+            var specFrom = CreateExpressionableParameter<double>(Parameters.PinMargin.SpecForm, 0);
+            var specTo = CreateExpressionableParameter<double>(Parameters.PinMargin.SpecTo, 0);
+            var specStep = CreateExpressionableParameter<int>(Parameters.PinMargin.SpecStep, 0);
+            var roff = CreateExpressionableParameter<double>(Parameters.PinMargin.Roff, 0);
+            var pin = new FlowFunctionParameter<string>(Parameters.PinMargin.PinNames);
             var cellDelay = CreateExpressionableParameter<int>("CellDelay", 0);
             return new FlowFunctionParameters(tag, patterName, acTiming, testSuite, specName, specType, specFrom
                 , specTo, specStep, roff, pin, cellDelay);
@@ -172,19 +171,17 @@ namespace Ixvotor.Core.Model.Flow
 
         private static FlowFunctionParameters VMinVMax(string tag)
         {
-            var patterName = new FlowFunctionParameter<string>(nameof(VminVmax.PatternName));
-            var acTiming = new FlowFunctionParameter<string>(nameof(VminVmax.ACTimingName));
-            var testSuite = new FlowFunctionParameter<string>(nameof(VminVmax.TestSuiteName));
-            var specName = new FlowFunctionParameter<string>(nameof(VminVmax.SpecName));
-            var specType = new FlowFunctionParameter<YType>(nameof(VminVmax.SpecType), YType.CompareStrobe);
-            // nameof yields only the member name, so PinMarginParameter.SpecForm gives the same
-            // string "SpecForm" as any other type's member of that name would.
-            var specFrom = CreateExpressionableParameter<double>(nameof(PinMarginParameter.SpecForm), 0);
-            var specTo = CreateExpressionableParameter<double>(nameof(PinMarginParameter.SpecTo), 0);
-            var specStep = CreateExpressionableParameter<int>(nameof(PinMarginParameter.SpecStep), 0);
-            var floatCoef = CreateExpressionableParameter<double>(nameof(VminVmax.FloatCoef), 0);
-            var stepAgain = CreateExpressionableParameter<int>(nameof(VminVmax.StepAgain), 0);
-            var dpsNames = new FlowFunctionParameter<string>(nameof(VminVmax.DPSNames));
+            var patterName = new FlowFunctionParameter<string>(Parameters.VMinVMax.PatternName);
+            var acTiming = new FlowFunctionParameter<string>(Parameters.VMinVMax.ACTimingName);
+            var testSuite = new FlowFunctionParameter<string>(Parameters.VMinVMax.TestSuiteName);
+            var specName = new FlowFunctionParameter<string>(Parameters.VMinVMax.SpecName);
+            var specType = new FlowFunctionParameter<YType>(Parameters.VMinVMax.SpecType, YType.CompareStrobe);
+            var specFrom = CreateExpressionableParameter<double>(Parameters.VMinVMax.SpecForm, 0);
+            var specTo = CreateExpressionableParameter<double>(Parameters.VMinVMax.SpecTo, 0);
+            var specStep = CreateExpressionableParameter<int>(Parameters.VMinVMax.SpecStep, 0);
+            var floatCoef = CreateExpressionableParameter<double>(Parameters.VMinVMax.FloatCoef, 0);
+            var stepAgain = CreateExpressionableParameter<int>(Parameters.VMinVMax.StepAgain, 0);
+            var dpsNames = new FlowFunctionParameter<string>(Parameters.VMinVMax.DPSNames);
             var cellDelay = CreateExpressionableParameter<int>("CellDelay", 0);
             return new FlowFunctionParameters(tag, patterName, acTiming, testSuite, specName, specType, specFrom
                 , specTo, specStep, floatCoef, stepAgain, dpsNames,cellDelay);
@@ -250,24 +247,24 @@ namespace Ixvotor.Core.Model.Flow
         }
         private static FlowFunctionParameters PPMUClamp(string tag)
         {
-            var pin = new FlowFunctionParameter<DummySignalGroupInfo>(nameof(PPMUClampParameter.Pin), null);
-            var mode = new FlowFunctionParameter<PpmuMode>(nameof(PPMUClampParameter.Mode), PpmuMode.FVMV_all);
-            var iRange = new FlowFunctionParameter<PpmuIRange>(nameof(PPMUClampParameter.IRange), PpmuIRange._5uA);
-            var vRange = new FlowFunctionParameter<VRange>(nameof(PPMUClampParameter.VRange), VRange.Normal);
+            var pin = new FlowFunctionParameter<DummySignalGroupInfo>(Parameters.Clamp.Pin, null);
+            var mode = new FlowFunctionParameter<PpmuMode>(Parameters.Clamp.Mode, PpmuMode.FVMV_all);
+            var iRange = new FlowFunctionParameter<PpmuIRange>(Parameters.Clamp.IRange, PpmuIRange._5uA);
+            var vRange = new FlowFunctionParameter<VRange>(Parameters.Clamp.VRange, VRange.Normal);
             // Both clamp bounds default to an empty string, unlike PpmuSetting, which defaults
             // them to "NA".
-            var min = new FlowFunctionParameter<string>(nameof(PPMUClampParameter.ClampL), string.Empty);
-            var max = new FlowFunctionParameter<string>(nameof(PPMUClampParameter.ClampH), string.Empty);
+            var min = new FlowFunctionParameter<string>(Parameters.Clamp.ClampL, string.Empty);
+            var max = new FlowFunctionParameter<string>(Parameters.Clamp.ClampH, string.Empty);
             return new FlowFunctionParameters(tag, pin, mode, iRange, vRange, min, max);
         }
         private static FlowFunctionParameters DPSClamp(string tag)
         {
-            var pin = new FlowFunctionParameter<DummySignalGroupInfo>(nameof(DPSClampParameter.Pin), null);
-            var mode = new FlowFunctionParameter<DpsMode>(nameof(DPSClampParameter.Mode), DpsMode.FVMV_All);
-            var iRange = new FlowFunctionParameter<DpsIRange>(nameof(DPSClampParameter.IRange), DpsIRange._5uA);
-            var vRange = new FlowFunctionParameter<VRange>(nameof(DPSClampParameter.VRange), VRange.Normal);
-            var min = new FlowFunctionParameter<string>(nameof(DPSClampParameter.ClampL), string.Empty);
-            var max = new FlowFunctionParameter<string>(nameof(DPSClampParameter.ClampH), string.Empty);
+            var pin = new FlowFunctionParameter<DummySignalGroupInfo>(Parameters.Clamp.Pin, null);
+            var mode = new FlowFunctionParameter<DpsMode>(Parameters.Clamp.Mode, DpsMode.FVMV_All);
+            var iRange = new FlowFunctionParameter<DpsIRange>(Parameters.Clamp.IRange, DpsIRange._5uA);
+            var vRange = new FlowFunctionParameter<VRange>(Parameters.Clamp.VRange, VRange.Normal);
+            var min = new FlowFunctionParameter<string>(Parameters.Clamp.ClampL, string.Empty);
+            var max = new FlowFunctionParameter<string>(Parameters.Clamp.ClampH, string.Empty);
             return new FlowFunctionParameters(tag, pin, mode, iRange, vRange, min, max);
         }
 

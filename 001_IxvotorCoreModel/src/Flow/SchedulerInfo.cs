@@ -49,7 +49,7 @@ namespace Ixvotor.Core.Model.Flow
         /// </summary>
         public SchedulerInfo Clone()
         {
-            return Ixvotor.Core.Common.DataHelper.Copy(this);
+            return DataHelper.Copy(this);
         }
 
         /// <summary>

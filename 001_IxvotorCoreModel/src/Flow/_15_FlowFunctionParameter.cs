@@ -20,6 +20,10 @@ namespace Ixvotor.Core.Model.Flow
 
         public T Value { get; set; }
 
+        public FlowFunctionParameter(string name) : this(name, default(T))
+        {
+        }
+
         public FlowFunctionParameter(string name, T value)
         {
             this.Name = name;

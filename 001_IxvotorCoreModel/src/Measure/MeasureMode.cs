@@ -35,6 +35,19 @@ namespace Ixvotor.Core.Model.Measure
         Supply_Voltage_2mA,
         Supply_Voltage_60mA,
         Supply_Voltage_1A,
-        OS
+        OS,
+        SMIC_2T,
+        SMIC_3T,
+        SMIC_Ri,
+        SMIC_Ii,
+        SMIC_Vf,
+        SMIC_If,
+        FVMI,
+        FVMI_all,
+        FVMV_all,
+        FIMV_all,
+        FVMV,
+        FIMV,
+        FZMV
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Ixvotor.Core.Model.Interfaces;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Common.Tool;
 
 namespace Ixvotor.Core.Model.MixSignal
 {

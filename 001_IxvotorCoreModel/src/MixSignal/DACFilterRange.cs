@@ -1,6 +1,5 @@
 using Ixvotor.Core.Model.Interfaces;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Common.Tool;
 
 namespace Ixvotor.Core.Model.MixSignal
 {

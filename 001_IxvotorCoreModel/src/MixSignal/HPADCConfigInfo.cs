@@ -1,6 +1,5 @@
 using Ixvotor.Core.Model.Flow;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Extensions;
 
 namespace Ixvotor.Core.Model.MixSignal
 {

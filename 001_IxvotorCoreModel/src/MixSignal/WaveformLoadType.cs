@@ -1,5 +1,4 @@
 using Ixvotor.Core.Model.Interfaces;
-using Ixvotor.Core.Common.Tool;
 using Ixvotor.Core.Globalization;
 
 namespace Ixvotor.Core.Model.MixSignal

@@ -1,6 +1,5 @@
 using Ixvotor.Core.Model.Interfaces;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Common.Tool;
 
 namespace Ixvotor.Core.Model.MixSignal
 {
@@ -12,6 +11,7 @@ namespace Ixvotor.Core.Model.MixSignal
         RomSin=1,
         WaveformLoad,
         StaticVoltage,
-        RomRamp
+        RomRamp,
+        RandomWave = WaveformLoad
     }
 }

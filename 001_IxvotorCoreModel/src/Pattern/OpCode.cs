@@ -7,6 +7,7 @@ namespace Ixvotor.Core.Model.Pattern
         /// code. Inserting a member between them would shift later values.
         /// </summary>
         None = 0,
+        NONE = None,
         REPEAT = 1,
         CAP = 2,
         MATCH = 3,

@@ -1,6 +1,5 @@
 using Ixvotor.Core.Model.Interfaces;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Common.Tool;
 using Ixvotor.Core.Common.Attributes;
 
 namespace Ixvotor.Core.Model.Pattern

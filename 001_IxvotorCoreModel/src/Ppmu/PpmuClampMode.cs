@@ -9,6 +9,7 @@ namespace Ixvotor.Core.Model.Ppmu
         PpmuClampHighCurrent,
         PpmuClampLowVoltage,
         PpmuClampLowCurrent,
+        NotClamp,
     }
 
 }

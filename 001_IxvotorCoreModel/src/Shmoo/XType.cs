@@ -7,6 +7,7 @@ namespace Ixvotor.Core.Model.Shmoo
         /// </summary>
         Period = 0,
         DPS,
+        DC = 2,
         VIH = 3,
         VIL,
         VOH,

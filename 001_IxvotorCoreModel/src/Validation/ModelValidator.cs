@@ -1,4 +1,3 @@
-using AutoMapper;
 using Newtonsoft.Json;
 using NLog;
 using System;
@@ -7,14 +6,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Ixvotor.Core.Common;
-using Ixvotor.Core.Configuration.Section.Definition.FMs;
-using Ixvotor.Core.FCM;
 
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.Datalogger;
 using Ixvotor.Core.Model.DCLevel;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
@@ -444,11 +440,11 @@ namespace Ixvotor.Core.Model.Validation
                 { PpmuIRange._60mA, new RangeDouble(IxvotorUnit.ConvertFrom(-60d, "mA"), IxvotorUnit.ConvertFrom(60d, "mA")) },
             };
 
-            dict[$"{prefix}-{nameof(PpmuInfo.Voltage)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", voltageRange.Min, voltageRange.Max);
+            dict[$"{prefix}-{nameof(ForceMode.Voltage)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", voltageRange.Min, voltageRange.Max);
 
             foreach (var currentRange in currentRanges)
             {
-                dict[$"{prefix}-{nameof(PpmuInfo.Current)}-{currentRange.Key}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", currentRange.Value.Min, currentRange.Value.Max);
+                dict[$"{prefix}-{nameof(ForceMode.Current)}-{currentRange.Key}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", currentRange.Value.Min, currentRange.Value.Max);
             }
         }
 
@@ -468,11 +464,11 @@ namespace Ixvotor.Core.Model.Validation
                 { DpsIRange._1A, new RangeDouble(IxvotorUnit.ConvertFrom(-1d, "A"), IxvotorUnit.ConvertFrom(1d, "A")) },
 
             };
-            dict[$"{prefix}-{nameof(DpsInfo.Voltage)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", voltageRange.Min, voltageRange.Max);
+            dict[$"{prefix}-{nameof(ForceMode.Voltage)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", voltageRange.Min, voltageRange.Max);
 
             foreach (var currentRange in currentRanges)
             {
-                dict[$"{prefix}-{nameof(DpsInfo.Current)}-{currentRange.Key}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", currentRange.Value.Min, currentRange.Value.Max);
+                dict[$"{prefix}-{nameof(ForceMode.Current)}-{currentRange.Key}"] = ValidatorUtils.CreateExpressionableRangeValidator("Force", currentRange.Value.Min, currentRange.Value.Max);
             }
         }
 

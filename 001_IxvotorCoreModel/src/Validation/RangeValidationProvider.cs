@@ -52,6 +52,29 @@ namespace Ixvotor.Core.Model.Validation
             this.ExceptValidator = exceptValidator;
         }
 
+        /// <summary>
+        /// Values accepted by ExceptValidator skip the range check.
+        /// </summary>
+        public bool IsValid(T value, out string error)
+        {
+            if (ExceptValidator != null && ExceptValidator(value))
+            {
+                error = string.Empty;
+                return true;
+            }
+
+            var compareMin = value.CompareTo(Min);
+            var compareMax = Max.CompareTo(value);
+            if ((MinEquals ? compareMin >= 0 : compareMin > 0) && (MaxEquals ? compareMax >= 0 : compareMax > 0))
+            {
+                error = string.Empty;
+                return true;
+            }
+
+            error = $"[{Field}] must be in {(MinEquals ? "[" : "(")}{Min}, {Max}{(MaxEquals ? "]" : ")")}, Value: {value}";
+            return false;
+        }
+
         public override string ToString()
         {
             return $"Field: {Field}, Range: [{Min}, {Max}]";

@@ -3,7 +3,6 @@ using Ixvotor.Core.Common.Attributes;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Primitives.Service.AcTiming;
-using Ixvotor.Core.Primitives.Service.AcTiming.DataEntity;
 
 namespace Ixvotor.Core.Primitives.Interface
 {

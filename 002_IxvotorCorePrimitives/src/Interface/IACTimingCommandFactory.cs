@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model.ACTiming;
-using Ixvotor.Core.Primitives.Service.AcTiming.DataEntity;
 
 namespace Ixvotor.Core.Primitives.Interface
 {

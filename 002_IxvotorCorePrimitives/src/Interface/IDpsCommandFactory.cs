@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ixvotor.Core.BasicTypes;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Common.Attributes;
 using Ixvotor.Core.Communicate;

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Utility.Log;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.ChannelMap.Raw;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.VT;
 using static Ixvotor.Core.Hardware.Interface.IVTHardware;

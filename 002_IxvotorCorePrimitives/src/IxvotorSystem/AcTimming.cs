@@ -7,7 +7,6 @@ using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.Enums;
-using Ixvotor.Core.Primitives.Pattern;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem
 {

@@ -8,7 +8,6 @@ using Ixvotor.Core.Hardware.Dps;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
-using Ixvotor.Core.Primitives.Dev;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem
 {

@@ -7,7 +7,6 @@ using NLog;
 
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.Device;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem
 {

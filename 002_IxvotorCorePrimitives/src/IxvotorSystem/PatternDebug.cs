@@ -6,8 +6,6 @@ using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Hardware;
 using Ixvotor.Core.Model.Pattern;
-using Ixvotor.Core.Model.Util;
-using Ixvotor.Core.Util;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem
 {

@@ -1,10 +1,7 @@
 using System;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Hardware;
-using Ixvotor.Core.Model.Calibrate;
-using Ixvotor.Core.Model.Error;
 using Ixvotor.Core.Model.Relay;
-using Ixvotor.Core.Util;
 using Ixvotor.Core.Model.Enums;
 using System.Linq;
 

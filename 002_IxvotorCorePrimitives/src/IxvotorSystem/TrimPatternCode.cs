@@ -2,9 +2,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using Ixvotor.Core.Communicate;
-using Ixvotor.Core.Gramar.Proso.Pattern;
 using Ixvotor.Core.Hardware;
-using Ixvotor.Core.Model.PatCompiler;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Ixvotor.Core.Globalization;
+using Module = Ixvotor.Core.Globalization.Module;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.VT;
 

@@ -16,7 +16,6 @@ using Ixvotor.Core.Primitives.Management;
 using Ixvotor.Core.Primitives.Utils;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Primitives.ResourceProvider;
 using Ixvotor.Core.Primitives.Service.Dps;
 using Ixvotor.Core.Primitives.Service.Extension;
 using Ixvotor.Core.Model.LoadBoard;

@@ -4,6 +4,7 @@ using System.Text;
 
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model.ChannelMap;
+using Ixvotor.Core.Primitives.Management;
 
 namespace Ixvotor.Core.Primitives.Service;
 

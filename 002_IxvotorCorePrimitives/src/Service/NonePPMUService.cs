@@ -4,6 +4,7 @@ using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Globalization;
 using Module = Ixvotor.Core.Globalization.Module;
 using Ixvotor.Core.Model.Binning;
+using Ixvotor.Core.Primitives.Interface;
 
 namespace Ixvotor.Core.Primitives.Service
 {

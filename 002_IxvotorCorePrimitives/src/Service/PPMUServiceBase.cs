@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Ixvotor.Core.Common.Spams;
 using Ixvotor.Core.Gramar;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Hardware.Interface;

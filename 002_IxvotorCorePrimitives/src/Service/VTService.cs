@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Hardware.Interface;
-using Ixvotor.Core.Local.Catalog;
 using Ixvotor.Core.Model.VT;
 using Ixvotor.Core.Primitives.Interface;
 using Ixvotor.Core.Primitives.Service.DcLevel;

@@ -7,35 +7,13 @@ using Ixvotor.Core.Hardware;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.LoadBoard;
+using Ixvotor.Core.Primitives.Service.System;
 
 namespace Ixvotor.Core.Primitives.IxvotorSystem.Obsolete
 {
     [System.Obsolete]
     public static class LoadBoardRelay
     {
-        /// <summary>
-        /// The value picks the starting byte in HandleBit: ZeroToOne starts from 0 and sets bits,
-        /// OneToZero starts from 255 and clears them.
-        /// </summary>
-        private enum BitConvert
-        {
-            /// <summary>
-            /// 将数值1转换为0
-            /// </summary>
-            OneToZero = 0,
-
-            /// <summary>
-            /// 将数值0转换为1
-            /// </summary>
-            ZeroToOne = 1
-        }
-
-        private struct IndexAndValue
-        {
-            public int Index;
-            public int Value;
-        }
-
         /// <summary>
         /// Channels are 1-based; each group of 8 fills one byte, and channel 8 of a group uses bit
         /// 0.

@@ -64,7 +64,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             // The check is made here, on set, so Execute does not check the period range again.
             if (!_periodRange.IsInRange(value))
             {
-                throw new System.ArgumentOutOfRangeException("value", string.Format("ACTiming period(ns) out of range: {0}", _periodRange));
+                throw new global::System.ArgumentOutOfRangeException("value", string.Format("ACTiming period(ns) out of range: {0}", _periodRange));
             }
 
             _Period = value;
@@ -143,7 +143,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             // Open and Close share one range check and always end up equal.
             if (!_strobeEdgeRange.IsInRange(value))
             {
-                throw new System.ArgumentOutOfRangeException("value", string.Format("ACTiming strobe edge out of range: {0}", _strobeEdgeRange));
+                throw new global::System.ArgumentOutOfRangeException("value", string.Format("ACTiming strobe edge out of range: {0}", _strobeEdgeRange));
             }
 
             _Open = value;

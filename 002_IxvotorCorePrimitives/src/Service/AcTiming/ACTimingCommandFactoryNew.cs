@@ -1063,7 +1063,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             var fall = riseAndFall.Item2;
             // Packs (64 | rise) shifted left by 6 with fall in the low bits, then sends the high
             // byte first. For example, rise 5 and fall 5 give 0x1145, sent as 0x11 then 0x45.
-            byte[] dcyc = System.BitConverter.GetBytes((ushort)(((64 | rise) << 6) | fall));
+            byte[] dcyc = global::System.BitConverter.GetBytes((ushort)(((64 | rise) << 6) | fall));
 
 
             cmds.Add(GetSocRstConfig(true));
@@ -1096,7 +1096,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             var riseAndFall = CalculateRiseAndFall((int)drvCnt);
             var rise = riseAndFall.Item1;
             var fall = riseAndFall.Item2;
-            byte[] dcyc = System.BitConverter.GetBytes((ushort)(((64 | rise) << 6) | fall));
+            byte[] dcyc = global::System.BitConverter.GetBytes((ushort)(((64 | rise) << 6) | fall));
             return new byte[] { 14, 230, 24, 0, 203, 15, 0, 8, dcyc[1], dcyc[0] };
         }
 

@@ -5,10 +5,9 @@ using System.Linq;
 
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
-using Ixvotor.Core.Model.ClassLoader;
-using Ixvotor.Core.Model.ClassLoader.ClassLoader;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives.Interface;
 using Ixvotor.Core.Primitives.Service.Pattern;

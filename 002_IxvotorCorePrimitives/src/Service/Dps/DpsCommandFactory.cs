@@ -1,10 +1,7 @@
-using Ixvotor.Core.DriverInterface;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
-using Ixvotor.Core.Model.Event;
-using Ixvotor.Core.Model.Hardware.Structures;
 
 namespace Ixvotor.Core.Primitives.Service.Dps
 {

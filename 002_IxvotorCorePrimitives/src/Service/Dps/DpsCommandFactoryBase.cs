@@ -662,13 +662,13 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             double[] dpsCurArray = new double[effectiveChannelCount];
 
             StringPrint stringPrint = new StringPrint(new StringBuilder());
-            stringPrint.AppendLine("CalcMonitorVoltageAndCurrent=");
-            stringPrint.AppendLine($"RawData={currentMonitorReplyData}");
+            stringPrint.AppendLine(() => "CalcMonitorVoltageAndCurrent=");
+            stringPrint.AppendLine(() => $"RawData={currentMonitorReplyData}");
             for (int i = 0; i < effectiveChannelCount; i++)
             {
                 //Start at zero
                 int channelNo = i + 1;
-                stringPrint.AppendLine($"ChannelNo={channelNo}");
+                stringPrint.AppendLine(() => $"ChannelNo={channelNo}");
                 var dpsIRange = GetDpsIRange(currentMonitorReplyData.DpsRanges[i]);
                 // The sense resistance depends on the range decoded from the reply, plus the
                 // configured 60 mA resistance.
@@ -685,22 +685,22 @@ namespace Ixvotor.Core.Primitives.Service.Dps
                 var currentAdc = currentMonitorReplyData.DpsChannelCurAdc[i];
                 var voltage = ReadBackDataCalculator.CalcVoltage(voltageAdc, dpsVoltageInitValue);
                 dpsVoltageArray[i] = voltage;
-                stringPrint.AppendLine($@"CalcVoltage result={voltage} voltageAdc={voltageAdc} dpsVoltageInitValue={dpsVoltageInitValue} dpsRange={dpsIRange} dpsMode={voltageMode} vRange={vRange}");
+                stringPrint.AppendLine(() => $@"CalcVoltage result={voltage} voltageAdc={voltageAdc} dpsVoltageInitValue={dpsVoltageInitValue} dpsRange={dpsIRange} dpsMode={voltageMode} vRange={vRange}");
 
                 var current = ReadBackDataCalculator.CalcCurrent(currentAdc, dpsCurrentInitValue, restance);
                 dpsCurArray[i] = current;
-                stringPrint.AppendLine($@"CalcCurrent result={current} currentAdc={currentAdc} dpsCurrentInitValue={dpsCurrentInitValue} resistance={restance} dpsRange={dpsIRange} dpsMode={currentMode} vRange={vRange}");
+                stringPrint.AppendLine(() => $@"CalcCurrent result={current} currentAdc={currentAdc} dpsCurrentInitValue={dpsCurrentInitValue} resistance={restance} dpsRange={dpsIRange} dpsMode={currentMode} vRange={vRange}");
 
                 // Bit i of a code maps to channel i+1. For example, a code of 0b101 flags channels
                 // 1 and 3.
                 dpsOverVoltageAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsOverCurAlarmCode, i);
                 dpsUnderVoltageAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsUnderVoltageAlarmCode, i);
                 dpsOverCurAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsOverCurAlarmCode, i);
-                stringPrint.AppendLine($"DpsOverVoltageAlarm={dpsOverVoltageAlarmArray[i]}");
-                stringPrint.AppendLine($"DpsUnderVoltageAlarm={dpsUnderVoltageAlarmArray[i]}");
-                stringPrint.AppendLine($"DpsOverCurAlarm={dpsOverCurAlarmArray[i]}");
+                stringPrint.AppendLine(() => $"DpsOverVoltageAlarm={dpsOverVoltageAlarmArray[i]}");
+                stringPrint.AppendLine(() => $"DpsUnderVoltageAlarm={dpsUnderVoltageAlarmArray[i]}");
+                stringPrint.AppendLine(() => $"DpsOverCurAlarm={dpsOverCurAlarmArray[i]}");
             }
-            stringPrint.Print();
+            stringPrint.PrintDebug();
             var dpsMonitorInfo = new DpsMonitorInfo(dpsOverVoltageAlarmArray, dpsUnderVoltageAlarmArray, dpsOverCurAlarmArray, dpsVoltageArray, dpsCurArray);
 
             List<int> alarmChannels = GetAlarmChannels(dpsMonitorInfo);
@@ -775,41 +775,6 @@ namespace Ixvotor.Core.Primitives.Service.Dps
         public virtual List<List<byte>> GetDPSCurrentMonitoringConfigCmd(DpsCurrentMonitorConfigInfo dpsCurrentMonitorConfigInfo)
         {
             return new List<List<byte>>();
-        }
-
-        /// <summary>
-        /// Text is buffered only while debug logging is enabled, so the string building costs
-        /// nothing otherwise.
-        /// </summary>
-        private class StringPrint
-        {
-            private StringBuilder _sb;
-
-            public StringPrint(StringBuilder sb)
-            {
-                this._sb = sb;
-            }
-
-            public void AppendLine(string str)
-            {
-                if (logger.IsDebugEnabled)
-                {
-                    this._sb.AppendLine(str);
-                }
-            }
-
-            public void Append(string str)
-            {
-                if (logger.IsDebugEnabled)
-                {
-                    this._sb.Append(str);
-                }
-            }
-
-            public void Print()
-            {
-                logger.Debug(_sb.ToString());
-            }
         }
     }
 }

@@ -7,7 +7,6 @@ using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Relay;
-using Ixvotor.Core.DriverInterface;
 
 namespace Ixvotor.Core.Primitives.Service.Extension
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives.Exceptions;
 using Ixvotor.Core.Primitives.Interface;
@@ -346,7 +347,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             {
                 listreadff.Add(0xFF);
             }
-            byte[] Crc16Byte = System.BitConverter.GetBytes(CRC.CRC16_CCITT(listreadff.ToArray(), 0));
+            byte[] Crc16Byte = global::System.BitConverter.GetBytes(CRC.CRC16_CCITT(listreadff.ToArray(), 0));
             // BitConverter gives little-endian bytes on this platform, so the array is reversed to
             // put the high byte first, matching the order used by CheckEraseCrc16.
             Array.Reverse(Crc16Byte);

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Ixvotor.Core.Common.Utils;
 using Ixvotor.Core.Model.ChannelMap;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Ixvotor.Core.Common.Exceptions;
-using Ixvotor.Core.Common.Utility;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern

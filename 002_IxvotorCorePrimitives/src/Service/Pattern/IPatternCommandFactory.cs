@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Exceptions;
-using Ixvotor.Core.Common.Utility;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Ixvotor.Core.Common.Exceptions;
-using Ixvotor.Core.Common.Utility;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern

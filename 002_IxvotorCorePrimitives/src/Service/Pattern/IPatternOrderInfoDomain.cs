@@ -1,4 +1,3 @@
-using Ixvotor.Core.Common.Exceptions;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern

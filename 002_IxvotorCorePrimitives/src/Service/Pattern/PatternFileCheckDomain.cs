@@ -76,7 +76,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
 
         public PatternPreHandleInfo AntlrHandle(PatternInfo patternInfo, bool surrportedLoop, bool mappedFile = false)
         {
-            using (var streamReader = new System.IO.StreamReader(patternInfo.Path))
+            using (var streamReader = new global::System.IO.StreamReader(patternInfo.Path))
             {
                 if (!mappedFile)
                 {

@@ -1,8 +1,8 @@
 namespace Ixvotor.Core.Primitives.Service.Pattern
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
     using Ixvotor.Core.Model;
     using Ixvotor.Core.Model.ChannelMap;
     using NLog;

@@ -1,9 +1,9 @@
 namespace Ixvotor.Core.Primitives.Service.Pattern
 {
     using NLog;
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
     using Ixvotor.Core.Globalization;
     using Ixvotor.Core.Model;
     using Ixvotor.Core.Model.Pattern;

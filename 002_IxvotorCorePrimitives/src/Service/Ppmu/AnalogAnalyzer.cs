@@ -97,7 +97,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
             var dataLength = timeDomainData.Length;
             var window = MathNet.Numerics.Window.Hamming(dataLength);
             //加汉明窗
-            var pts = new System.Numerics.Complex[dataLength];
+            var pts = new global::System.Numerics.Complex[dataLength];
             for (int i = 0; i < dataLength; i++)
             {
                 if (timeDomainData[i] > maxValue)
@@ -108,7 +108,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
                 {
                     minValue = timeDomainData[i];
                 }
-                pts[i] = new System.Numerics.Complex(timeDomainData[i] * window[i], 0);
+                pts[i] = new global::System.Numerics.Complex(timeDomainData[i] * window[i], 0);
             }
             MathNet.Numerics.IntegralTransforms.Fourier.Forward(pts, FourierOptions.AsymmetricScaling);
 

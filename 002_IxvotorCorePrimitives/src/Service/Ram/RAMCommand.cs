@@ -176,7 +176,7 @@ namespace Ixvotor.Core.Primitives.Service.Ram
                         throw receiveLengthException;
                     }
                     // This is the reverse of the high-byte-first packing in GetWriteBytes.
-                    System.Func<byte, byte, int> converToInt = (high, low) => { return (((high & 0xff) << 8) | low); };
+                    global::System.Func<byte, byte, int> converToInt = (high, low) => { return (((high & 0xff) << 8) | low); };
                     int receivePatternIndex = converToInt(receiveData[0], receiveData[1]);
                     int receiveStartAddr = converToInt(receiveData[2], receiveData[3]);
                     int receivePatternDeep = converToInt(receiveData[4], receiveData[5]);

@@ -6,10 +6,6 @@ using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
-using Ixvotor.Core.Model.Edre;
-using Ixvotor.Core.Model.Levels;
-using Ixvotor.Core.Model.PinGroup;
-using Ixvotor.Core.Model.PortGroup;
 using Ixvotor.Core.Model.Relay;
 using Ixvotor.Core.Primitives.Management;
 

@@ -1,6 +1,6 @@
 namespace Ixvotor.Core.Primitives.Service.Relay
 {
-    using System;
+    using global::System;
     using Ixvotor.Core.Model.Relay;
     using Ixvotor.Core.Primitives.Interface;
 

@@ -1,6 +1,6 @@
 namespace Ixvotor.Core.Primitives.Service.Relay
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using Ixvotor.Core.Communicate;
     using Ixvotor.Core.Hardware.Interface;
     using Ixvotor.Core.Model.ChannelMap;

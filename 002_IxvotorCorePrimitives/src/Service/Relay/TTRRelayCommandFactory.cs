@@ -1,7 +1,7 @@
 namespace Ixvotor.Core.Primitives.Service.Relay
 {
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
     using Ixvotor.Core.Communicate;
     using Ixvotor.Core.Globalization;
     using Ixvotor.Core.Hardware.Interface;

@@ -10,11 +10,8 @@ using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.FPGA;
 using Ixvotor.Core.Model.Pattern;
-using Ixvotor.Core.Model.PatternLoad;
 using Ixvotor.Core.Model.Shmoo;
-using Ixvotor.Core.Model.Spec;
 using Ixvotor.Core.Primitives.Interface;
-using Utility;
 
 
 namespace Ixvotor.Core.Primitives.Service.Shmoo

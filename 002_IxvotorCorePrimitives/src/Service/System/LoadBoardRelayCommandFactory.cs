@@ -8,30 +8,15 @@ using Ixvotor.Core.Common;
 using Ixvotor.Core.Model.LoadBoard;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Globalization.Exp;
-using Ixvotor.Core.Math;
 using Ixvotor.Core.Model.ChannelMap;
 
-using Ixvotor.Core.Model.Expressions;
-using Ixvotor.Core.Model.Level;
-using Ixvotor.Core.Model.Patterns;
 using Ixvotor.Core.Model.Ppmu;
-using Ixvotor.Core.Model.Instruments.Loadboard;
-using Ixvotor.Core.Model.Errors;
 using Ixvotor.Core.Gramar;
 using Ixvotor.Core.Hardware;
 
-using Ixvotor.Core.Primitives.Utility;
 using Ixvotor.Core.Model.ACTiming;
-using Ixvotor.Core.Primitives.Sequencer.EventArguments;
-using Ixvotor.Core.Lang;
-using Ixvotor.Core.Globalization.ExceptionManager;
-using Ixvotor.Core.Hardware.Strong;
 using static Ixvotor.Core.Primitives.Global;
-using Ixvotor.Core.Model.Sequencer.EventArguments;
-using Ixvotor.Core.Model.Sequencer.Flows;
 using Ixvotor.Core.Model;
-using Ixvotor.Core.Gramar.Commands;
 using Ixvotor.Core.Primitives.Service.System;
 using NLog;
 
@@ -241,18 +226,6 @@ namespace Ixvotor.Core.Primitives.Service.System
                 }
             }
             return ret.ToArray();
-        }
-
-        enum BitConvert : byte
-        {
-            OneToZero,
-            ZeroToOne
-        }
-
-        struct IndexAndValue
-        {
-            public int Index;
-            public int Value;
         }
     }
 }

@@ -8,34 +8,19 @@ using Ixvotor.Core.Common;
 using Ixvotor.Core.Model.LoadBoard;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Globalization.Exp;
-using Ixvotor.Core.Math;
 using Ixvotor.Core.Model.ChannelMap;
 
 using System.Diagnostics;
-using Ixvotor.Core.Model.Expressions;
-using Ixvotor.Core.Model.Level;
-using Ixvotor.Core.Model.Patterns;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Relay;
-using Ixvotor.Core.Model.Instruments.Loadboard;
-using Ixvotor.Core.Model.Errors;
 using Ixvotor.Core.Gramar;
 using Ixvotor.Core.Hardware;
 
 using System.Threading;
-using Ixvotor.Core.Primitives.Utility;
 using Ixvotor.Core.Model.ACTiming;
-using Ixvotor.Core.Primitives.Sequencer.EventArguments;
-using Ixvotor.Core.Lang;
-using Ixvotor.Core.Globalization.ExceptionManager;
-using Ixvotor.Core.Hardware.Strong;
 using static Ixvotor.Core.Primitives.Global;
-using Ixvotor.Core.Model.Sequencer.EventArguments;
-using Ixvotor.Core.Model.Sequencer.Flows;
 using Ixvotor.Core.Model;
-using Ixvotor.Core.Gramar.Commands;
 using NLog;
 
 namespace Ixvotor.Core.Primitives.Service.System

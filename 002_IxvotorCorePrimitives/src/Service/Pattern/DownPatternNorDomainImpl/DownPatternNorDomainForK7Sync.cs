@@ -10,7 +10,6 @@ using System.Text;
 using System.Threading;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Hardware;
-using Ixvotor.Core.Model.Resource;
 using Ixvotor.Core.Primitives.Exceptions;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl

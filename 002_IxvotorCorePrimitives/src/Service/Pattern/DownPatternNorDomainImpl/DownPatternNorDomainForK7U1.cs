@@ -16,6 +16,7 @@ using System.Runtime.InteropServices;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
 {
+    using Pattern = Ixvotor.Core.Model.Pattern;
     /// <summary>
     /// K7专用的pattern下载类（优化下载速度）
     /// </summary>

@@ -1,18 +1,16 @@
 namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
 {
     using Newtonsoft.Json;
-    using System;
-    using System.Collections.Generic;
-    using System.IO;
-    using System.Linq;
-    using System.Text;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.IO;
+    using global::System.Linq;
+    using global::System.Text;
     using Ixvotor.Core.Common;
-    using Ixvotor.Core.Common.Quality;
     using Ixvotor.Core.Globalization;
     using Ixvotor.Core.Gramar;
     using Ixvotor.Core.Model;
     using Ixvotor.Core.Model.Pattern;
-    using Ixvotor.Core.Model.SingleControlSignal;
     ///<summary>下载Pattern
     ///</summary>
     public class DownPatternNorDomainForK7V2 : PatternDomainBase, IDownPatternNorDomain
@@ -81,7 +79,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             listPatternCmd.Add(FlowRunnerContext.Pattern.ACTiming.Hardware.GetSystemClkConfigCmd(0, k7Type));  //设置系统时钟分频
             listPatternCmd.Add(FlowRunnerContext.Pattern.ACTiming.Hardware.GetSlvSyncPhaseCfgCmd(4, k7Type));   //设置slvsync Phase
             listPatternCmd.AddRange(PatternHardware.GetReadOsrId(k7Type)); //读取K7ID
-            Communicator.Send(listPatternCmd, new System.Threading.CancellationToken());
+            Communicator.Send(listPatternCmd, new global::System.Threading.CancellationToken());
 
         }
 
@@ -89,7 +87,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
         {
             StringBuilder builder = new StringBuilder();
 
-            List<bool> listIdKs = new System.Collections.Generic.List<bool>();
+            List<bool> listIdKs = new global::System.Collections.Generic.List<bool>();
             int max_k7_count = FlowCatalog.Configuration.MAX_K7_COUNT;
             // PGB002 hardware has only one K7 to check, whatever MAX_K7_COUNT says.
             if (FlowRunnerContext.FlowConfiguration.HardwareAbstractVersion == HardwareAbstractVersion.PGB002)
@@ -121,15 +119,15 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             }
         }
 
-        public void SendK7Map(System.Threading.CancellationToken token = default(System.Threading.CancellationToken))
+        public void SendK7Map(global::System.Threading.CancellationToken token = default(global::System.Threading.CancellationToken))
         { }
-        public void SendK7Count(System.Threading.CancellationToken token = default(System.Threading.CancellationToken))
+        public void SendK7Count(global::System.Threading.CancellationToken token = default(global::System.Threading.CancellationToken))
         { }
 
         public void ReadId8(K7Type k7Type)
         {
             List<byte[]> listPatternCmd = PatternHardware.ReadOsrId(k7Type);
-            Communicator.Send(listPatternCmd, new System.Threading.CancellationToken());
+            Communicator.Send(listPatternCmd, new global::System.Threading.CancellationToken());
             this.CheckId8();
 
         }
@@ -261,7 +259,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
         /// <summary>发送Pattern的对应的Page
         ///</summary>
         ///<param name="pageAddr">Page号</param>
-        public List<byte[]> SendPatternPage(PatternRecordLoad patternMessageBase, int pageAddr, int allPageIndex, int allPageCount, int allPatternCount, string patTempPath = null, System.Threading.CancellationToken token = default(System.Threading.CancellationToken))
+        public List<byte[]> SendPatternPage(PatternRecordLoad patternMessageBase, int pageAddr, int allPageIndex, int allPageCount, int allPatternCount, string patTempPath = null, global::System.Threading.CancellationToken token = default(global::System.Threading.CancellationToken))
         {
             int max_k7_count = this.FlowCatalog.Configuration.MAX_K7_COUNT;
             K7Type k7Type = FlowCatalog.Configuration.StartK7Type;
@@ -597,7 +595,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             }
         }
 
-        private void SendOrders(List<byte[]> listByteArray, System.Threading.CancellationToken token = default(System.Threading.CancellationToken))
+        private void SendOrders(List<byte[]> listByteArray, global::System.Threading.CancellationToken token = default(global::System.Threading.CancellationToken))
         {
             for (int index = 0; index < listByteArray.Count; index++)
             {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Model.FlowModels;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl

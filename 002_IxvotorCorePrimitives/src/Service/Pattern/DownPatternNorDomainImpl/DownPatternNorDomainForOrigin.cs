@@ -9,7 +9,6 @@ using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Primitives.Exceptions;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Model;
-using Ixvotor.Core.Primitives.Service.Pattern.PatternStorageService;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
 {

@@ -10,7 +10,6 @@ using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Hardware;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Common;
-using Ixvotor.Core.IdGenerate;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.Execution
 {

@@ -6,8 +6,6 @@ using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Hardware;
-using Ixvotor.Core.Hardware.SharedMemory;
-using Ixvotor.Core.Model.Interface;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.Execution
 {

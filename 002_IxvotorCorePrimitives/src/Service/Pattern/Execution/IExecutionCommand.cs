@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Utility.Log;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.Pattern;
-using Ixvotor.Core.Model.Timing;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.Execution
 {

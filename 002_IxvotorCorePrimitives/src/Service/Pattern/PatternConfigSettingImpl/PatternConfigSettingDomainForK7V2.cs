@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Ixvotor.Core.Communicate;
-using Ixvotor.Core.IdGenerate;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Pattern;
-using Ixvotor.Core.Primitives.Control;
 
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl

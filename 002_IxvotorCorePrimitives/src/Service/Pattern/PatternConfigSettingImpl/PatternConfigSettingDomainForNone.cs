@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Model.ClassLoader;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives.Interface;
 

@@ -1,6 +1,4 @@
 using Ixvotor.Core.Communicate;
-using Ixvotor.Core.IdGenerate;
-using Ixvotor.Core.Primitives.Control;
 using System.Collections.Generic;
 using System.Linq;
 using Ixvotor.Core.Model;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Utility.Log;
 using Ixvotor.Core.Hardware.Command.ReadMemory;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ChannelMap;

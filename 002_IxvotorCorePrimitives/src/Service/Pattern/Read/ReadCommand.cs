@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Globalization;
-using Ixvotor.Core.Globalization.Ext;
 using Ixvotor.Core.Hardware.Command.ReadMemory;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.Binning;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Ixvotor.Core.Common.Attributes;
-using Ixvotor.Core.Common.Exceptions;
-using Ixvotor.Core.Common.Utility.Log;
 using Ixvotor.Core.Model.Pattern;
 
 namespace Ixvotor.Core.Primitives.Service.Pattern.Trim

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixvotor.Core.Common;
 using Ixvotor.Core.Model;
-using Ixvotor.Core.Primitives.Extensions;
 using Ixvotor.Core.Primitives.Management;
 using System.Text.RegularExpressions;
 

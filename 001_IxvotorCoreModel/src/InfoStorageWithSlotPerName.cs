@@ -11,14 +11,15 @@ namespace Ixvotor.Core.Model
 {
     /// <summary>
     /// Groups settings per slot, one list per slot number; within a slot each pattern name is kept
-    /// at most once by UpdateInfos.
+    /// at most once by UpdateInfos. Each setting is saved in its own pattern folder, given by a
+    /// path template whose {0} is the pattern name.
     /// </summary>
     [DocBrowsableAttribute(DocBrowsableState.Never)]
-    public class InfoStorageWithSlot<T> where T : IPatternNameProperty
+    public class InfoStorageWithSlotPerName<T> where T : IPatternNameProperty
     {
         public ConcurrentDictionary<int, IList<T>> ListInfoDic = new ConcurrentDictionary<int, IList<T>>();
         private string JsonName;
-        public InfoStorageWithSlot(string name)
+        public InfoStorageWithSlotPerName(string name)
         {
             JsonName = name;
         }
@@ -45,6 +46,22 @@ namespace Ixvotor.Core.Model
                 }
                 return new Dictionary<string, T>();
             }
+        }
+
+        /// <summary>
+        /// Adds an empty list for the slot if it has none yet.
+        /// </summary>
+        public void TryAdd(int slotNo)
+        {
+            ListInfoDic.TryAdd(slotNo, new List<T>());
+        }
+
+        /// <summary>
+        /// Replaces all slots with the given lists.
+        /// </summary>
+        public void Update(Dictionary<int, List<T>> infos)
+        {
+            ListInfoDic = new ConcurrentDictionary<int, IList<T>>(infos.Select(x => new KeyValuePair<int, IList<T>>(x.Key, x.Value)));
         }
 
         public void UpdateInfos(T captureInfoInfo, int slotNo)
@@ -87,37 +104,59 @@ namespace Ixvotor.Core.Model
 
         public void SaveInfos(string Path)
         {
-            // Writes one file per slot, named "<JsonName>_<slot>.json"; slot 3 of "Capture" gives
-            // "Capture_3.json".
+            // Writes one file per slot and pattern, named "<JsonName>_<slot>.json" in the pattern's
+            // folder; slot 3 of "Capture" gives "Capture_3.json".
             foreach (var item in ListInfoDic)
             {
-                SaveToJson(Path, string.Format("{0}_{1}", JsonName, item.Key), item.Value);
+                foreach (var info in item.Value)
+                {
+                    SaveToJson(string.Format(Path, info.PatternName), string.Format("{0}_{1}", JsonName, item.Key), info);
+                }
             }
         }
 
         /// <summary>
-        /// A missing or unreadable file leaves the slot as it was, or empty if it did not exist.
+        /// Loads the slot's entry of each name in source from its pattern folder; the loaded
+        /// entries replace the slot's list, and a name whose file is missing or unreadable is left
+        /// out.
         /// </summary>
-        public void LoadInfos(int slotNo, string path)
+        public void LoadInfos(int slotNo, string path, IList<string> source)
         {
-            if (!ListInfoDic.ContainsKey(slotNo))
+            var captureSettingInfoList = new List<T>();
+            foreach (var name in source)
             {
-                ListInfoDic.TryAdd(slotNo, new List<T>());
+                T info = LoadFromJson<T>(string.Format(path, name), string.Format("{0}_{1}", JsonName, slotNo));
+                if (info != null)
+                {
+                    captureSettingInfoList.Add(info);
+                }
             }
-            IList<T> captureSettingInfoList = LoadFromJson<IList<T>>(path, string.Format("{0}_{1}", JsonName, slotNo));
-            if (captureSettingInfoList != null)
-            {
-                ListInfoDic[slotNo] = captureSettingInfoList;
-            }
+            ListInfoDic[slotNo] = captureSettingInfoList;
         }
 
-        public IList<T> GetInfoByPatNameWithSlot(string patName, int slotNo)
+        /// <summary>
+        /// Returns null (for reference types) when the slot or the name is not found.
+        /// </summary>
+        public T GetInfoByPatNameWithSlot(string patName, int slotNo)
         {
             if (ListInfoDic.ContainsKey(slotNo))
             {
-                return ListInfoDic[slotNo].Where(x => x.PatternName == patName).ToList();
+                return ListInfoDic[slotNo].FirstOrDefault(x => x?.PatternName == patName);
             }
-            return new List<T>();;
+            return default(T);
+        }
+
+        public IEnumerable<T> GetInfosByAllSlot()
+        {
+            return ListInfoDic.Values.SelectMany(x => x);
+        }
+
+        /// <summary>
+        /// Every entry with its slot number and pattern name.
+        /// </summary>
+        public IEnumerable<(int Slot, string Pattern, T Info)> GetAllInfoTuples()
+        {
+            return ListInfoDic.SelectMany(x => x.Value.Select(t => (x.Key, t.PatternName, t))).ToList();
         }
 
         public IList<T> GetInfosBySlot(int slotNo)

@@ -8,14 +8,15 @@ using System.Collections.Concurrent;
 namespace Ixvotor.Core.Model
 {
     /// <summary>
-    /// Keeps one setting per pattern name; saved together as a single "&lt;JsonName&gt;.json" file.
+    /// Keeps one setting per pattern name; each is saved in its own pattern folder as
+    /// "&lt;JsonName&gt;.json", the folder given by a path template whose {0} is the pattern name.
     /// </summary>
-    public class InfoStorageWithName<T> where T : IPatternNameProperty
+    public class InfoStorageWithNamePerName<T> where T : IPatternNameProperty
     {
         public ConcurrentDictionary<string, T> ListInfoDic = new ConcurrentDictionary<string, T>();
 
         private string JsonName;
-        public InfoStorageWithName(string name)
+        public InfoStorageWithNamePerName(string name)
         {
             JsonName = name;
         }
@@ -50,23 +51,35 @@ namespace Ixvotor.Core.Model
 
         public void SaveInfos(string Path)
         {
-            // The saved list is a snapshot of the values; its order follows the dictionary and is
-            // not fixed.
-            SaveToJson(Path, JsonName ?? "", ListInfoDic.Select(x => x.Value).ToList());
+            foreach (var item in ListInfoDic)
+            {
+                SaveToJson(string.Format(Path, item.Key), JsonName ?? "", item.Value);
+            }
         }
 
-        public void LoadInfos(string path)
+        /// <summary>
+        /// Loads the entry of each name in source from its pattern folder; the loaded entries
+        /// replace all current ones, and a name whose file is missing or unreadable is left out.
+        /// </summary>
+        public void LoadInfos(string path, IList<string> source)
         {
-            IList<T> captureSettingInfoList = LoadFromJson<IList<T>>(path, JsonName ?? "");
-            if (captureSettingInfoList != null)
+            var infoDic = new ConcurrentDictionary<string, T>();
+            foreach (var name in source)
             {
-                // A successful load replaces all current entries rather than merging with them.
-                ListInfoDic = new ConcurrentDictionary<string, T>();
-                foreach (var item in captureSettingInfoList)
+                T info = LoadFromJson<T>(string.Format(path, name), JsonName ?? "");
+                if (info != null)
                 {
-                    // If the file holds duplicate pattern names, only the first one is kept.
-                    ListInfoDic.TryAdd(item.PatternName, item);
+                    infoDic.TryAdd(info.PatternName, info);
                 }
+            }
+            ListInfoDic = infoDic;
+        }
+
+        public void Remove(IEnumerable<string> names)
+        {
+            foreach (var name in names)
+            {
+                ListInfoDic.TryRemove(name, out _);
             }
         }
 
@@ -89,7 +102,7 @@ namespace Ixvotor.Core.Model
         /// <summary>
         /// The static lock serializes writes from every storage of the same T.
         /// </summary>
-        public void SaveToJson<T0>(string path, string param, T0 source)
+        public static void SaveToJson<T0>(string path, string param, T0 source)
         {
             lock (LockObj)
             {
@@ -102,7 +115,7 @@ namespace Ixvotor.Core.Model
             }
         }
 
-        public T0 LoadFromJson<T0>(string path, string param)
+        public static T0 LoadFromJson<T0>(string path, string param)
         {
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
             string jsonPath = path + param + ".json";
