@@ -13,6 +13,7 @@ namespace Ixvotor.Core.Model {
         [AliasName("V1.1.1.3", Default = true)]
         V_1_1_1_3,
         [AliasName("V1.1.1.4", Default = true)]
-        V_1_1_1_4
+        V_1_1_1_4,
+        V3
     }
 }

@@ -12,6 +12,8 @@ namespace Ixvotor.Core.Model {
         [AliasName("40", Default = true)]
         Dps40 = 40,
         [AliasName("64", Default = true)]
-        Dps64 = 64
+        Dps64 = 64,
+        HXSE_32UA,
+        HXSE_128UA
     }
 }

@@ -155,7 +155,7 @@ namespace Ixvotor.Core.Model
             return expressionValue.EvaluatedValue;
         }
 
-        public static explicit operator Expressionable<TValue>(TValue value)
+        public static implicit operator Expressionable<TValue>(TValue value)
         {
             return new Expressionable<TValue>(value);
         }

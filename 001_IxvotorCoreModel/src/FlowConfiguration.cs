@@ -991,7 +991,7 @@ namespace Ixvotor.Core.Model
         public K7Type StartK7Type => (K7Type)(MAX_K7_COUNT * 2);
         
         private double _BurninDps1AResistance = 0.4;
-        public double BurninDps1AResistance
+        public double BurninDps60MaResistance
         {
             get
             {

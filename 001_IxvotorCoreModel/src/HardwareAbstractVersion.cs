@@ -236,6 +236,14 @@ namespace Ixvotor.Core.Model
         [AliasName("PPMU_PerPin256_100M")]
         [AliasName("PPMU_PerPin256_50M", Default = true)]
         V190 = 1 << 10,
+        _8_X = 1 << 11,
+        PrimitivesV5 = 1 << 12,
+        PGB002 = 1 << 13,
+        Ltx = 1 << 14,
+        PinElectronicsCard = 1 << 15,
+        KTS8 = 1 << 16,
+        AutoMount = 1 << 17,
+        V16 = V160
     }
 
 }

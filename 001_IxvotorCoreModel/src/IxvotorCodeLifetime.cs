@@ -16,6 +16,7 @@ namespace Ixvotor.Core.Model
         /// <summary>
         /// 瞬时模式
         /// </summary>
-        Transient
+        Transient,
+        Simple = Singleton
     }
 }

@@ -10,6 +10,8 @@ namespace Ixvotor.Core.Model
         PPMU32 = 32,
         PPMU128 = 128,
         Origin = 256,
-        PPMU256 = 257
+        PPMU256 = 257,
+        VI_High_PC0 = 258,
+        VI_Low_Low = 259
     }
 }

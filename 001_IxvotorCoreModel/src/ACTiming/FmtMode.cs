@@ -33,6 +33,11 @@ namespace Ixvotor.Core.Model.ACTiming
         /// <summary>
         /// T :   DRO     drive-data or DNRZ    Tr~Tf
         /// </summary>
-        SBH = 5
+        SBH = 5,
+        /// <summary>
+        /// Spellings of the other versions.
+        /// </summary>
+        FMT_Normal = NR, OFF = NR, NRZMode = NR, RZFullMode = RL, HRFullMode = RH,
+        OffMode = RZ, RZMode = SBL, HRMode = SBH
     }
 }

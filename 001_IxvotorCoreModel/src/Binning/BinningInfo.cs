@@ -54,8 +54,8 @@ namespace Ixvotor.Core.Model.Binning
         /// The creation order of these instances.
         /// For buid Testsuites order, do not use "TestNo" because of ChannelMap is Optioning.
         /// </summary>
-        internal uint Order { get; set; }
-        internal string TestTxtJoinSeparator { get; set; }
+        public uint Order { get; set; }
+        public string TestTxtJoinSeparator { get; set; }
 
         /// <summary>
         /// True only when both limits are NaN; such an entry judges every value as InRange.
@@ -252,7 +252,7 @@ namespace Ixvotor.Core.Model.Binning
             return first.CompareTo(second);
         }
 
-        internal void BuildTestNoMap()
+        public void BuildTestNoMap()
         {
             _TestNoMap.Clear();
             // Freezes the signal list, so later changes to SignalGroup are not seen by Signals.

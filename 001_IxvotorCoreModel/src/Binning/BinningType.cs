@@ -24,6 +24,9 @@ namespace Ixvotor.Core.Model.Binning
         /// <summary>
         /// 用来保存Pass或Fail
         /// </summary>
-        None = 2
+        None = 2,
+        BOOLEAN = Boolean,
+        Functional = Boolean,
+        RANGE_VALUE = Numerical
     }
 }

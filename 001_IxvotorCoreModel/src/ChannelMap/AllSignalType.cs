@@ -41,6 +41,16 @@ namespace Ixvotor.Core.Model.ChannelMap
         UT = 6,
         All_IO = IO,
         All_Supply = Power,
-        Supply = Power
+        Supply = Power,
+        /// <summary>
+        /// ALL means a channel of any type; None is the same.
+        /// </summary>
+        ALL = 7,
+        /// <summary>
+        /// Spellings of the other versions: the supply names are Power, the PPMU and pin names are IO.
+        /// </summary>
+        Dps = Power, DPS = Power, DPSVS = Power, PowerPin = Power,
+        Ppmu = IO, PPMU = IO, IOChannel = IO, SIGNAL = IO, Pin = IO, GPIO = IO, DriverPin = IO, Hsd = IO, VALID = IO,
+        None = ALL
     }
 }

@@ -8,6 +8,8 @@ namespace Ixvotor.Core.Model.ChannelMap
         DEFAULT = 0,
         SYNC_CLOCK = 1,
         DEFAULT_K7_CONVERT_50M = 2,
-        FILE_K7_CONVERT = 3
+        FILE_K7_CONVERT = 3,
+        ACTiming = 4,
+        K7GROUP2 = 5
     }
 }

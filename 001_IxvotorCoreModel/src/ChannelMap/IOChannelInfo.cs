@@ -175,6 +175,18 @@ namespace Ixvotor.Core.Model.ChannelMap
         public double VOH { get; set; } = double.NaN;
 
         public double VOL { get; set; } = double.NaN;
+
+        /// <summary>
+        /// Clamp (VCH, VCL) and compare (VCompH, VCompL) levels, read by name when the levels are
+        /// restored.
+        /// </summary>
+        public double VCH { get; set; } = double.NaN;
+
+        public double VCL { get; set; } = double.NaN;
+
+        public double VCompH { get; set; } = double.NaN;
+
+        public double VCompL { get; set; } = double.NaN;
         
         /// <summary>
         /// Gets or sets the VT Voltage.

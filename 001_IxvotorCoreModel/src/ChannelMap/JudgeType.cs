@@ -8,6 +8,11 @@ namespace Ixvotor.Core.Model.ChannelMap
         None = 0,
         Average = 1,
         Max = 2,
-        Min = 3
+        Min = 3,
+        HardwareJudge = 4,
+        SoftwareJudge = 5,
+        NoJudge = None,
+        Maximum = Max,
+        Minimum = Min
     }
 }

@@ -10,6 +10,7 @@ namespace Ixvotor.Core.Model.ChannelMap
     {
         Average = 0x01,
         Max = 0x02,
-        Min = 0x04
+        Min = 0x04,
+        FMVI_Forces_Iclamps_Measure_V = Average
     }
 }

@@ -15,6 +15,7 @@ namespace Ixvotor.Core.Model.ChannelMap
         Undefined = Normal,
         BuildIn_OnlyGroup = All,
         BuildIn_IO = All_IO,
-        BuildIn_Supply = All_Supply
+        BuildIn_Supply = All_Supply,
+        Group_Global = All
     }
 }

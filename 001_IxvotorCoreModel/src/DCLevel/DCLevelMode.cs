@@ -17,6 +17,11 @@ namespace Ixvotor.Core.Model.DCLevel
         /// 每个通道设置独立的值
         /// </summary>
         [AliasName("Set_Per_Pin", Description = "Deprecated v1100")]
-        Per_Pin = 1
+        Per_Pin = 1,
+        Force_All = All_Pin,
+        OP = All_Pin,
+        PerPin = Per_Pin,
+        Force = Per_Pin,
+        FS = Per_Pin
     }
 }

@@ -7,6 +7,7 @@ namespace Ixvotor.Core.Model.DCLevel
         /// </summary>
         ALL = 0,
         VOH = 1,
-        VOL = 2
+        VOL = 2,
+        All = ALL, NORMAL = ALL, VOH0 = ALL
     }
 }

@@ -22,6 +22,12 @@ namespace Ixvotor.Core.Model.Dps
         [AliasName("60mA", Default = true)]
         _60mA = 0x4,
         [AliasName("1A", Default = true)]
-        _1A = 0x5
+        _1A = 0x5,
+        /// <summary>
+        /// Spellings of the other versions, by the range byte 0 to 5 (I2 to I60mA).
+        /// </summary>
+        I2 = _5uA, I20 = _20uA, I200 = _200uA, I2000 = _2mA, I20mA = _60mA, I60mA = _1A,
+        uA = _5uA,
+        _15_MA = _60mA
     }
 }

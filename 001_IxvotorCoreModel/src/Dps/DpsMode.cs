@@ -26,6 +26,20 @@ namespace Ixvotor.Core.Model.Dps
         /// <summary>
         /// FZMV has no _All counterpart.
         /// </summary>
-        FZMV = 0x06
+        FZMV = 0x06,
+        CVME = 0x07,
+        GND = 0x08,
+        ChannelFV = 0x09,
+        Protective = 0x0A,
+        Vo = 0x0B,
+        VFORCETOIRANGE = 0x0C,
+        DPS_VI_MERGE = 0x0D,
+        DPS_V_MERGE = 0x0E,
+        DPS_VA = 0x0F,
+        /// <summary>
+        /// Spellings of the other versions.
+        /// </summary>
+        DPS_I = FIMV_All, DPS_V = FVMV_All, DPS_VI = FVMI_All,
+        CIMV = FIMV, CVMV = FVMV, CVMI = FVMI, FV = FVMI, FI = FIMV, HIGHZ = FZMV
     }
 }

@@ -9,6 +9,8 @@ namespace Ixvotor.Core.Model.Dps
         EXT = 0x1,
         INT = 0x2,
         ISMARK = 0x3,
-        _60MA = 0x4
+        _60MA = 0x4,
+        Breaking = OPEN,
+        Mark = ISMARK, MarkTest = ISMARK, MARKOPEN = ISMARK, DUT_FParameter_FasterMark = ISMARK
     }
 }

@@ -6,6 +6,11 @@ namespace Ixvotor.Core.Model.FPGA
         /// Init is the default state.
         /// </summary>
         Init,
-        Changed
+        Changed,
+        /// <summary>
+        /// Spellings of the other versions: the in-use states are Changed, the reset states Init.
+        /// </summary>
+        Valid = Changed, ACTiming = Changed, Modified = Changed, OpenDrive = Changed,
+        New = Init, Normal = Init, Unused = Init, Close = Init
     }
 }

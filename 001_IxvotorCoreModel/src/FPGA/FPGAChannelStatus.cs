@@ -218,7 +218,7 @@ namespace Ixvotor.Core.Model.FPGA
         /// </summary>
         /// <returns>The number type.</returns>
         /// <param name="data">Data.</param>
-        public static (NumberType, double) GetNumberType(float data)
+        public static (NumberType type, double value) GetNumberType(float data)
         {
             var min = double.MaxValue;
             double num = 0;

@@ -37,6 +37,41 @@ namespace Ixvotor.Core.Model.FPGA
         Twentyninth,
         Thirtieth,
         Thirtyfirst,
-        NA
+        NA,
+        /// <summary>
+        /// Other spellings of the same steps: DelayK, _K_32, KOver32 and RF_(K-1)SF mean K/32, EQ and _0
+        /// are Zero, Delay32 and _32_32 are NA.
+        /// </summary>
+        Delay0 = Zero, Delay1 = One, Delay2 = Two, Delay3 = Three, Delay4 = Fore, Delay5 = Five,
+        Delay6 = Six, Delay7 = Seven, Delay8 = Eight, Delay9 = Nine, Delay10 = Ten, Delay11 = Eleventh,
+        Delay12 = Twelfth, Delay13 = Thirteenth, Delay14 = Fourteenth, Delay15 = Fifteenth,
+        Delay16 = Sixteenth, Delay17 = Seventeenth, Delay18 = Eighteenth, Delay19 = Nineteenth,
+        Delay20 = Twentieth, Delay21 = Twentyfirst, Delay22 = Twentysecond, Delay23 = Twentythird,
+        Delay24 = Twentyfourth, Delay25 = Twentyfifth, Delay26 = Twentysixth, Delay27 = Twentyseventh,
+        Delay28 = Twentyeighth, Delay29 = Twentyninth, Delay30 = Thirtieth, Delay31 = Thirtyfirst,
+        Delay32 = NA,
+        _0 = Zero, _1_32 = One, _2_32 = Two, _3_32 = Three, _4_32 = Fore, _5_32 = Five, _6_32 = Six,
+        _7_32 = Seven, _8_32 = Eight, _9_32 = Nine, _10_32 = Ten, _11_32 = Eleventh, _12_32 = Twelfth,
+        _13_32 = Thirteenth, _14_32 = Fourteenth, _15_32 = Fifteenth, _16_32 = Sixteenth,
+        _17_32 = Seventeenth, _18_32 = Eighteenth, _19_32 = Nineteenth, _20_32 = Twentieth,
+        _21_32 = Twentyfirst, _22_32 = Twentysecond, _23_32 = Twentythird, _24_32 = Twentyfourth,
+        _25_32 = Twentyfifth, _26_32 = Twentysixth, _27_32 = Twentyseventh, _28_32 = Twentyeighth,
+        _29_32 = Twentyninth, _30_32 = Thirtieth, _31_32 = Thirtyfirst, _32_32 = NA,
+        OneOver32 = One, TwoOver32 = Two, ThreeOver32 = Three, FourOver32 = Fore, FiveOver32 = Five,
+        SixOver32 = Six, SevenOver32 = Seven, EightOver32 = Eight, NineOver32 = Nine, TenOver32 = Ten,
+        ElevenOver32 = Eleventh, TwelveOver32 = Twelfth, ThirteenOver32 = Thirteenth,
+        FourteenOver32 = Fourteenth, FivetenOver32 = Fifteenth, SixteenOver32 = Sixteenth,
+        SeventeenOver32 = Seventeenth, EighteenOver32 = Eighteenth, NineteenOver32 = Nineteenth,
+        TwentyOver32 = Twentieth, TwentyoneOver32 = Twentyfirst, TwentytwoOver32 = Twentysecond,
+        TwentythreeOver32 = Twentythird, TwentyfourOver32 = Twentyfourth, TwentyfiveOver32 = Twentyfifth,
+        TwentysixOver32 = Twentysixth, TwentysevenOver32 = Twentyseventh, TwentyeightOver32 = Twentyeighth,
+        TwentynineOver32 = Twentyninth, ThirtyOver32 = Thirtieth, ThirtyoneOver32 = Thirtyfirst,
+        EQ = Zero, RF_SF = One, RF_1SF = Two, RF_2SF = Three, RF_3SF = Fore, RF_4SF = Five, RF_5SF = Six,
+        RF_6SF = Seven, RF_7SF = Eight, RF_8SF = Nine, RF_9SF = Ten, RF_10SF = Eleventh, RF_11SF = Twelfth,
+        RF_12SF = Thirteenth, RF_13SF = Fourteenth, RF_14SF = Fifteenth, RF_15SF = Sixteenth,
+        RF_16SF = Seventeenth, RF_17SF = Eighteenth, RF_18SF = Nineteenth, RF_19SF = Twentieth,
+        RF_20SF = Twentyfirst, RF_21SF = Twentysecond, RF_22SF = Twentythird, RF_23SF = Twentyfourth,
+        RF_24SF = Twentyfifth, RF_25SF = Twentysixth, RF_26SF = Twentyseventh, RF_27SF = Twentyeighth,
+        RF_28SF = Twentyninth, RF_29SF = Thirtieth, RF_30SF = Thirtyfirst
     }
 }

@@ -9,6 +9,8 @@ namespace Ixvotor.Core.Model.FPGA
         DriverOff = 1,
         DriverData = 2,
         DriverReturn = 3,
-        CompareStrobe = 4
+        CompareStrobe = 4,
+        DriveOn = DriverOn, DriveData = DriverData, DriveReturn = DriverReturn, CompareWindow = CompareStrobe,
+        OnTime = DriverOn, VOL = DriverData, VOH = DriverReturn, VT = CompareStrobe
     }
 }

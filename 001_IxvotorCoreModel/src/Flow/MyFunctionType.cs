@@ -16,6 +16,11 @@ namespace Ixvotor.Core.Model.Flow
         DCLevel = 5,
         Pattern = 6,
         Relay = 7,
-        ResultSetting = 8
+        ResultSetting = 8,
+        Check = 9,
+        DebugACTiming = 10,
+        DebugShmooDCLevel = 11,
+        TM_FUNC = 12,
+        ACTIMING = ACTiming
     }
 }

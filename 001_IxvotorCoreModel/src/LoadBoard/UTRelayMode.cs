@@ -8,6 +8,8 @@ namespace Ixvotor.Core.Model.LoadBoard
     public enum UTRelayMode
     {
         Relay_On,
-        Relay_Off
+        Relay_Off,
+        UTRelayConnect = Relay_On,
+        UTRelayReverse = Relay_Off
     }
 }

@@ -9,6 +9,8 @@ namespace Ixvotor.Core.Model.MixSignal
         /// HP is 0 and is the default value. HS is 1.
         /// </summary>
         HP=0,
-        HS
+        HS,
+        DC = HP,
+        AC = HS
     }
 }

@@ -7,6 +7,9 @@ namespace Ixvotor.Core.Model.MixSignal
         /// </summary>
         RawData,
         DynamicIndicator,
-        StaticCursor 
+        StaticCursor, 
+        RawWaveformData = RawData,
+        DynamicParameter = DynamicIndicator,
+        FFTResult = StaticCursor
     }
 }

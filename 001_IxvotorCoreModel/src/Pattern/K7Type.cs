@@ -13,6 +13,9 @@ namespace Ixvotor.Core.Model.Pattern
         U3,
         U4,
         START_TWO_PIECES_K7 = 4,
-        START_FOUR_PIECES_K7 = 8
+        START_FOUR_PIECES_K7 = 8,
+        Cmp_Number,
+        VWindow,
+        K7_0 = U1, K7U1 = U1, K7_U0 = U1, K7_I1O1 = U1
     }
 }

@@ -15,7 +15,9 @@ namespace Ixvotor.Core.Model.Pattern
         CAPTRUE,
         PARAMETE,
         GENERIC,
-        SAMPLE
+        SAMPLE,
+        PATRAM,
+        TEST_ITEM_STRUCTURE = TESTITEM
 
     }
 }

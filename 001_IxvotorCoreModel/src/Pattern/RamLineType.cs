@@ -15,6 +15,7 @@ namespace Ixvotor.Core.Model.Pattern
         RamLineHead,
         RamLineCompX,
         RamLineComp,
-        RamLineDriver
+        RamLineDriver,
+        DATA = RamLineDefault, TCR_HEAD = RamLineHead, COMPARE_X_CMD = RamLineCompX, COMPARE_CMD = RamLineComp, DRIVER_CMD = RamLineDriver
     }
 }

@@ -219,6 +219,9 @@ namespace Ixvotor.Core.Model.Pattern
         FREERUN_CLK_CONFIG_1 = 184,
         SYSTEM_CLK_CONFIG_1 = 185,
         SYSTEM_CLK_CONFIG_2 = 186,
-        SLV_SYNC_PHASE = 187
+        SLV_SYNC_PHASE = 187,
+        cfg_r_span = 188,
+        InstructionConfig = 189,
+        TF_CFG = TF_CONFIG
     }
 }

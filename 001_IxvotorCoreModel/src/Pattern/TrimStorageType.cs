@@ -10,5 +10,6 @@ namespace Ixvotor.Core.Model.Pattern
         /// </summary>
         Line = 0,               //连续存储模式
         Cycle = 1,              //间隔存储模式
+        Ram = 2
     }
 }

@@ -10,5 +10,8 @@ namespace Ixvotor.Core.Model.Pattern
         DRIVER,
         COMPARE,
         COMPAREX,
+        None = DRIVER,
+        L = COMPARE,
+        X = COMPAREX
     }
 }

@@ -10,6 +10,8 @@ namespace Ixvotor.Core.Model.Ppmu
         PpmuClampLowVoltage,
         PpmuClampLowCurrent,
         NotClamp,
+        ClampIH = PpmuClampHighCurrent, ClampIL = PpmuClampLowCurrent,
+        PositiveClamp = PpmuClampHighVoltage, NegativeClamp = PpmuClampLowVoltage
     }
 
 }

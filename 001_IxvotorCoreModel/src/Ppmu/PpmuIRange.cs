@@ -19,5 +19,6 @@ namespace Ixvotor.Core.Model.Ppmu
         [AliasName("200uA", Default = true)] _200uA,
         [AliasName("2mA", Default = true)] _2mA,
         [AliasName("60mA", Default = true)] _60mA,
+        uA = _5uA, UA = _5uA
     }
 }

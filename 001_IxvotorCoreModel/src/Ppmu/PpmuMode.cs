@@ -12,5 +12,8 @@ namespace Ixvotor.Core.Model.Ppmu
         FVMI,
         FVMV,
         FZMV,
+        HighZ = FZMV,
+        ForceI = FIMV_all,
+        VFIL = FVMI
     }
 }

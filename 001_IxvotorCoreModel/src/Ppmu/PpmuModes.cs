@@ -40,6 +40,7 @@ namespace Ixvotor.Core.Model.Ppmu
         /// OS and OS_PinToPin follow the leakage ranges as 5 and 6.
         /// </summary>
         OS,
-        OS_PinToPin
+        OS_PinToPin,
+        MIMV_PinToPin = OS_PinToPin
     }
 }

@@ -8,5 +8,6 @@ namespace Ixvotor.Core.Model.Ppmu
         Sine = 1,
         Square = 2,
         Triangular = 3,
+        Triangle = Triangular
     }
 }

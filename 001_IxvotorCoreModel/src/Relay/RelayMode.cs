@@ -16,6 +16,11 @@ namespace Ixvotor.Core.Model.Relay
         ToPPMU,
         [AliasName("All_CH_To_DigitalCard", Description = "Deprecated v1100"),
          AliasName("CH_ToDigitalChannel", Description = "Deprecated v1100")]
-        ToIO
+        ToIO,
+        PMUTMode,
+        PowerMeasureUnit = ToPPMU,
+        ParameterTestMeasureUnitCard = ToIO,
+        Reset = Open,
+        RelayIsolation = Open
     }
 }

@@ -10,5 +10,9 @@ namespace Ixvotor.Core.Model.Relay
         FPGA,
         ISMARK,
         SHORT,
+        StayOn,
+        StayOff,
+        Open = OPEN, Short = SHORT, Digital = FPGA, Closed = FPGA,
+        MarkTest = ISMARK, S_Point_F_Channel_Mark = ISMARK
     }
 }

@@ -6,6 +6,8 @@ namespace Ixvotor.Core.Model.Shmoo
         /// Implicit values 0 and 1 follow declaration order.
         /// </summary>
         X,
-        Y
+        Y,
+        XSearch = X,
+        YSearch = Y
     }
 }

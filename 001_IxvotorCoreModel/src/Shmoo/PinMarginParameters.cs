@@ -18,6 +18,10 @@ namespace Ixvotor.Core.Model.Shmoo
         /// </summary>
         public string ACTimingName { get; set; }
         /// <summary>
+        /// The site the sweep runs on.
+        /// </summary>
+        public int Site { get; set; }
+        /// <summary>
         /// 规格起始值
         /// </summary>
         public double SpecFrom { get; set; }

@@ -11,6 +11,7 @@ namespace Ixvotor.Core.Model.Shmoo
         VOH,
         VOL,
         Period,
-        FreeRunning
+        FreeRunning,
+        Drive
     }
 }

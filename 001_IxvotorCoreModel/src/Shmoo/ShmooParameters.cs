@@ -93,8 +93,12 @@ namespace Ixvotor.Core.Model.Shmoo
         /// <summary>
         /// Keyed by pattern name; only the first key is written to the report header.
         /// </summary>
-        public Dictionary<string, (double min, double max)> PatternNames { get; set; } = new Dictionary<string, (double min, double max)>();
-        public Dictionary<string, (double min, double max)> ACTimingNames { get; set; } = new Dictionary<string, (double min, double max)>();
+        public Dictionary<string, (double FromVddCore, double Vddcore_to)> PatternNames { get; set; } = new Dictionary<string, (double FromVddCore, double Vddcore_to)>();
+        public Dictionary<string, (double FromVddCore, double Vddcore_to)> ACTimingNames { get; set; } = new Dictionary<string, (double FromVddCore, double Vddcore_to)>();
+        /// <summary>
+        /// The site the sweep runs on.
+        /// </summary>
+        public int Site { get; set; }
         public Dictionary<int, List<List<int>>> Points
         {
             get

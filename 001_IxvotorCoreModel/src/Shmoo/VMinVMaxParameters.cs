@@ -25,6 +25,10 @@ namespace Ixvotor.Core.Model.Shmoo
         public YType SpecType { get; set; } = YType.DPS;
         public string ACTimingName { get; set; }
         /// <summary>
+        /// The site the sweep runs on.
+        /// </summary>
+        public int Site { get; set; }
+        /// <summary>
         /// spec起始值
         /// </summary>
         public double SpecFrom { get; set; }

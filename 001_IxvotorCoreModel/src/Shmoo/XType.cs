@@ -12,6 +12,16 @@ namespace Ixvotor.Core.Model.Shmoo
         VIL,
         VOH,
         VOL,
-        FreeRunning
+        FreeRunning,
+        DCVCH,
+        DCVCL,
+        DCVCMPH,
+        DCVCMPL,
+        PIN,
+        /// <summary>
+        /// Spellings of the other versions.
+        /// </summary>
+        ACPeriod = Period, RISING = Period, DCDPSLevel = DPS, FRC = FreeRunning,
+        DCVIH = VIH, DCVIL = VIL, DCVOH = VOH, DCVOL = VOL
     }
 }

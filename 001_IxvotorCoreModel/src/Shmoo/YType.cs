@@ -17,6 +17,22 @@ namespace Ixvotor.Core.Model.Shmoo
         DriverData,
         DriverReturn,
         CompareStrobe = 11,
-        FreeRunning
+        FreeRunning,
+        DCVCH,
+        DCVCL,
+        DCVCMPH,
+        DCVCMPL,
+        PIN,
+        RCRatio,
+        PPMCoef,
+        ZScptr,
+        Range,
+        /// <summary>
+        /// Spellings of the other versions.
+        /// </summary>
+        ACPeriod = Period, RISING = Period, DCDPSLevel = DPS, FRC = FreeRunning,
+        DCVIH = VIH, DCVIL = VIL, DCVOH = VOH, DCVOL = VOL,
+        SPDO = DriverOn, SPDL = DriverData, SPDH = DriverReturn, SPEC = CompareStrobe,
+        AC_TIMING_DRV_DATA = DriverData, AC_TIMING_DRV_RTRN = DriverReturn
     }
 }

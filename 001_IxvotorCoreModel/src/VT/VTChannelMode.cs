@@ -7,5 +7,7 @@ namespace Ixvotor.Core.Model.VT
         /// </summary>
         ALL_Channel,
         Part_Channel,
+        All = ALL_Channel, VTAll = ALL_Channel, Channel = ALL_Channel,
+        Single = Part_Channel, MOLEX = Part_Channel
     }
 }

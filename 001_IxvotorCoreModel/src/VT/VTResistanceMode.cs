@@ -10,5 +10,7 @@ namespace Ixvotor.Core.Model.VT
         /// </summary>
         [AliasName("10K", Default = true)] _10K = 0,
         [AliasName("100K", Default = true)] _100K = 1,
+        LowResistance_10K = _10K,
+        HighResistance_100K = _100K
     }
 }

@@ -6,6 +6,9 @@ namespace Ixvotor.Core.Model.VT
         /// Implicit values 0 and 1 follow declaration order.
         /// </summary>
         OPEN,
-        SHORT
+        SHORT,
+        ToIO,
+        Clear = OPEN, Normal = OPEN,
+        Measure = SHORT, VT = SHORT, ON = SHORT
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using NLog;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Hardware.Interface;
+using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Primitives.Interface;

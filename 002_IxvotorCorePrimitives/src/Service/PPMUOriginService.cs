@@ -55,7 +55,7 @@ namespace Ixvotor.Core.Primitives.Service
                 }
                 else
                 {
-                    var readCmd = CommandFactory.GetReadAverageCmd(stepCount, internalTime);
+                    var readCmd = CommandFactory.GetReadAverageCmd(stepCount, internalTime, false);
                     byte[] replayBytes = Context.Communicator.Send(readCmd);
                     (byte[] rawData, double[] values) = this.Hardware.ParseAverageMeasureRawData(replayBytes);
                     // When the averaged reply carries no parsed values, the raw bytes are scaled

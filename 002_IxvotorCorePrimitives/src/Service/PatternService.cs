@@ -169,7 +169,7 @@ namespace Ixvotor.Core.Primitives.Service
             {
                 // Pattern version V3 and later check the status of the named pattern; earlier
                 // versions use the call without arguments.
-                if (Context.FlowConfiguration.PatternVersion >= Model.Flow.Configurations.PatternVersion.V3)
+                if (Context.FlowConfiguration.PatternVersion >= Model.PatternVersion.V3)
                 {
                     Context.Pattern.CommandFactory.ExecutionCommand.CheckPatternStatus(patternName);
                 }
@@ -389,7 +389,7 @@ namespace Ixvotor.Core.Primitives.Service
             // Unlike the other trim entry points, this one also requires hardware abstraction
             // version V16 or later before it rejects a call with TTR_TRIM off. Older versions pass
             // through even when TTR_TRIM is off.
-            if (!Context.FlowCatalog.Configuration.TTR_TRIM && Context.FlowConfiguration.HardwareAbstractVersion >= Model.Flow.Configurations.HardwareAbstractVersion.V16)
+            if (!Context.FlowCatalog.Configuration.TTR_TRIM && Context.FlowConfiguration.HardwareAbstractVersion >= Model.HardwareAbstractVersion.V16)
             {
                 IxvotorException ixvotorException = new IxvotorException(Level.ERROR, Module.NEXUS_FLOW, "_50008", null);
                 logger.Error(ixvotorException);

@@ -10,6 +10,7 @@ using Ixvotor.Core.Model.Xml;
 using Ixvotor.Core.Primitives.Interface;
 using Ixvotor.Core.Primitives.Service.Extension;
 using Ixvotor.Core.Primitives.Service.Pattern;
+using TesterPatternVersion = Ixvotor.Core.Model.PatternVersion;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -23,7 +23,7 @@ using Ixvotor.Core.Primitives.Service.Pattern;
 using Ixvotor.Core.Primitives.Utils;
 using Ixvotor.Core.Primitives.Service;
 using Ixvotor.Core.Model.Xml;
-using Ixvotor.Core.Datalog.Model.Pattern;
+using PatternVersionType = Ixvotor.Core.Model.PatternVersion;
 
 namespace Ixvotor.Core.Primitives.Service.AcTiming
 {

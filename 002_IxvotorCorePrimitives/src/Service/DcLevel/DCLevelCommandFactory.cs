@@ -235,16 +235,16 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
                 // "1.800000". A level not loaded by GetPreinstallCmdsByFunctionNames returns 0,
                 // which is also the address of the first preset, so a miss cannot be told apart
                 // from the first entry.
-                double dcVih = dict.Address(info.VIH.ToString(FMT), DcLevelDataType.VIH);
+                double dcVih = dict.Address(((double)info.VIH).ToString(FMT), DcLevelDataType.VIH);
                 cmdsAll.AddRange(Hardware.GetFlowDcLevelVihVilCmd(
                     (int)dcVih, true, this.FlowRunnerContext.FlowConfiguration.MAX_K7_COUNT, this.FlowRunnerContext.FlowConfiguration.StartVihVilDelay));
-                double dcVil = dict.Address(info.VIL.ToString(FMT), DcLevelDataType.VIL);
+                double dcVil = dict.Address(((double)info.VIL).ToString(FMT), DcLevelDataType.VIL);
                 cmdsAll.AddRange(Hardware.GetFlowDcLevelVihVilCmd(
                     (int)dcVil, false, this.FlowRunnerContext.FlowConfiguration.MAX_K7_COUNT, this.FlowRunnerContext.FlowConfiguration.StartVihVilDelay));
                 // The key must be built exactly as GetDiffValuesAndAddressDictionary builds it:
                 // VOH and VOL each formatted with FMT and joined by "-", e.g. 3.3 and 0.5 give
                 // "3.300000-0.500000". Any other format misses the table and yields address 0.
-                double dcVohDVol = dict.Address((info.VOH.ToString(FMT) + "-" + info.VOL.ToString(FMT)), DcLevelDataType.VOHVOL);
+                double dcVohDVol = dict.Address((((double)info.VOH).ToString(FMT) + "-" + ((double)info.VOL).ToString(FMT)), DcLevelDataType.VOHVOL);
                 cmdsAll.AddRange(Hardware.GetFlowDcLevelVohVolCmd(
                     (int)dcVohDVol, VOHVOL.VOH0, this.FlowRunnerContext.FlowConfiguration.MAX_K7_COUNT, this.FlowRunnerContext.FlowConfiguration.StartVohVolDelay));
             }
@@ -351,7 +351,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
                 cmdsAll.Add(DefaultCmd.VTInit.ToList());
                 if (!dcLevelInfo.Mode.IsPerPin())
                 {
-                    var cmdsTMUX = VT.GetVTMolexTMUXCmds(FlowRunnerContext, VTChannelMode.VTAll, VTTMUXRelayMode.Normal);
+                    var cmdsTMUX = VT.GetVTMolexTMUXCmds(FlowRunnerContext, VTChannelMode.VTAll, VTTMUXRelayMode.Normal, null);
                     cmdsAll.AddRange(cmdsTMUX);
                 }
                 else
@@ -375,7 +375,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
                 var resistanceMode = flowCatalog.Configuration.VTResistanceMode;
                 if (!dcLevelInfo.Mode.IsPerPin())
                 {
-                    var cmdsTMUX = VT.GetVTMolexTMUXCmds(FlowRunnerContext, VTChannelMode.VTAll, VTTMUXRelayMode.VT);
+                    var cmdsTMUX = VT.GetVTMolexTMUXCmds(FlowRunnerContext, VTChannelMode.VTAll, VTTMUXRelayMode.VT, null);
                     var cmdsVoltage = VT.GetVTVoltageCmdsAll(FlowRunnerContext, dcLevelInfo.VTInfo.Voltage);
                     var cmdsResistance = VT.GetVTResistanceCmdsByAll(FlowRunnerContext, resistanceMode, dcLevelInfo.VTInfo.Resistance);
                     cmdsAll.AddRange(cmdsTMUX);

@@ -95,7 +95,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 idelayAceVal,
                 BitslipBdfVal,
                 BitslipAceVal,
-                FlowRunnerContext.FlowContext.ChannelMapType == ChannelMap.ChannelMapType.K7GROUP2,
+                FlowRunnerContext.FlowContext.ChannelMapType == Model.ChannelMap.ChannelMapType.K7GROUP2,
                 FlowContext.FlowConfiguration.PatternVersion >= PatternVersion.K7_V2,
                 FlowContext.FlowConfiguration.DDSBefore,
                 FlowContext.FlowConfiguration.DDSAfter,

@@ -19,6 +19,6 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// firstStr is a tuple of two byte arrays and one jagged byte array. Results are written
         /// into the passed patternOrderInfo.
         /// </summary>
-        void GetConfig(PatternInfo patternInfo, string patName, PatternOrderInfoCompile patternOrderInfo, (byte[], byte[], byte[][]) firstStr, K7Type k7Type, PatternContext patternContext, int cpld);
+        void GetConfig(PatternInfo patternInfo, string patName, PatternOrderInfoCompile patternOrderInfo, (byte[] PreSetting, byte[] PatDriver, byte[][] PreSettingDir) firstStr, K7Type k7Type, PatternContext patternContext, int cpld);
     }
 }

@@ -177,7 +177,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
 
                 FlowConfiguration conf = catalog.Configuration;
 
-                LinkedList<byte[]>[] allK7DireactionInstList = domain.GetAllK7DireactionInstructionLinkedListSplit256(slotNo, conf.MAX_K7_COUNT);
+                List<LinkedList<byte[]>> allK7DireactionInstList = domain.GetAllK7DireactionInstructionLinkedListSplit256(slotNo, conf.MAX_K7_COUNT);
 
                 foreach (LinkedList<byte[]> list in allK7DireactionInstList)
                 {

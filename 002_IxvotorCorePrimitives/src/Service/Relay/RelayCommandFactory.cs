@@ -73,7 +73,7 @@ namespace Ixvotor.Core.Primitives.Service.Relay
             }
 
             // 点固化 DPS cde command
-            this.Context.RelayStateRecorder.UpdateDpsStateArray(dpsMarkChannels, Model.Dps.DpsRelayState.DUT_FParameter_FasterMark, isCoreDps: true);
+            this.Context.RelayStateRecorder.UpdateDpsStateArray(dpsMarkChannels, Model.Dps.DpsRelayState.DUT_FParameter_FasterMark, true);
             commandList.AddRange(this.Context.DPS.CommandFactory.GetDpsRelayCmdsByChannel(dpsMarkChannels, Model.Dps.DpsRelayState.DUT_FParameter_FasterMark));
 
             // 点固化 PPMU,CDE读写

@@ -99,7 +99,7 @@ namespace Ixvotor.Core.Primitives.Service.Relay
             }
 
             // 点固化 DPS cde command
-            this.Context.RelayStateRecorder.UpdateDpsStateArray(dpsMarkChannels, Model.Dps.DpsRelayState.DUT_FParameter_FasterMark, isCoreDps: true);
+            this.Context.RelayStateRecorder.UpdateDpsStateArray(dpsMarkChannels, Model.Dps.DpsRelayState.DUT_FParameter_FasterMark, true);
             if (RelayCommandFactory.logger.IsDebugEnabled)
             {
                 var dpsMarkChannelsSringBuilder = GetPrintf(dpsMarkChannels);

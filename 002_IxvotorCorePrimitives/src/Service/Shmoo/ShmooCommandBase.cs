@@ -159,7 +159,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
 
         /// <summary>
         /// Recounts each slice's errors keeping only channels of the given pins on the given site;
-        /// a slice without a memory result gets zero. The list is updated in place and returned.
+        /// a slice without read error messages gets zero. The list is updated in place and returned.
         /// </summary>
         public List<ShmooToolSliceResult> FilterErrorCount(int site, string[] pinNames, List<ShmooToolSliceResult> sourceResults, CancellationToken token)
         {
@@ -167,7 +167,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             sourceResults.AsParallel().WithCancellation(token).ForAll(x =>
             {
                 token.ThrowIfCancellationRequested();
-                x.ErrorCount = (uint)(x?.MemoryResult?.ReadErrorMsgs?.Count(t => channelNoSet.Contains(t.ChannelInfo.No)) ?? 0);
+                x.ErrorCount = (uint)(x?.ReadErrorMsgs?.Count(t => channelNoSet.Contains(t.ChannelInfo.No)) ?? 0);
             });
             return sourceResults;
         }

@@ -62,7 +62,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                 shmooParam.YCurValue = (double)Context.FlowCatalog.GetVariableValue(shmooParam.YSpecName);
             }
             StringBuilder sb = new StringBuilder();
-            sb.Append(shmooParam.BeginInfo);
+            sb.Append(shmooParam.BeginInfo(shmooParam.Site));
             // The grid rows must be built before the X label row, which is appended beneath them.
             sb.Append(GetResult(shmooParam, IsWriteErrorCycle, token));
             sb.Append(string.Format("{0,8}", ""));
@@ -83,7 +83,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
         {
             CheckACTimingName(pinMargin.ACTimingName);
             StringBuilder sb = new StringBuilder();
-            sb.Append(pinMargin.BeginInfo);
+            sb.Append(pinMargin.BeginInfo(pinMargin.Site));
             // First line holds the results, second line the coefficients under them.
             for (int i = 0; i <= pinMargin.SpecStep; i++)
             {
@@ -107,7 +107,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             CheckACTimingName(vMinVMax.ACTimingName);
             CheckDPSNames(vMinVMax.DPSNames);
             StringBuilder sb = new StringBuilder();
-            sb.Append(vMinVMax.BeginInfo);
+            sb.Append(vMinVMax.BeginInfo(vMinVMax.Site));
 
             for (int i = 0; i <= vMinVMax.SpecStep; i++)
             {
@@ -125,7 +125,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
 
             // Derives VMin and VMax from DicResult, which the Execute overload fills point by
             // point.
-            vMinVMax.GetValue();
+            vMinVMax.GetValue(vMinVMax.Site);
 
             // Continuous mode rescans between the boundary point and its neighbour, widened by
             // FloatCoef on both sides, using StepAgain steps. Example: neighbours 0.90 and 0.95
@@ -134,7 +134,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             if (vMinVMax.IsContinuous)
             {
                 // Sorted so neighbouring keys are neighbouring voltages.
-                var dic = new SortedDictionary<double, bool>(vMinVMax.DicResult);
+                var dic = new SortedDictionary<double, uint>(vMinVMax.DicResult[vMinVMax.Site]);
                 for (int i = 0; i < dic.Count(); i++)
                 {
                     if (token.IsCancellationRequested) { throw new OperationCanceledException(); }
@@ -188,7 +188,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                 }
             }
 
-            sb.Append(vMinVMax.EndInfo);
+            sb.Append(vMinVMax.EndInfo(vMinVMax.Site));
             Context.Log.LogRawText(() => sb);
         }
 
@@ -308,7 +308,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
 
             // Waits between points so the next point does not start at once.
             Context.System.Delay(shmooParam.CellDelay);
-            return (new ShmooToolSliceResult(xCoef, yCoef, errorCount, result), resultStr);
+            return (new ShmooToolSliceResult(shmooParam.Site, xCoef, yCoef, errorCount, result?.ReadErrorMsgs), resultStr);
         }
 
         private string Execute(PinMarginParameters pinMargin, double yCoef, bool IsWriteErrorCycle)
@@ -339,7 +339,9 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             var resultStr = IsWriteErrorCycle ? errorCount.ToString() : errorCount == 0 ? "P" : ".";
             // A repeated coefficient, such as one hit again in a rescan, makes Add throw because
             // the key already exists.
-            vMinVMax.DicResult.Add(yCoef, errorCount == 0);
+            if (!vMinVMax.DicResult.ContainsKey(vMinVMax.Site))
+                vMinVMax.DicResult.Add(vMinVMax.Site, new Dictionary<double, uint>());
+            vMinVMax.DicResult[vMinVMax.Site].Add(yCoef, errorCount);
             Context.System.Delay(vMinVMax.CellDelay);
             return resultStr;
         }

@@ -332,7 +332,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
             {
                 int channelNo = channelValue.Key;
 
-                foreach (SiteInfo channelInfo in FlowRunnerContext.ChannelMapProvider.GetSiteInfos(channelNo))
+                foreach (SiteInfo channelInfo in FlowRunnerContext.ChannelMapProvider.GetSiteInfos(channelNo, AllSignalType.ALL))
                 {
                     // Marked sites are left out of the catch results.
                     if (channelInfo == null || channelInfo.IsMarked) continue;
@@ -363,7 +363,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
             {
                 int channelNo = channelValue.Key;
 
-                foreach (SiteInfo channelInfo in FlowRunnerContext.ChannelMapProvider.GetSiteInfos(channelNo))
+                foreach (SiteInfo channelInfo in FlowRunnerContext.ChannelMapProvider.GetSiteInfos(channelNo, AllSignalType.ALL))
                 {
                     if (channelInfo == null || channelInfo.IsMarked)
                         continue;
@@ -511,6 +511,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
 
             HashSet<int> hashFailSites = new HashSet<int>();//错误的site哈希集合
 
+            HashSet<int> hashFailChannels = new HashSet<int>();//错误的通道哈希集合
+
             List<ReadErrorMsg> listReadErrorMemory = new List<ReadErrorMsg>();
 
             Dictionary<ReadMemoryFlag, uint> dicK7FailCount = new Dictionary<ReadMemoryFlag, uint>();
@@ -551,12 +553,14 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
 
                     AddHashFailSite(hashFailSites, channelAllSite);
 
+                    tempChannels.Where(t => GetReadMemoryFlagIndex(t.No) == i).ToList().ForEach(t => hashFailChannels.Add(t.No));
+
                     logger.Warn($"ReadErrorMemory DriverData Invalid : pattern:{patternName} K7:U{i} errorCycleCount:{errorCycle} errorData:0");
 
                     continue;
                 }
 
-                int[] failSite = GetFailSites(listCRC, (ReadMemoryFlag)i);
+                int[] failSite = GetFailSites(listCRC, (ReadMemoryFlag)i, hashFailChannels);
 
                 //Verilog计算的Fail失败的Site
                 AddHashFailSite(hashFailSites, failSite);
@@ -588,7 +592,11 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
             PatternRecordLoad patternRecord = FlowRunnerContext.FlowContext.PatternContext.PatternStorageService.GetPatternRecord(patternName)
                 ?? throw new IxvotorException(Level.Error, Module.Driver, "_10131", null, patternName);
 
-            Result readPatternResult = new Result(patternRecord, binningInfo, passFlag, passSites, failSites.ToArray(), listReadErrorMemory, dicK7FailCount);
+            // Channel results and failing pins per site follow the fail bitmap of each block.
+            var channelsResults = tempChannels.Select(t => t.No).Distinct().ToDictionary(no => no, no => !hashFailChannels.Contains(no));
+            var failPins = tempChannels.Where(t => hashFailChannels.Contains(t.No)).GroupBy(t => t.SiteNo).ToDictionary(g => g.Key, g => g.Select(t => t.Name).Distinct().ToList());
+
+            Result readPatternResult = new Result(patternRecord, binningInfo, passFlag, passSites, failSites.ToArray(), listReadErrorMemory, dicK7FailCount, channelsResults, failPins);
 
             // This must run before UpdateSiteResult, so sites already failed by the judger are
             // moved to FailSites before the site state is pushed.
@@ -1045,6 +1053,23 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
             return FlowRunnerContext.ChannelMapProvider.GetAllSiteInfos(false);
         }
 
+        public List<SiteInfo> MeasureFrequency(int[] channelArray, uint frequencyOffset, double t, bool judge, uint testNo, FrequencyRange frequencyRange = FrequencyRange.Range0)
+        {
+            FlowRunnerContext.Judger.InitMeasurePin();
+
+            CheckIOChannels(channelArray);
+
+            var channelInfos = MeasureFrequencyByChannel(channelArray, frequencyOffset, t, frequencyRange);
+
+            StartSlotResourceMultiples(channelInfos, judge, () =>
+            {
+                if (judge)
+                    ((IJudger)FlowRunnerContext.Judger).JudgeMeasure(channelInfos, testNo);
+            });
+
+            return FlowRunnerContext.ChannelMapProvider.GetAllSiteInfos(false);
+        }
+
         private void CheckFrequencyOffsetRange(uint frequencyOffset)
         {
             // Being a uint, the value can never be below the low limit. In practice only the upper
@@ -1386,7 +1411,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
         /// <param name="byteArray"></param>
         /// <param name="readMemoryFlag"></param>
         /// <returns></returns>
-        private int[] GetFailSites(byte[] byteArray, ReadMemoryFlag readMemoryFlag)
+        private int[] GetFailSites(byte[] byteArray, ReadMemoryFlag readMemoryFlag, HashSet<int> failChannels = null)
         {
             int slotId = FlowRunnerContext.SlotNo;
 
@@ -1414,6 +1439,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
                         err = calc;
                     else
                         err = containsChannel % calc;
+
+                    failChannels?.Add(err);
 
                     var siteInfos = FlowRunnerContext.ChannelMapProvider.GetSiteInfos(err, AllSignalType.ALL);
 
