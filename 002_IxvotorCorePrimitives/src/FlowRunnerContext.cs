@@ -63,6 +63,7 @@ namespace Ixvotor.Core.Primitives
             FreeRunningStateManager = new FreeRunningStateManager(config.MAX_K7_COUNT);
             TDROFFSET = new Dictionary<int, Dictionary<TSRange, double>>();
             ComPareStrobeOffsetOFFSET = new Dictionary<ComPareStrobeOffset, string>();
+            ACOffsetOFFSETAll = new Dictionary<ACOffsetKey, ACOffsetValue>(ACOffsetKeyComparer.Default);
             CreateServices(config);
         }
 
@@ -99,6 +100,8 @@ namespace Ixvotor.Core.Primitives
         public Dictionary<int, Dictionary<TSRange, double>> TDROFFSET { get; set; }
 
         public Dictionary<ComPareStrobeOffset, string> ComPareStrobeOffsetOFFSET { get; set; }
+
+        public Dictionary<ACOffsetKey, ACOffsetValue> ACOffsetOFFSETAll { get; set; }
 
         public PpmuRegStatusManager PpmuRegStatusManager { get; }
 

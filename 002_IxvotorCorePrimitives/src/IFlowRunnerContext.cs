@@ -42,6 +42,8 @@ namespace Ixvotor.Core.Primitives
         [DocBrowsable(DocBrowsableState.Never)]
         Dictionary<ComPareStrobeOffset, string> ComPareStrobeOffsetOFFSET { get; set; }
         [DocBrowsable(DocBrowsableState.Never)]
+        Dictionary<ACOffsetKey, ACOffsetValue> ACOffsetOFFSETAll { get; set; }
+        [DocBrowsable(DocBrowsableState.Never)]
         PpmuRegStatusManager PpmuRegStatusManager { get; }
         [DocBrowsable(DocBrowsableState.Never)]
         AllPinInitDataManager AllPinInitDataManager { get; }

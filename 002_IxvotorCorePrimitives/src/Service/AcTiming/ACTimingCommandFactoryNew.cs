@@ -93,7 +93,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 if (chx == false)
                 {
                     _channelChxInfosBySlotDict[no] = fPGAChxes[i];
-                    _channelChxInfosBySlotDict[no].Status = FPGA.ChannelStatus.OpenDrive;
+                    _channelChxInfosBySlotDict[no].Status = ChannelStatus.OpenDrive;
                     _channelChxInfosBySlotDict[no].IsSend = true;
                 }
 
@@ -102,7 +102,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 if (cpx == false)
                 {
                     _channelCpxInfosBySlotDict[no] = fPGACpxes[i];
-                    _channelCpxInfosBySlotDict[no].Status = FPGA.ChannelStatus.OpenDrive;
+                    _channelCpxInfosBySlotDict[no].Status = ChannelStatus.OpenDrive;
                     _channelCpxInfosBySlotDict[no].IsDriverSend = true;
                     _channelCpxInfosBySlotDict[no].IsSend = true;
                 }
@@ -129,22 +129,22 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     logger.Debug($"Not use Channel: {chxInfo.No} Status:{notOpenForChx[i].Status}");
                 }
 
-                if (notOpenForChx[i].Status != FPGA.ChannelStatus.Close)
+                if (notOpenForChx[i].Status != ChannelStatus.Close)
                 {
                     //当前的管脚是打开的。。那么进行清零赋值
                     if (_channelChxInfosBySlotDict[no].KeepAlive == false)
                     {
                         _channelChxInfosBySlotDict[no] = new FPGACHXInfo(chxInfo);
-                        _channelChxInfosBySlotDict[no].Status = FPGA.ChannelStatus.Close;
+                        _channelChxInfosBySlotDict[no].Status = ChannelStatus.Close;
                         _channelChxInfosBySlotDict[no].IsSend = true;
                     }
                 }
 
                 // The CPX side is closed without any KeepAlive check.
-                if (notOpenForCpx[i].Status != FPGA.ChannelStatus.Close)
+                if (notOpenForCpx[i].Status != ChannelStatus.Close)
                 {
                     _channelCpxInfosBySlotDict[no] = new FPGACPXInfo(chxInfo);
-                    _channelCpxInfosBySlotDict[no].Status = FPGA.ChannelStatus.Close;
+                    _channelCpxInfosBySlotDict[no].Status = ChannelStatus.Close;
                     _channelCpxInfosBySlotDict[no].IsSend = true;
                     _channelCpxInfosBySlotDict[no].IsDriverSend = true;
                 }
@@ -824,7 +824,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             {
                 chx.Period = 250;
                 chx.Coefficient = coefficient;
-                chx.Status = FPGA.ChannelStatus.OpenDrive;
+                chx.Status = ChannelStatus.OpenDrive;
                 chx.IsSend = true;
 
                 chx.Fmt = FmtMode.NR;
@@ -841,7 +841,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 cpx.Open = 0;
                 cpx.DriverOn = 0;
                 cpx.Cross = 0;
-                cpx.Status = FPGA.ChannelStatus.OpenDrive;
+                cpx.Status = ChannelStatus.OpenDrive;
                 cpx.IsSend = true;
                 cpx.IsDriverSend = true;
             }
