@@ -70,12 +70,13 @@ namespace Ixvotor.Core.Common
         }
 
         /// <summary>
-        /// The member name (names joined by ", " for a combination of flags), which Parse reads
-        /// back.
+        /// The first declared member name for the value (not one of its aliases; names joined by
+        /// ", " for a combination of flags), which Parse reads back.
         /// </summary>
         public static string Format(Type enumType, object value)
         {
-            return Enum.Format(enumType, value, "G");
+            var field = enumType.GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(t => Equals(t.GetValue(null), value));
+            return field?.Name ?? Enum.Format(enumType, value, "G");
         }
 
         /// <summary>

@@ -760,8 +760,9 @@ namespace Ixvotor.Core.Model
         /// <returns></returns>
         public SiteInfo GetSiteInfoByNo(int slotNo, int siteNo)
         {
-            // slotNo is not used; the site is found by number alone.
-            return _ChannelMapQuery.QueryBySiteNo(siteNo);
+            // The site's part on that slot (the site itself unless it spans slots); null when the
+            // site has no channel on the slot.
+            return _ChannelMapQuery.QueryBySiteNo(siteNo)?.Composite.GetValueOrDefault(slotNo);
         }
 
         public SiteInfo GetSiteInfoByNo(int siteNo)

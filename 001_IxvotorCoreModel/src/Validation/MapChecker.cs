@@ -276,7 +276,7 @@ namespace Ixvotor.Core.Model.Validation
                     if (seenChannelNumbersPerSlotDic[channelInfo.SlotNo].Count > 1)
                     {
                         var err = string.Format("In 'ChannelShareMode = {0}' mode, all channels in the current slot must be identical, Signal = {1} SlotNo ={2}", ChannelShareMode.All_Sites, 
-                                channelInfo.No, channelInfo.SlotNo);
+                                channelInfo.Name, channelInfo.SlotNo);
                         errors.Add(err);
                         return false;
                     }

@@ -389,9 +389,9 @@ namespace Ixvotor.Core.Model.Validation
 
             dict[$"{prefix}-{nameof(ACTimingInfo.Period)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Period(ns)", period.Min, period.Max);
             // Open and Close exclude the maximum, so the value must be below the top of the
-            // strobe-edge range, not equal to it.
-            dict[$"{prefix}-{nameof(ACTimingInfo.Open)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Strobe Edge", strobeEdge.Min, strobeEdge.Max, true, false);
-            dict[$"{prefix}-{nameof(ACTimingInfo.Close)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Strobe Edge", strobeEdge.Min, strobeEdge.Max, true, false);
+            // strobe-edge range, not equal to it. They are float values, so their bounds are too.
+            dict[$"{prefix}-{nameof(ACTimingInfo.Open)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Strobe Edge", (float)strobeEdge.Min, (float)strobeEdge.Max, true, false);
+            dict[$"{prefix}-{nameof(ACTimingInfo.Close)}"] = ValidatorUtils.CreateExpressionableRangeValidator("Strobe Edge", (float)strobeEdge.Min, (float)strobeEdge.Max, true, false);
         }
 
         private void BuildDCLevelValidators(Dictionary<string, IValidationProvider> dict)
