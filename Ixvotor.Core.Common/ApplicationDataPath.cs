@@ -9,9 +9,11 @@ namespace Ixvotor.Core.Common
     public static class ApplicationDataPath
     {
         /// <summary>
-        /// Data root: "Ixvotor" under the user's local application data folder.
+        /// Data root: the folder named by the environment setting IXVOTOR_ROOT, else "Ixvotor" under
+        /// the user's local application data folder.
         /// </summary>
-        public static string RootPath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Ixvotor");
+        public static string RootPath { get; } = Environment.GetEnvironmentVariable("IXVOTOR_ROOT") is string root && root.Length > 0
+            ? root : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Ixvotor");
 
         /// <summary>
         /// Settings files, under the data root.

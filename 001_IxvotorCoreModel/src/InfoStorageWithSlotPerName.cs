@@ -11,8 +11,9 @@ namespace Ixvotor.Core.Model
 {
     /// <summary>
     /// Groups settings per slot, one list per slot number; within a slot each pattern name is kept
-    /// at most once by UpdateInfos. Each setting is saved in its own pattern folder, given by a
-    /// path template whose {0} is the pattern name.
+    /// at most once by UpdateInfos. The settings of one pattern (named "{pattern}_K7{type}_{slot}"
+    /// per K7) are saved together in its pattern folder, given by a path template whose {0} is the
+    /// pattern name.
     /// </summary>
     [DocBrowsableAttribute(DocBrowsableState.Never)]
     public class InfoStorageWithSlotPerName<T> where T : IPatternNameProperty
@@ -104,20 +105,31 @@ namespace Ixvotor.Core.Model
 
         public void SaveInfos(string Path)
         {
-            // Writes one file per slot and pattern, named "<JsonName>_<slot>.json" in the pattern's
-            // folder; slot 3 of "Capture" gives "Capture_3.json".
+            // Writes one file per slot and pattern, the list of its settings, named
+            // "<JsonName>_<slot>.json" in the pattern's folder; slot 3 of "Capture" gives
+            // "Capture_3.json".
             foreach (var item in ListInfoDic)
             {
-                foreach (var info in item.Value)
+                foreach (var group in item.Value.GroupBy(t => FolderName(t.PatternName)))
                 {
-                    SaveToJson(string.Format(Path, info.PatternName), string.Format("{0}_{1}", JsonName, item.Key), info);
+                    SaveToJson(string.Format(Path, group.Key), string.Format("{0}_{1}", JsonName, item.Key), group.ToList());
                 }
             }
         }
 
         /// <summary>
-        /// Loads the slot's entry of each name in source from its pattern folder; the loaded
-        /// entries replace the slot's list, and a name whose file is missing or unreadable is left
+        /// The pattern folder of a setting: its name without the "_K7{type}_{slot}" ending
+        /// ("P1_K7U1_1" is in "P1"), else the name itself.
+        /// </summary>
+        private static string FolderName(string name)
+        {
+            int k7 = name.LastIndexOf("_K7", StringComparison.Ordinal);
+            return k7 > 0 ? name.Substring(0, k7) : name;
+        }
+
+        /// <summary>
+        /// Loads the slot's settings of each name in source from its pattern folder; the loaded
+        /// settings replace the slot's list, and a name whose file is missing or unreadable is left
         /// out.
         /// </summary>
         public void LoadInfos(int slotNo, string path, IList<string> source)
@@ -125,10 +137,10 @@ namespace Ixvotor.Core.Model
             var captureSettingInfoList = new List<T>();
             foreach (var name in source)
             {
-                T info = LoadFromJson<T>(string.Format(path, name), string.Format("{0}_{1}", JsonName, slotNo));
-                if (info != null)
+                var infos = LoadFromJson<List<T>>(string.Format(path, name), string.Format("{0}_{1}", JsonName, slotNo));
+                if (infos != null)
                 {
-                    captureSettingInfoList.Add(info);
+                    captureSettingInfoList.AddRange(infos);
                 }
             }
             ListInfoDic[slotNo] = captureSettingInfoList;

@@ -247,9 +247,13 @@ namespace Ixvotor.Core.Hardware.Implementation
             return new List<byte[]> { K7(HardwareOpcodes.ONOR_CHIP_ERASE, k7Type).ToArray() };
         }
 
+        /// <summary>
+        /// True when the received id is one of the comma-separated ids expected
+        /// (FlowConfiguration.SNOR_SPI_RECVSTR_BYTES).
+        /// </summary>
         public bool CheckSpiRecv(string received, string expected)
         {
-            return string.Equals(Normalize(received), Normalize(expected), StringComparison.OrdinalIgnoreCase);
+            return (expected ?? string.Empty).Split(',').Any(t => string.Equals(Normalize(received), Normalize(t), StringComparison.OrdinalIgnoreCase));
         }
 
         public byte[] GetSendK7Cmd(int k7Count)

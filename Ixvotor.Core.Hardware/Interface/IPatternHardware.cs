@@ -102,8 +102,8 @@ namespace Ixvotor.Core.Hardware.Interface
         List<byte[]> GetChipAllEraseOrders(K7Type k7Type);
 
         /// <summary>
-        /// Compares a reply printed as hex with the expected hex text; spaces and case are
-        /// ignored.
+        /// Compares a reply printed as hex with the expected hex text, a comma-separated list of
+        /// accepted ids; spaces and case are ignored.
         /// </summary>
         bool CheckSpiRecv(string received, string expected);
 

@@ -58,11 +58,30 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         public bool KeepAlive { get; set; }
 
-        public double DriveOnNs { get; set; }
+        /// <summary>
+        /// Edges of 0x81 in 1/32 steps of the period (32 = NA): drive on, data, return and off,
+        /// compare open; and the clock divider (taps) of the channel.
+        /// </summary>
+        public int DriveOnStep { get; set; }
 
-        public double DriveDataNs { get; set; }
+        public int DriveDataStep { get; set; }
 
-        public double DriveReturnNs { get; set; }
+        public int DriveReturnStep { get; set; }
+
+        public int DriveOffStep { get; set; }
+
+        public int OpenStep { get; set; }
+
+        public int Taps { get; set; }
+
+        /// <summary>
+        /// Edge values of 0x81 as fractions of the period (0 when the factory sends only steps).
+        /// </summary>
+        public double DriveOn { get; set; }
+
+        public double DriveData { get; set; }
+
+        public double DriveReturn { get; set; }
 
         /// <summary>
         /// Compare window edges of 0x82 (1/32 period steps) and the cross value.

@@ -24,10 +24,10 @@ namespace Ixvotor.Stubs.TesterStandIn
         private const double DIGITISER_UNIT_US = 4;
 
         /// <summary>
-        /// Most samples a 0xD5 packet carries (its count is a signed 16-bit field), and the
-        /// samples analysed for the dynamic parameters.
+        /// Samples per packet of a 0xD5 or raw 0xDA read, and the samples analysed for the dynamic
+        /// parameters.
         /// </summary>
-        private const int MAX_TEST_SAMPLES = 32767;
+        private const int PACKET_SAMPLES = 1024;
 
         private const int MAX_ANALYSED_SAMPLES = 4096;
 
@@ -95,6 +95,11 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// Connection mode (ConnectionMode) of each card channel (0xD6).
         /// </summary>
         public Dictionary<int, int> MsConnections { get; } = new Dictionary<int, int>();
+
+        /// <summary>
+        /// Next packet of each read (opcode, channel) under way.
+        /// </summary>
+        private readonly Dictionary<(byte, int), int> _MsNextPacket = new Dictionary<(byte, int), int>();
 
         #endregion
 
@@ -195,6 +200,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     MsAdcs.Clear();
                     MsWaves.Clear();
                     MsConnections.Clear();
+                    _MsNextPacket.Clear();
                     MsTestMode = false;
                     return Empty;
                 case HardwareOpcodes.MS_ENTER_TEST_MODE:
@@ -217,16 +223,17 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return Empty;
                 case HardwareOpcodes.MS_READ_TEST_DATA:
                 {
-                    // u8 mode (1 = DC), u8 channel, u8 0, u8 0 (last packet), u16 n, n x 24-bit code.
+                    // u8 mode (1 = DC), u8 channel, u16 packets still to come (0: last), u16 n =
+                    // samples of the whole read (MsDepth, low 16 bits), then this packet's 24-bit codes.
                     r.Name = nameof(HardwareOpcodes.MS_READ_TEST_DATA);
                     f.U8();
                     int channel = f.U16();
                     MsDacs.TryGetValue(channel, out var dac);
-                    int count = Math.Min(MsDepth, MAX_TEST_SAMPLES);
+                    var (first, count, left) = NextPacket(op, channel, MsDepth);
                     double hz = dac?.SampleHz > 0 ? dac.SampleHz : DEFAULT_SAMPLE_HZ;
                     bool dc = dac == null || (dac.WaveIndex < 0 && dac.WaveformType == (int)WaveformType.StaticVoltage);
-                    var reply = new List<byte> { (byte)(dc ? 1 : 0), (byte)channel, 0, 0, (byte)(count >> 8), (byte)count };
-                    reply.AddRange(Enumerable.Range(0, count).SelectMany(t => Code24(DacVolts(channel, t / hz))));
+                    var reply = new List<byte> { (byte)(dc ? 1 : 0), (byte)channel, (byte)(left >> 8), (byte)left, (byte)(MsDepth >> 8), (byte)MsDepth };
+                    reply.AddRange(Enumerable.Range(first, count).SelectMany(t => Code24(DacVolts(channel, t / hz))));
                     return reply.ToArray();
                 }
                 case HardwareOpcodes.MS_CONNECT:
@@ -323,6 +330,27 @@ namespace Ixvotor.Stubs.TesterStandIn
             }
         }
 
+        /// <summary>
+        /// The samples [first, first + count) that the next packet of a read of total samples
+        /// carries, and the packets still to come after it (at most 0xFFFF); after the last
+        /// packet the read starts again.
+        /// </summary>
+        private (int First, int Count, int Left) NextPacket(byte op, int channel, int total)
+        {
+            _MsNextPacket.TryGetValue((op, channel), out int packet);
+            int left = Math.Max(1, (total + PACKET_SAMPLES - 1) / PACKET_SAMPLES) - packet - 1;
+            if (left > 0)
+            {
+                _MsNextPacket[(op, channel)] = packet + 1;
+            }
+            else
+            {
+                _MsNextPacket.Remove((op, channel));
+            }
+            int first = packet * PACKET_SAMPLES;
+            return (first, Math.Max(0, Math.Min(PACKET_SAMPLES, total - first)), Math.Min(left, 0xFFFF));
+        }
+
         private void Wave(FieldReader f)
         {
             int index = f.U16();
@@ -372,20 +400,22 @@ namespace Ixvotor.Stubs.TesterStandIn
         }
 
         /// <summary>
-        /// 0xDA. Raw data (0): u8 channel, u8 mode, u8 type, u8 0, u8 0 (last packet), u16 n, n x
-        /// 24-bit code. Dynamic parameters (1): u8 mode, u8 type, u8 channel, then SNR, SINAD,
-        /// ENOB, |THD|, SFDR (all x100, dB or bits) and the signal frequency in Hz, 3 bytes each.
-        /// Spectrum (2): as raw data with the amplitude of each bin.
+        /// 0xDA. Raw data (0): u8 mode, u8 type, u8 channel, u16 packets still to come (0: last),
+        /// u16 n, n x 24-bit code; the read (depth, else count samples) comes in packets.
+        /// Dynamic parameters (1): u8 mode, u8 type, u8 channel, then SNR, SINAD, ENOB, |THD|,
+        /// SFDR (all x100, dB or bits) and the signal frequency in Hz, 3 bytes each. Spectrum (2):
+        /// one packet as raw data with the amplitude of each bin.
         /// </summary>
         private byte[] AdcRead(int channel, int mode, int type)
         {
             MsAdcs.TryGetValue(channel, out var adc);
             double hz = adc.SampleHz > 0 ? adc.SampleHz : DEFAULT_SAMPLE_HZ;
-            int count = Math.Min(ushort.MaxValue, adc.Samples > 0 ? adc.Samples : MsDepth);
-            var samples = Enumerable.Range(0, count).Select(t => Volts24(Code24(DacVolts(channel, t / hz)))).ToArray();
+            int total = adc.Samples > 0 ? adc.Samples : MsDepth;
+            var (first, count, left) = type == 0 ? NextPacket(HardwareOpcodes.MS_ADC_READ, channel, total) : (0, Math.Min(total, MAX_ANALYSED_SAMPLES), 0);
+            var samples = Enumerable.Range(first, count).Select(t => Volts24(Code24(DacVolts(channel, t / hz)))).ToArray();
             if (type == 1)
             {
-                var metrics = Dynamics(samples.Take(MAX_ANALYSED_SAMPLES).ToArray(), hz);
+                var metrics = Dynamics(samples, hz);
                 var reply = new List<byte> { (byte)mode, (byte)type, (byte)channel };
                 foreach (double value in metrics)
                 {
@@ -396,9 +426,9 @@ namespace Ixvotor.Stubs.TesterStandIn
             }
             if (type == 2)
             {
-                samples = Spectrum(samples.Take(MAX_ANALYSED_SAMPLES).ToArray()).Select(t => Math.Sqrt(t) * 2).ToArray();
+                samples = Spectrum(samples).Select(t => Math.Sqrt(t) * 2).ToArray();
             }
-            var packet = new List<byte> { (byte)channel, (byte)mode, (byte)type, 0, 0, (byte)(samples.Length >> 8), (byte)samples.Length };
+            var packet = new List<byte> { (byte)mode, (byte)type, (byte)channel, (byte)(left >> 8), (byte)left, (byte)(samples.Length >> 8), (byte)samples.Length };
             packet.AddRange(samples.SelectMany(Code24));
             return packet.ToArray();
         }

@@ -885,11 +885,15 @@ namespace Ixvotor.Stubs.TesterStandIn
                     var pins = PinChannels(new[] { f.U16() }, r).ToList();
                     double period = f.F64();
                     int fmt = f.U8(), compare = f.U8();
-                    f.Bytes(6);
+                    byte[] steps = f.Bytes(6);
                     bool keepAlive = f.Bool();
                     double on = f.F64(), data = f.F64(), ret = f.F64();
                     f.F64();
-                    pins.ForEach(t => { t.PeriodNs = period; t.Fmt = fmt; t.CompareMode = compare; t.KeepAlive = keepAlive; t.DriveOnNs = on; t.DriveDataNs = data; t.DriveReturnNs = ret; });
+                    pins.ForEach(t =>
+                    {
+                        t.PeriodNs = period; t.Fmt = fmt; t.CompareMode = compare; t.KeepAlive = keepAlive; t.DriveOn = on; t.DriveData = data; t.DriveReturn = ret;
+                        (t.DriveOnStep, t.DriveDataStep, t.DriveReturnStep, t.DriveOffStep, t.OpenStep, t.Taps) = (steps[0], steps[1], steps[2], steps[3], steps[4], steps[5]);
+                    });
                     return Empty;
                 }
                 case HardwareOpcodes.AC_CPX:

@@ -45,7 +45,9 @@
 //   loaded runs nothing and sets an error count without fail bits on every K7 (all sites fail).
 // - Board temperature: 25 C + 2 C per watt delivered by its DPS (or PPMU) channels. PPMU digitiser:
 //   the channel's signal generator waveform, else its DC pin voltage. Mixed-signal card: ADC channel
-//   n sees DAC channel n (loopback); codes are TestDataParser's 24-bit format.
+//   n sees DAC channel n (loopback); codes are TestDataParser's 24-bit format; test-data and raw ADC
+//   reads come 1024 samples a packet, one packet per repeated command, until the packets-to-come
+//   field is 0 (a test-data header counts the whole read in 16 bits).
 //
 // Pattern format (the plainest form a K7 binary {pat}_K7{K7Type}_{slot}.bin can carry, written into
 // the stand-in's pattern flash by the download commands; page p of the flash = the data written at

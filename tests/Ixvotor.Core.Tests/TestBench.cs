@@ -18,11 +18,13 @@ namespace Ixvotor.Core.Tests
     /// </summary>
     public sealed class TestBench : IDisposable
     {
-        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null)
+        /// <param name="files">Writes data files (Frequence.xml, offsets ...) into the data root before the contexts read it.</param>
+        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null)
         {
             StandIn = TesterStandIn.Start(0);
             Root = Path.Combine(Path.GetTempPath(), "ixvotor-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
+            files?.Invoke(Root);
             Catalog = new FlowCatalog();
             if (hardwareVersion != null)
             {

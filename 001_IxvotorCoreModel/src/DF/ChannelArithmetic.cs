@@ -60,11 +60,14 @@ namespace Ixvotor.Core.Model.DF
         }
 
         /// <summary>
-        /// Forwards to column minus scalar, so 10 - col with Result 3 yields 3 - 10 = -7, not 7.
+        /// Scalar minus each result: 10 - col with Result 3 yields 7.
         /// </summary>
         public void Subtract(double scalar, ChannelDataFrameColumn column)
         {
-            Subtract(column, scalar);
+            foreach (var item in column)
+            {
+                item.Result = scalar - item.Result;
+            }
         }
 
         public void Multiply(ChannelDataFrameColumn left, ChannelDataFrameColumn right)
@@ -111,11 +114,14 @@ namespace Ixvotor.Core.Model.DF
         }
 
         /// <summary>
-        /// Forwards to column divided by scalar: 10 / col with Result 4 yields 0.4, not 2.5.
+        /// Scalar divided by each result: 10 / col with Result 4 yields 2.5.
         /// </summary>
         public void Divide(double scalar, ChannelDataFrameColumn column)
         {
-            Divide(column, scalar);
+            foreach (var item in column)
+            {
+                item.Result = scalar / item.Result;
+            }
         }
 
         public void Modulo(ChannelDataFrameColumn left, ChannelDataFrameColumn right)
@@ -136,11 +142,14 @@ namespace Ixvotor.Core.Model.DF
         }
 
         /// <summary>
-        /// Forwards to column % scalar, so the operands are swapped relative to the call.
+        /// Scalar modulo each result: 10 % col with Result 4 yields 2.
         /// </summary>
         public void Modulo(double scalar, ChannelDataFrameColumn column)
         {
-            Modulo(column, scalar);
+            foreach (var item in column)
+            {
+                item.Result = scalar % item.Result;
+            }
         }
 
         /// <summary>

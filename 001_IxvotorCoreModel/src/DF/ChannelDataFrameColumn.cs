@@ -314,7 +314,7 @@ namespace Ixvotor.Core.Model.DF
 
         public static ChannelDataFrameColumn operator >(double value, ChannelDataFrameColumn column)
         {
-            return column.ElementwiseGreaterThan(value);
+            return column.ElementwiseLessThan(value);
         }
 
         public static ChannelDataFrameColumn operator <(ChannelDataFrameColumn left, ChannelDataFrameColumn right)
@@ -329,7 +329,7 @@ namespace Ixvotor.Core.Model.DF
 
         public static ChannelDataFrameColumn operator <(double value, ChannelDataFrameColumn column)
         {
-            return column.ElementwiseLessThan(value);
+            return column.ElementwiseGreaterThan(value);
         }
 
         public static ChannelDataFrameColumn operator >=(ChannelDataFrameColumn left, ChannelDataFrameColumn right)
@@ -344,7 +344,7 @@ namespace Ixvotor.Core.Model.DF
 
         public static ChannelDataFrameColumn operator >=(double value, ChannelDataFrameColumn column)
         {
-            return column.ElementwiseGreaterThanOrEqual(value);
+            return column.ElementwiseLessThanOrEqual(value);
         }
 
         public static ChannelDataFrameColumn operator <=(ChannelDataFrameColumn left, ChannelDataFrameColumn right)
@@ -359,7 +359,7 @@ namespace Ixvotor.Core.Model.DF
 
         public static ChannelDataFrameColumn operator <=(double value, ChannelDataFrameColumn column)
         {
-            return column.ElementwiseLessThanOrEqual(value);
+            return column.ElementwiseGreaterThanOrEqual(value);
         }
 
         public ChannelDataFrameColumn Abs()

@@ -32,7 +32,7 @@ namespace Ixvotor.Core.Model.Dps
         ChannelFV = 0x09,
         Protective = 0x0A,
         Vo = 0x0B,
-        VFORCETOIRANGE = 0x0C,
+        VFORCETOIRANGE = FVMI_All,
         DPS_VI_MERGE = 0x0D,
         DPS_V_MERGE = 0x0E,
         DPS_VA = 0x0F,

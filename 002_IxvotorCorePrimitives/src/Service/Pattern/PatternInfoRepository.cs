@@ -61,7 +61,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// </summary>
         private string _WorkspacePath { get => string.IsNullOrWhiteSpace(_CurrentWorkspaceFolder) ? ApplicationDataPath.RootPath : _CurrentWorkspaceFolder; }
 
-        public string PatternK7RestK7File { get => _WorkspacePath + @"\PatternK7RestK7File"; }
+        public string PatternK7RestK7File { get => _WorkspacePath + @"/PatternK7RestK7File"; }
 
         /// <summary>
         /// The marker file's existence is the whole state. Creating it is idempotent, and the
@@ -102,54 +102,54 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// pattern had before it was redirected to the backup folder.
         /// </summary>
         private static Dictionary<string, string> OriginPathDic = new Dictionary<string, string>();
-        public string PatternFilePath { get => _WorkspacePath + @"\Pattern\PatternFile\"; }
+        public string PatternFilePath { get => _WorkspacePath + @"/Pattern/PatternFile/"; }
 
         public string GetPatternFilePath()
         {
             return CreateIfNotExist(PatternFilePath);
         }
 
-        public string PatternSourcePath { get => _WorkspacePath + @"\Pattern\PatternData\"; }
+        public string PatternSourcePath { get => _WorkspacePath + @"/Pattern/PatternData/"; }
 
-        public string CaptureInfoPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\CaptureInfo\"; }
+        public string CaptureInfoPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/CaptureInfo/"; }
 
-        public string PatternInfoPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\LoadedPatternInfo\"; }
+        public string PatternInfoPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/LoadedPatternInfo/"; }
 
-        public string PatternInfoCompilePath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\CompiledPatternInfo\"; }
+        public string PatternInfoCompilePath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/CompiledPatternInfo/"; }
 
-        public string TrimInfoPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\LoadedTrimOrder\"; }
+        public string TrimInfoPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/LoadedTrimOrder/"; }
 
-        public string TrimInfoCompilePath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\CompiledTrimOrder\"; }
+        public string TrimInfoCompilePath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/CompiledTrimOrder/"; }
 
-        public string PatternRecordPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\LoadedPatternRecord\"; }
+        public string PatternRecordPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/LoadedPatternRecord/"; }
 
-        public string DirectionPath { get => CreateIfNotExist(_WorkspacePath + @"\Pattern\DirectionTotal\"); }
+        public string DirectionPath { get => CreateIfNotExist(_WorkspacePath + @"/Pattern/DirectionTotal/"); }
 
         public string DirectionJsonPath { get => DirectionPath + "DirectionAll.json"; }
 
-        public string PatternRecordCompilePath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\CompiledPatternRecord\"; }
+        public string PatternRecordCompilePath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/CompiledPatternRecord/"; }
 
-        private string _RVIPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\PatternBinary\"; }
+        private string _RVIPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/PatternBinary/"; }
 
-        public string PatternCycleIndexPath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\PatternCycleIndex\"; }
+        public string PatternCycleIndexPath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/PatternCycleIndex/"; }
 
-        public string PatternPrehandlePath { get => _WorkspacePath + @"\Pattern\PatternData\{0}\PatternPrehandleInfo\"; }
+        public string PatternPrehandlePath { get => _WorkspacePath + @"/Pattern/PatternData/{0}/PatternPrehandleInfo/"; }
 
-        public string TTRTrimInfoJsonPath { get => _WorkspacePath + @"\Pattern\Summary\TTRRAMFile\Json\"; }
+        public string TTRTrimInfoJsonPath { get => _WorkspacePath + @"/Pattern/Summary/TTRRAMFile/Json/"; }
 
-        public string TTRTrimInfoBinPath { get => _WorkspacePath + @"\Pattern\Summary\TTRRAMFile\Bin\"; }
+        public string TTRTrimInfoBinPath { get => _WorkspacePath + @"/Pattern/Summary/TTRRAMFile/Bin/"; }
 
-        public string ShmooInfoJsonPath { get => _WorkspacePath + @"\Pattern\Summary\Shmoo\"; }
+        public string ShmooInfoJsonPath { get => _WorkspacePath + @"/Pattern/Summary/Shmoo/"; }
 
-        public string PatternFileBackUpPath { get => _WorkspacePath + @"\Bak"; }
+        public string PatternFileBackUpPath { get => _WorkspacePath + @"/Bak"; }
 
-        public string _ShmooTemp { get => _WorkspacePath + @"\Shmoo\"; }
+        public string _ShmooTemp { get => _WorkspacePath + @"/Shmoo/"; }
 
         public string GetPatternShmooPath(string Path)
         {
             // A dated folder per day, with a caller-chosen subfolder under it. Example:
             // Shmoo\2024-01-31\run1\.
-            return CreateIfNotExist(_ShmooTemp + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + Path + "\\");
+            return CreateIfNotExist(_ShmooTemp + DateTime.Now.ToString("yyyy-MM-dd") + "/" + Path + "/");
         }
 
         public string GetPatternTempPath(string patternName)

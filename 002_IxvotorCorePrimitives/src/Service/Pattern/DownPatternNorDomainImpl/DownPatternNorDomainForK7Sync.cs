@@ -41,12 +41,12 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             if (string.IsNullOrEmpty(patTempPath))
                 patTempPath = PatternContext.PatternStorageService.GetPatternTempPath(patternName);
 
-            // Opens one file per chip, named "{path}\{pattern}_K7{type}_{slot}.bin". The caller
+            // Opens one file per chip, named "{path}/{pattern}_K7{type}_{slot}.bin". The caller
             // owns the streams: if one open throws, the ones already opened stay in the arrays for
             // the caller's finally block to close.
             for (int i = 0; i < FlowCatalog.Configuration.MAX_K7_COUNT; i++)
             {
-                string pathAndFileName = string.Format("{0}\\{1}_K7{2}_{3}.bin",
+                string pathAndFileName = string.Format("{0}/{1}_K7{2}_{3}.bin",
                     patTempPath, patternName, (K7Type) i, SlotNo);
                 fileStreams[i] = new FileStream(pathAndFileName, FileMode.Open, FileAccess.Read);
                 binaryReader[i] = new BinaryReader(fileStreams[i]);

@@ -51,9 +51,9 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             for (int k7Index = 0; k7Index < FlowCatalog.Configuration.MAX_K7_COUNT; k7Index++)
             {
                 // One file is opened per K7, named by K7 type and slot, for example
-                // "{path}\\P1_K7{type}_2.bin". A missing file throws here, and SendPatternPage
+                // "{path}/P1_K7{type}_2.bin". A missing file throws here, and SendPatternPage
                 // wraps that error.
-                string fileName = string.Format("{0}\\{1}_K7{2}_{3}.bin",
+                string fileName = string.Format("{0}/{1}_K7{2}_{3}.bin",
                    patTempPath, patternName, (Pattern.K7Type)k7Index, SlotNo);
 
                 fileStreams[k7Index] = new FileStream(fileName, FileMode.Open, FileAccess.Read);

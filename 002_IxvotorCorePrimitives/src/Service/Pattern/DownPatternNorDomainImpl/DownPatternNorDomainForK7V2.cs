@@ -50,7 +50,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                 // index below MAX_K7_COUNT or opening it throws. The path uses the SlotNo
                 // property, not the slotNo argument, so the argument has no effect on which file
                 // is opened.
-                string pat_k7_file_path = String.Format(@"{0}\{1}_K7{2}_{3}.bin", patTempPath, patternName, (K7Type)k7Index, SlotNo);
+                string pat_k7_file_path = String.Format(@"{0}/{1}_K7{2}_{3}.bin", patTempPath, patternName, (K7Type)k7Index, SlotNo);
                 fileStreams[k7Index] = new FileStream(pat_k7_file_path, FileMode.Open, FileAccess.Read);
                 binaryReader[k7Index] = new BinaryReader(fileStreams[k7Index]);
             }

@@ -45,7 +45,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             {
                 // File names use the SlotNo property, not the slotNo parameter, so the parameter
                 // has no effect on which file is opened.
-                var path = String.Format(@"{0}\{1}_K7{2}_{3}.bin", patTempPath, patternName, (K7Type)k7Type, SlotNo);
+                var path = String.Format(@"{0}/{1}_K7{2}_{3}.bin", patTempPath, patternName, (K7Type)k7Type, SlotNo);
                 fileStreams[k7Type] = new FileStream(path, FileMode.Open, FileAccess.Read);
                 binaryReader[k7Type] = new BinaryReader(fileStreams[k7Type]);
             }

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Ixvotor.Core.Globalization;
+using Ixvotor.Core.Model;
+using Ixvotor.Core.Model.ACTiming;
+using Ixvotor.Core.Model.VT;
+using Ixvotor.Core.Primitives.IxvotorSystem;
+using Ixvotor.Core.Primitives.Service.AcTiming;
+using Xunit;
+using static Ixvotor.Core.Tests.Levels.LevelsBench;
+
+namespace Ixvotor.Core.Tests.Levels
+{
+    public class AcTimingTests
+    {
+        /// <summary>
+        /// Period and edges, levels and VT on IO1 and IO2 (channels 1-4) through the AC timing
+        /// factory each version picks (Origin is no hardware version's pattern version: set
+        /// directly); a second Execute with IO2's drive-on changed sends only IO2's channels.
+        /// </summary>
+        [Theory]
+        [InlineData(null, PatternVersion.Origin, typeof(ACTimingCommandFactory))]
+        [InlineData("V120Sync", null, typeof(ACTimingCommandFactoryNew))]
+        [InlineData("V130", null, typeof(ACTimingCommandFactoryV3))]
+        [InlineData("V140", null, typeof(ACTimingCommandFactoryV4))]
+        public void TimingLevelsAndVtOnTwoPinsHoldAndOnlyChangesAreResent(string hardwareVersion, PatternVersion? patternVersion, Type factory)
+        {
+            using var bench = Create(hardwareVersion, c => c.Configuration.PatternVersion = patternVersion ?? c.Configuration.PatternVersion);
+            var io1 = Setting("IO1", 100, 0.25, 0.25, 0.75, 0.5);
+            var io2 = Setting("IO2", 100, 0.125, 0.5, 0.875, 1.5);
+
+            bench.Ctx.Pattern.ACTiming.Execute(io1, io2);
+            bench.Ctx.Pattern.DCLevel.Set(Pins, 3.3, 0.2, 1.8, 1.2);
+            bench.Ctx.Pattern.DCLevel.VT.UpdateVT(Pins, 1.5, 50);
+
+            Assert.IsType(factory, bench.Ctx.Pattern.ACTiming.CommandFactory);
+            foreach (int channel in new[] { 1, 2, 3, 4 })
+            {
+                var pin = bench.Board.Pins[channel];
+                bool isIo1 = channel <= 2;
+                Assert.Equal(100, Period(bench.Board, channel));
+                Assert.Equal(isIo1 ? (8, 8, 24, 16, 0) : (4, 16, 28, 16, 1), (pin.DriveOnStep, pin.DriveDataStep, pin.DriveReturnStep, pin.CompareOpen, pin.Cross));
+                Assert.Equal((3.3, 0.2, 1.8, 1.2), (pin.Vih, pin.Vil, pin.Voh, pin.Vol));
+                Assert.Equal((1.5, 50d, (int)VTTMUXRelayMode.ON), (pin.VtVolts, pin.VtOhms, pin.VtTmuxRelay));
+            }
+
+            bench.Board.Commands.Clear();
+            io2.EdgeInfo.DriverOn = 0.375;
+            bench.Ctx.Pattern.ACTiming.Execute(io1, io2);
+
+            Assert.Equal(new[] { 3, 4 }, Channels(bench.Board, "AC_CHX", "AC_CPX"));
+            Assert.Equal(12, bench.Board.Pins[4].DriveOnStep);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Fact]
+        public void ExecuteByNameThenByClonedInfosLeavesTheCatalogTiming()
+        {
+            using var bench = Create();
+            bench.Catalog.Update(new[] { Timing(bench.Catalog, "T", 100, 0.25f, 0.5f) });
+
+            bench.Ctx.Pattern.ACTiming.Execute("T");
+            Assert.Equal((100d, 8, 16), (bench.Board.DdsPeriodNs, bench.Board.Pins[3].DriveOnStep, bench.Board.Pins[3].CompareOpen));
+
+            var infos = bench.Ctx.Pattern.ACTiming.Clone("T");
+            infos[0].Period = new Expressionable<double>(200);
+            infos[0].DriveOn = new Expressionable<float>(0.5f);
+            bench.Ctx.Pattern.ACTiming.Execute(infos.ToArray());
+
+            Assert.Equal((200d, 16), (bench.Board.DdsPeriodNs, bench.Board.Pins[3].DriveOnStep));
+            Assert.Equal(100d, (double)bench.Catalog.GetByName<ACTimingInfo>("T").Period);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Fact]
+        public void TtrExecutePacksTheTimingIntoABagAndStartsTheTrim()
+        {
+            using var bench = Create();
+
+            bench.Ctx.Pattern.ACTiming.TTRExecute(Setting("IO1", 100, 0.25, 0, 0, 0.5));
+
+            var names = bench.Board.Commands.Select(t => t.Name).ToList();
+            Assert.Equal("BAG", names[0]);
+            Assert.Equal("READY_FOR_START_TRIM", names.Last());
+            Assert.Equal((100d, 8), (bench.Board.DdsPeriodNs, bench.Board.Pins[1].DriveOnStep));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// The obsolete static entry: the clock alone, the channel states of a timing list, and
+        /// the channel caches rebuilt so that the same states are sent again.
+        /// </summary>
+        [Fact]
+        public void StaticAcTimmingSetsTheClockAndTheChannelsAndResendsAfterInitialization()
+        {
+            using var bench = Create();
+            var timings = new List<ACTimingInfo> { Timing(bench.Catalog, "T", 100, 0.25f, 0.5f) };
+
+            AcTimming.GetAcTimmingCmd(250, true, bench.Ctx);
+            AcTimming.SetFPGAChanneStates("T", timings, bench.Ctx);
+            Assert.Equal((250d, 8), (bench.Board.DdsPeriodNs, bench.Board.Pins[2].DriveOnStep));
+
+            bench.Board.Commands.Clear();
+            AcTimming.SetFPGAChanneStates("T", timings, bench.Ctx);
+            Assert.Empty(Channels(bench.Board, "AC_CHX", "AC_CPX"));
+
+            AcTimming.InitializationFPGAChannel(bench.Ctx);
+            AcTimming.SetFPGAChanneStates("T", timings, bench.Ctx);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Channels(bench.Board, "AC_CHX", "AC_CPX"));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// A timing whose open and close differ, a period outside Frequence.xml, no setting.
+        /// </summary>
+        [Theory]
+        [InlineData("openClose", "_10007")]
+        [InlineData("period", "_10006")]
+        [InlineData("none", "_50018")]
+        public void ExecuteRefusesWhatTheTimingCannotCarry(string what, string key)
+        {
+            using var bench = Create();
+            var timing = Timing(bench.Catalog, "T", 100, 0.25f, 0.5f);
+            timing.Close = new Expressionable<float>(0.75f);
+            bench.Catalog.Update(new[] { timing });
+
+            Action execute = what switch
+            {
+                "openClose" => () => bench.Ctx.Pattern.ACTiming.Execute("T"),
+                "period" => () => bench.Ctx.Pattern.ACTiming.Execute(Setting("IO1", 2, 0, 0, 0, 0)),
+                _ => () => bench.Ctx.Pattern.ACTiming.Execute(new ACTimingSetting[0]),
+            };
+
+            Assert.Contains(key, Assert.Throws<IxvotorException>(execute).Message);
+            Assert.Empty(Channels(bench.Board, "AC_CHX", "AC_CPX"));
+        }
+    }
+}
