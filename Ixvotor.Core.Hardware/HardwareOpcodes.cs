@@ -73,6 +73,12 @@ namespace Ixvotor.Core.Hardware
 
         #region fixed by the first commit
 
+        /// <summary>0x0F u8 sub-code, then the rest of a 14-byte frame (first commit, ReadFPGARegValue: a setting command with byte 1 replaced and byte 3 cleared): reads back from FPGA U9 the <see cref="CONFIG_WRITE"/> configuration of that sub-code; reply is that configuration command as written (0x0E 0xE6 sub-code data), empty when none was.</summary>
+        public const byte FPGA_READ_U9 = 0x0F;
+
+        /// <summary>0x12 as <see cref="FPGA_READ_U9"/>, from the other FPGA.</summary>
+        public const byte FPGA_READ_U10 = 0x12;
+
         /// <summary>0x1E u32 timeoutMs (first commit): waits until the pattern ends; reply 2 bytes, [0] = 1 on timeout, else 0.</summary>
         public const byte CHECK_BUSY = 0x1E;
 

@@ -36,17 +36,25 @@ namespace Ixvotor.Core.Model
         /// The index is zero-based while slot keys are one-based: index 0 reads slot 1. Throws if
         /// two entries in the slot share a pattern name.
         /// </summary>
-        public Dictionary<string, T> this[int index]
+        public SlotInfos this[int index]
         {
             get
             {
-                if (ListInfoDic.ContainsKey(index + 1))
-                {
-                    // Returns a new dictionary, so edits to it do not change the stored list.
-                    return ListInfoDic[index + 1].ToDictionary(x => x.PatternName);
-                }
-                return new Dictionary<string, T>();
+                // Returns a new dictionary, so edits to it do not change the stored list.
+                return new SlotInfos(ListInfoDic.TryGetValue(index + 1, out var infos) ? infos : new List<T>());
             }
+        }
+
+        /// <summary>
+        /// The settings of one slot by pattern name; a name that is not there reads as null.
+        /// </summary>
+        public class SlotInfos : Dictionary<string, T>
+        {
+            public SlotInfos(IEnumerable<T> infos) : base(infos.ToDictionary(x => x.PatternName))
+            {
+            }
+
+            public new T this[string patternName] => TryGetValue(patternName, out var info) ? info : default(T);
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using Ixvotor.Core.Model.Xml;
 using Ixvotor.Core.Primitives.DebugTool;
 using Ixvotor.Core.Primitives.Management;
 using Ixvotor.Core.Primitives.Service.CoreApi;
+using Ixvotor.Core.Primitives.Service.Pattern;
 using Ixvotor.Core.Primitives.Service.Shmoo;
 
 namespace Ixvotor.Core.Primitives
@@ -48,6 +49,9 @@ namespace Ixvotor.Core.Primitives
             // settings.
             PatternContext = new PatternContext(this);
             ShmooDebugTool = new ShmooDebugTool(this);
+            // The flow's compiled patterns, from its workspace; each runner context loads them
+            // into its slot.
+            PatternLoadDomain.LoadFlow(this, flowCatalog.GetObject<string>(FlowCatalogObject.WORKING_FOLDER) ?? appSettings.RootPath);
         }
 
         public AppSettings AppSettings { get; }

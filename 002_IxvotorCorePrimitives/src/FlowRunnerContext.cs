@@ -65,6 +65,8 @@ namespace Ixvotor.Core.Primitives
             ComPareStrobeOffsetOFFSET = new Dictionary<ComPareStrobeOffset, string>();
             ACOffsetOFFSETAll = new Dictionary<ACOffsetKey, ACOffsetValue>(ACOffsetKeyComparer.Default);
             CreateServices(config);
+            // The flow's loaded patterns into this slot (nothing when there are none).
+            new PatternLoadDomain(this).Load();
         }
 
         #region Properties

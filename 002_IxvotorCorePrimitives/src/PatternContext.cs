@@ -200,6 +200,14 @@ namespace Ixvotor.Core.Primitives
                                     indexData = FlowContext.PatternContext.PatternFileCheckDomain.GetOrignList(pat, true);
                                 }
                             }
+                            // A processed file is cached with its write time, and its cycle index
+                            // saved, for the next start.
+                            if (indexData.LastWriteTime != new FileInfo(pat.Path).LastWriteTime)
+                            {
+                                indexData.LastWriteTime = new FileInfo(pat.Path).LastWriteTime;
+                                PatternStorageService.SavePatternPreHandleInfo(indexData);
+                                PatternStorageService.SavePatternCycleIndex();
+                            }
                         }
                     }
                     catch (Exception ex)

@@ -277,14 +277,21 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return new byte[4];
                 case HardwareOpcodes.ONOR_READ_FF:
                 {
+                    // Reads sectors [start, start + count) and lastBytes more back into the CRC
+                    // engine of the K7 (every K7 for ALL_K7 / START_*_K7). With sector bytes 0
+                    // (the erase check) both CRCs are of the whole region as read, 0xFF where
+                    // erased; else (the download check) of flash chips 0 and 1 over the pages in it.
                     r.Name = nameof(HardwareOpcodes.ONOR_READ_FF);
-                    int k7 = K7Index(f.U8());
-                    long start = f.U32(), count = f.U32();
-                    f.U32();
-                    long lastLines = f.U32();
+                    int k7 = f.U8();
+                    long start = f.U32() * _options.SectorBytes, count = f.U32(), sectorBytes = f.U32();
+                    long end = start + count * _options.SectorBytes + f.U32();
                     f.U8();
-                    long end = start + count + (lastLines > 0 ? 1 : 0);
-                    _crcPairs[k7] = OnorCrcs(Flash[k7].Where(t => t.Key >= start * _options.PageBytes && t.Key < end * _options.PageBytes));
+                    foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
+                    {
+                        _crcPairs[k] = sectorBytes == 0
+                            ? RegionCrcs(Flash[k], start, end)
+                            : OnorCrcs(Flash[k].Where(t => t.Key >= start && t.Key < end));
+                    }
                     return Empty;
                 }
                 case HardwareOpcodes.ONOR_READ_CRC:
@@ -296,11 +303,14 @@ namespace Ixvotor.Stubs.TesterStandIn
                 case HardwareOpcodes.ONOR_ERASE:
                 {
                     r.Name = nameof(HardwareOpcodes.ONOR_ERASE);
-                    int k7 = K7Index(f.U8());
+                    int k7 = f.U8();
                     long start = f.U32(), count = f.U32(), bytes = f.U32();
-                    foreach (var key in Flash[k7].Keys.Where(t => t >= start * bytes && t < (start + count) * bytes).ToList())
+                    foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
                     {
-                        Flash[k7].Remove(key);
+                        foreach (var key in Flash[k].Keys.Where(t => t >= start * bytes && t < (start + count) * bytes).ToList())
+                        {
+                            Flash[k].Remove(key);
+                        }
                     }
                     _patternsDirty = true;
                     return Empty;
@@ -400,13 +410,14 @@ namespace Ixvotor.Stubs.TesterStandIn
         }
 
         /// <summary>
-        /// Splits the segments: first as k equal parts (k = 1..8, every CRC right and every address
-        /// the same), else by walking each data part up to a matching CRC.
+        /// Splits the segments: first as k equal parts (every CRC right and every address the same;
+        /// the most parts first, k = 8..1, as fewer parts of such a frame pass the CRC too), else by
+        /// walking each data part up to a matching CRC.
         /// </summary>
         private static List<(long Address, byte[] Data)> SplitSegments(byte[] bytes, int start)
         {
             int total = bytes.Length - start;
-            for (int k = 1; k <= 8; k++)
+            for (int k = 8; k >= 1; k--)
             {
                 if (total % k != 0 || total / k < 6)
                 {
@@ -488,6 +499,28 @@ namespace Ixvotor.Stubs.TesterStandIn
                 if (chip == 1) second = Crc16(second, b);
             }
             return new[] { (byte)(first >> 8), (byte)first, (byte)(second >> 8), (byte)second };
+        }
+
+        /// <summary>
+        /// The CRC16 of the flash bytes [start, end) as read back (0xFF where nothing is written),
+        /// twice.
+        /// </summary>
+        private static byte[] RegionCrcs(SortedDictionary<long, byte[]> flash, long start, long end)
+        {
+            var region = Enumerable.Repeat((byte)0xFF, (int)(end - start)).ToArray();
+            foreach (var page in flash.Where(t => t.Key < end && t.Key + t.Value.Length > start))
+            {
+                for (long a = Math.Max(start, page.Key); a < Math.Min(end, page.Key + page.Value.Length); a++)
+                {
+                    region[a - start] = page.Value[a - page.Key];
+                }
+            }
+            ushort crc = 0;
+            foreach (byte b in region)
+            {
+                crc = Crc16(crc, b);
+            }
+            return new[] { (byte)(crc >> 8), (byte)crc, (byte)(crc >> 8), (byte)crc };
         }
 
         private static long BigEndian(byte[] bytes, int start, int count)

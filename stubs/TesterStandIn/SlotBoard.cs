@@ -152,6 +152,12 @@ namespace Ixvotor.Stubs.TesterStandIn
         public Dictionary<string, byte[]> Settings { get; } = new Dictionary<string, byte[]>();
 
         /// <summary>
+        /// The last 0x0E 0xE6 command of each sub-code, whole, as the FPGA read-back (0x0F/0x12)
+        /// answers it.
+        /// </summary>
+        public Dictionary<int, byte[]> ConfigWrites { get; } = new Dictionary<int, byte[]>();
+
+        /// <summary>
         /// Every command received, in order; a bag is listed, then each command in it.
         /// </summary>
         public List<ReceivedCommand> Commands { get; } = new List<ReceivedCommand>();
@@ -235,10 +241,15 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// <summary>
         /// Volts and amps at a DPS output. Ganged channels share the load of the gang's first
         /// channel, each giving its share of the current. An open relay leaves the output unloaded.
+        /// A CVME channel (the slave of a gain pair) reads as its master, the channel before it.
         /// </summary>
         public (double Volts, double Amps) DpsReading(int channel)
         {
             var own = Dps[channel];
+            if (own.Mode == DpsMode.CVME && channel > 1)
+            {
+                return DpsReading(channel - 1);
+            }
             var first = own.GangFirst > 0 ? Dps[own.GangFirst] : own;
             int count = own.GangFirst > 0 ? Math.Max(1, own.GangCount) : 1;
             int range = (int)first.IRange;
@@ -354,6 +365,10 @@ namespace Ixvotor.Stubs.TesterStandIn
             }
             var f = new FieldReader(c, 2);
             byte[] reply = DecodeSystem(c[1], f, r) ?? DecodeInstruments(c[1], f, r) ?? DecodePattern(c[1], f, c, r) ?? DecodeMixedSignal(c[1], f, r);
+            if (c[1] == HardwareOpcodes.CONFIG_WRITE && c.Length > 2)
+            {
+                ConfigWrites[c[2]] = c;
+            }
             if (reply == null)
             {
                 return Unknown(r);
@@ -465,6 +480,14 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return Empty;
                 case HardwareOpcodes.CONFIG_WRITE:
                     return ConfigWrite(f, r);
+                case HardwareOpcodes.FPGA_READ_U9:
+                case HardwareOpcodes.FPGA_READ_U10:
+                {
+                    r.Name = OpcodeName(op);
+                    int sub = f.U8();
+                    f.Rest();
+                    return ConfigWrites.TryGetValue(sub, out var written) ? written : Empty;
+                }
                 default:
                     return null;
             }

@@ -53,6 +53,12 @@ namespace Ixvotor.Stubs.TesterStandIn
         public int PageBytes { get; set; } = 256;
 
         /// <summary>
+        /// Bytes of a flash sector, the unit of the read-back addresses (FlowConfiguration
+        /// PAT_SECTOR_SIZE_BYTES).
+        /// </summary>
+        public int SectorBytes { get; set; } = 4096;
+
+        /// <summary>
         /// Address of the first capture record (1; 66 for the V2 capture window).
         /// </summary>
         public int CaptureStartAddress { get; set; } = 1;

@@ -9,7 +9,8 @@
 // 0xFF 0xEE bags (u16 count, frames of u16 length+2, u16 sequence, command), 0x0E 0xE6 config writes
 // (0x01, 0x03, 0x04 start pattern, 0x06, 0x07, 0x18 register in its 10- and 9-byte forms),
 // 0x0E 0x25 load-board relays, 0x0E 0xE4 DPS gang, 0x0E 0x1E check busy, 0x0E 0x71 / 0x0E 0x74 / file-mode
-// page writes of the pattern downloads, 0x0E 0xEF trim register, 0x0E 0x94, 0x0E 0xE0/0xE1. The
+// page writes of the pattern downloads, 0x0E 0xEF trim register, 0x0E 0x94, 0x0E 0xE0/0xE1, 0x0E 0x0F / 0x0E 0x12
+// FPGA read-back (the last 0x0E 0xE6 command of the sub-code in byte 2). The
 // mixed-signal card (0xD0-0xDD) answers on the same port as its slot. An unknown or malformed command
 // is written to stderr, kept in SlotBoard.Errors, and answered empty.
 //
@@ -21,7 +22,8 @@
 //   when limited, I = V/R. FZ: 0 V, 0 A. An open output (DPS relay OPEN/ISMARK; PPMU while the pin
 //   relay is not PPMU, except during a setting measure 0x55/0x56) has no load: FV gives V = force,
 //   I = 0; FI gives the clamp voltage. Ganged DPS channels share the first channel's load, each
-//   reporting its share of the current. Stepped forces end at force + (count-1)*step.
+//   reporting its share of the current. A CVME channel (the slave of a DPS gain pair) follows its
+//   master, the channel before it, and reads as it. Stepped forces end at force + (count-1)*step.
 // - Power-up: DPS relays connected (INT), all sources FZMV, IO relays FPGA, levels and VT 0 V.
 // - ADC codes, the exact inverse of ReadBackDataCalculator: volts: zero + V*65535/25 (65535/5 in the
 //   high-precision range: VRange V3Voltage for DPS, VRANGE_15V for PPMU, when the Model has them);

@@ -19,7 +19,9 @@ namespace Ixvotor.Core.Tests
     public sealed class TestBench : IDisposable
     {
         /// <param name="files">Writes data files (Frequence.xml, offsets ...) into the data root before the contexts read it.</param>
-        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null)
+        /// <param name="prepare">Called after <paramref name="fill"/> with the catalog and the data root (also the pattern
+        /// workspace), before the start: for example Pattern.CompiledPattern.Add for a pattern the start loads.</param>
+        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null, Action<FlowCatalog, string> prepare = null)
         {
             StandIn = TesterStandIn.Start(0);
             Root = Path.Combine(Path.GetTempPath(), "ixvotor-tests", Guid.NewGuid().ToString("N"));
@@ -50,6 +52,7 @@ namespace Ixvotor.Core.Tests
             Catalog.Update(Catalog.GetAll<SoftBinMapInfo>().Append(new SoftBinMapInfo("SB_FAIL", 5, hard)).ToList());
             Catalog.AddJob("Main");
             fill?.Invoke(Catalog);
+            prepare?.Invoke(Catalog, Root);
             Catalog.BuildQuery();
             Catalog.EvaluateAll();
             Flow = new FlowContext(Catalog, new AppSettings(), Root);

@@ -10,7 +10,8 @@ using Ixvotor.Core.Globalization;
 namespace Ixvotor.Core.Primitives.DebugTool
 {
     /// <summary>
-    /// One command loaded from the XML file. Only entries with isSelected set are sent.
+    /// One command loaded from the XML file, selected at first. Only entries with isSelected set
+    /// are sent.
     /// </summary>
     public class DebugCommand
     {
@@ -107,7 +108,7 @@ namespace Ixvotor.Core.Primitives.DebugTool
 
             foreach (XmlNode xmlNode in xmlDocument.FirstChild.ChildNodes)
             {
-                DebugCommand Command = new DebugCommand();
+                DebugCommand Command = new DebugCommand { isSelected = true };
                 foreach (XmlNode childrenNode in xmlNode.ChildNodes)
                 {
                     if (childrenNode.Name == "name")

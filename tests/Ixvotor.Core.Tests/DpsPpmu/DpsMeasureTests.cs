@@ -4,7 +4,6 @@ using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
-using Ixvotor.Core.Primitives;
 using Xunit;
 
 namespace Ixvotor.Core.Tests.DpsPpmu
@@ -77,17 +76,19 @@ namespace Ixvotor.Core.Tests.DpsPpmu
         [Fact]
         public void InitValuesAndOffsetsFromTheirFilesCorrectTheReading()
         {
-            using var bench = new TestBench();
-            string dna = bench.Ctx.SlotInfo?.DNA ?? SlotInfo.DEFAULT_DNA;
-            Directory.CreateDirectory(Path.Combine(bench.Root, "DPSPPMUParam"));
-            Directory.CreateDirectory(Path.Combine(bench.Root, "SelfCalibration"));
-            File.WriteAllLines(Path.Combine(bench.Root, "DPSPPMUParam", "DPS_FVMV__60mA_Normal.csv"), new[] { "channel,value", "1,22412", "2,21412" });
-            File.WriteAllLines(Path.Combine(bench.Root, "SelfCalibration", "Dna_" + dna + ".csv"),
-                Enumerable.Range(0, 10).Select(t => t == 0 ? "DNA," + dna : "H" + t + ",-").Concat(new[] { "channel,gain,offset,range,mode", "PS1,2,0.1,60mA,MV" }));
-            using var ctx = new FlowRunnerContext(bench.Flow, 1);
+            string dna = SlotInfo.DEFAULT_DNA;
+            using var bench = new TestBench(files: root =>
+            {
+                Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
+                Directory.CreateDirectory(Path.Combine(root, "SelfCalibration"));
+                File.WriteAllLines(Path.Combine(root, "DPSPPMUParam", "DPS_FVMV__60mA_Normal.csv"), new[] { "channel,value", "1,22412", "2,21412" });
+                File.WriteAllLines(Path.Combine(root, "SelfCalibration", "Dna_" + dna + ".csv"),
+                    Enumerable.Range(0, 10).Select(t => t == 0 ? "DNA," + dna : "H" + t + ",-").Concat(new[] { "channel,gain,offset,range,mode", "PS1,2,0.1,60mA,MV" })
+                    .Concat(Enumerable.Range(2, 63).Select(t => $"PS{t},1,0,60mA,MV")));
+            });
 
-            ctx.DPS.Force(new[] { "VDD" }, 1.2, DpsMode.FVMV, DpsIRange._60mA, VRange.Normal);
-            var sites = ctx.DPS.Measure(new[] { "VDD" }, false, null).ToDictionary(t => t.No, t => t["VDD"].Result);
+            bench.Ctx.DPS.Force(new[] { "VDD" }, 1.2, DpsMode.FVMV, DpsIRange._60mA, VRange.Normal);
+            var sites = bench.Ctx.DPS.Measure(new[] { "VDD" }, false, null).ToDictionary(t => t.No, t => t["VDD"].Result);
 
             Assert.Equal(2 * 1.2 + 0.1, sites[1], 2 * VOLT_STEP);
             Assert.Equal(1.2 + 1000 * VOLT_STEP, sites[2], VOLT_STEP);
@@ -139,7 +140,7 @@ namespace Ixvotor.Core.Tests.DpsPpmu
             }
             Assert.All(bench.Ctx.AllPinInitDataManager.Get("DPSGainInitValue"), t => Assert.Equal(22000, t));
             Assert.Equal((DpsMode.FVMI, DpsMode.FIMV), (bench.Board.Dps[3].Mode, bench.Board.Dps[4].Mode));
-            Assert.Equal(new byte[4], bench.Board.LoadBoardRelays);
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, bench.Board.LoadBoardRelays);
             Assert.Empty(bench.StandIn.Errors);
         }
 
@@ -148,6 +149,7 @@ namespace Ixvotor.Core.Tests.DpsPpmu
         {
             using var bench = new TestBench("V170");
             var factory = bench.Ctx.DPS.CommandFactory;
+            bench.Ctx.DPS.SwitchRelay(new[] { "VDD" }, DpsRelayState.INT);
 
             bench.Ctx.Communicator.Send(factory.GetDPSCurrentMonitoringConfigCmd(
                 new DpsCurrentMonitorConfigInfo(true, false, 10, 5, 0.5, 0.05) { PinNames = new[] { "VDD" } }));

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ACTiming;
 using Ixvotor.Core.Model.VT;
 using Ixvotor.Core.Primitives.IxvotorSystem;
+using Ixvotor.Core.Primitives.Management;
 using Ixvotor.Core.Primitives.Service.AcTiming;
 using Xunit;
 using static Ixvotor.Core.Tests.Levels.LevelsBench;
@@ -17,7 +19,7 @@ namespace Ixvotor.Core.Tests.Levels
         /// <summary>
         /// Period and edges, levels and VT on IO1 and IO2 (channels 1-4) through the AC timing
         /// factory each version picks (Origin is no hardware version's pattern version: set
-        /// directly); a second Execute with IO2's drive-on changed sends only IO2's channels.
+        /// directly), drive off "NA" (the full period) from the configuration; a second Execute with IO2's drive-on changed sends only IO2's channels.
         /// </summary>
         [Theory]
         [InlineData(null, PatternVersion.Origin, typeof(ACTimingCommandFactory))]
@@ -26,7 +28,11 @@ namespace Ixvotor.Core.Tests.Levels
         [InlineData("V140", null, typeof(ACTimingCommandFactoryV4))]
         public void TimingLevelsAndVtOnTwoPinsHoldAndOnlyChangesAreResent(string hardwareVersion, PatternVersion? patternVersion, Type factory)
         {
-            using var bench = Create(hardwareVersion, c => c.Configuration.PatternVersion = patternVersion ?? c.Configuration.PatternVersion);
+            using var bench = Create(hardwareVersion, c =>
+            {
+                c.Configuration.PatternVersion = patternVersion ?? c.Configuration.PatternVersion;
+                c.Configuration.DIGITALCARD_INPUT_DELAY = "NA";
+            });
             var io1 = Setting("IO1", 100, 0.25, 0.25, 0.75, 0.5);
             var io2 = Setting("IO2", 100, 0.125, 0.5, 0.875, 1.5);
 
@@ -40,7 +46,7 @@ namespace Ixvotor.Core.Tests.Levels
                 var pin = bench.Board.Pins[channel];
                 bool isIo1 = channel <= 2;
                 Assert.Equal(100, Period(bench.Board, channel));
-                Assert.Equal(isIo1 ? (8, 8, 24, 16, 0) : (4, 16, 28, 16, 1), (pin.DriveOnStep, pin.DriveDataStep, pin.DriveReturnStep, pin.CompareOpen, pin.Cross));
+                Assert.Equal(isIo1 ? (8, 8, 24, 32, 16, 0) : (4, 16, 28, 32, 16, 1), (pin.DriveOnStep, pin.DriveDataStep, pin.DriveReturnStep, pin.DriveOffStep, pin.CompareOpen, pin.Cross));
                 Assert.Equal((3.3, 0.2, 1.8, 1.2), (pin.Vih, pin.Vil, pin.Voh, pin.Vol));
                 Assert.Equal((1.5, 50d, (int)VTTMUXRelayMode.ON), (pin.VtVolts, pin.VtOhms, pin.VtTmuxRelay));
             }
@@ -73,16 +79,41 @@ namespace Ixvotor.Core.Tests.Levels
             Assert.Empty(bench.StandIn.Errors);
         }
 
+        /// <summary>
+        /// A delay of 25 ns for the frequency of a 100 ns period (10 MHz) moves the strobe by a
+        /// quarter period: open 0.5 is sent as 24/32.
+        /// </summary>
         [Fact]
-        public void TtrExecutePacksTheTimingIntoABagAndStartsTheTrim()
+        public void TheAcOffsetFileMovesTheStrobeByItsDelay()
         {
-            using var bench = Create();
+            using var bench = Create(files: root =>
+            {
+                Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
+                File.WriteAllText(Path.Combine(root, "DPSPPMUParam", OffsetManager.AC_TIMING_OFFSET_FILE), "minFrequency,maxFrequency,delay\n5000,20000,25\n");
+            });
+
+            bench.Ctx.Pattern.ACTiming.Execute(Setting("IO1", 100, 0.25, 0, 0, 0.5));
+
+            Assert.Equal((24, 0), (bench.Board.Pins[1].CompareOpen, bench.Board.Pins[1].Cross));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// The packed commands go out in a 0xFF 0xEE bag; the ready-for-trim frame follows only
+        /// when TTR_TRIM is off.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TtrExecutePacksTheTimingIntoABag(bool ttrTrim)
+        {
+            using var bench = Create(fill: c => c.Configuration.TTR_TRIM = ttrTrim);
 
             bench.Ctx.Pattern.ACTiming.TTRExecute(Setting("IO1", 100, 0.25, 0, 0, 0.5));
 
             var names = bench.Board.Commands.Select(t => t.Name).ToList();
             Assert.Equal("BAG", names[0]);
-            Assert.Equal("READY_FOR_START_TRIM", names.Last());
+            Assert.Equal(!ttrTrim, names.Last() == "READY_FOR_START_TRIM");
             Assert.Equal((100d, 8), (bench.Board.DdsPeriodNs, bench.Board.Pins[1].DriveOnStep));
             Assert.Empty(bench.StandIn.Errors);
         }

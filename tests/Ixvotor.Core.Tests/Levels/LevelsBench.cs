@@ -25,9 +25,13 @@ namespace Ixvotor.Core.Tests.Levels
 
         public static readonly string[] Pins = { "IO1", "IO2" };
 
-        public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null)
+        public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null)
         {
-            return new TestBench(hardwareVersion, fill, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), FREQUENCE_XML));
+            return new TestBench(hardwareVersion, fill, root =>
+            {
+                File.WriteAllText(Path.Combine(root, "Frequence.xml"), FREQUENCE_XML);
+                files?.Invoke(root);
+            });
         }
 
         public static ACTimingSetting Setting(string pin, double period, double driveOn, double data, double ret, double open)

@@ -12,7 +12,10 @@ namespace Ixvotor.Core.Tests.Logging
         public void SettingsAreCreatedSavedAndResolvedFromTheSettingsFolder()
         {
             string path = Path.Combine(ApplicationDataPath.Settings, "AppSettings.json");
-            File.Delete(path);
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
 
             var created = AppSettings.Resolve(true);
             bool fileCreated = File.Exists(path);

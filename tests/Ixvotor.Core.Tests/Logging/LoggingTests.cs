@@ -7,6 +7,7 @@ using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
+using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives;
 using Ixvotor.Core.Primitives.Extend;
 using Xunit;
@@ -32,6 +33,9 @@ namespace Ixvotor.Core.Tests.Logging
             public void Records(SoftBinMapInfo failBin)
             {
                 var func = CreateBooleanBinningInfo(200, "Func", "IO1+IO2", failBin);
+                var result = new Result { PatternName = "pat", PassSites = new[] { 1, 2 } };
+                LOG.LogBoolean(result, func);
+                JUDGER.JudgePat(result, func);
                 LogBoolean(FlowRunnerContext.ChannelMapProvider.GetChannelInfo(1, "IO1"), func, "pat", true);
                 LogBoolean(FlowRunnerContext.ChannelMapProvider.GetChannelInfo(2, "IO1"), func, "pat", false);
                 var leak = CreateNumericalBinningInfo(300, "Leak", "IO1+IO2-IO1", new RangeFloat { Min = -1, Max = 1 }, "uA", failBin);
@@ -89,6 +93,8 @@ namespace Ixvotor.Core.Tests.Logging
 
             Assert.Equal(new[]
             {
+                "FTR site=1 testNo=200 test=Func pin= pattern=pat P",
+                "FTR site=2 testNo=200 test=Func pin= pattern=pat P",
                 "FTR site=1 testNo=200 test=Func pin=IO1 pattern=pat P",
                 "FTR site=2 testNo=200 test=Func pin=IO1 pattern=pat F",
                 "PTR site=1 testNo=300 test=Leak pin=IO2 value=0.5uA low=-1 high=1 P",
@@ -102,6 +108,7 @@ namespace Ixvotor.Core.Tests.Logging
             }, Lines(bench, DatalogFiles.RAW_TEXT_FILE).Select(RoundValue));
             Assert.Equal(new[] { "report line" }, Lines(bench, DatalogFiles.REPORT_FILE));
             Assert.Equal(new[] { "site,testNo,test,value", "1,300,Leak,0.5", "end" }, Lines(bench, DatalogFiles.CSV_FILE));
+            Assert.All(bench.Ctx.ChannelMapProvider.GetAllSiteInfos(), s => Assert.Equal((SiteBinStatus.Pass, 200u), (s.SiteTestInfo.Status, s.SiteTestInfo.TestNo)));
             Assert.Empty(bench.StandIn.Errors);
         }
 

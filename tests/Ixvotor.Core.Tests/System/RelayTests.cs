@@ -27,7 +27,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
             Assert.Equal(new[] { RelayState.FPGA, RelayState.FPGA, RelayState.SHORT, RelayState.SHORT }, Enumerable.Range(1, 4).Select(t => board.Pins[t].Relay));
             Assert.Equal(bench.Ctx.RelayStateRecorder.RelayStates, board.Pins.Skip(1).Select(t => t.Relay));
 
-            // With no pins the batch switches every channel of the unmarked sites.
+            // With no pins the batch switches every channel (but those of marked sites).
             bench.Ctx.Relay.CreateBatch().SetMode(RelayMode.PowerMeasureUnit).SetPin("IO2").Execute();
             Assert.Equal(RelayState.PPMU, board.Pins[4].Relay);
             bench.Ctx.Relay.CreateBatch().SetMode(RelayMode.Open).Execute();

@@ -241,6 +241,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             // All pins receive one shared setting, passed as a single-element array.
             var setting = new ACTimingSetting();
+            setting.Name = nameof(ACTimingBatch);
             setting.PinName = _Pins;
             setting.Period = _Period.Value;
             setting.FmtMode = _FmtMode.Value;

@@ -585,6 +585,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         //修正(2017-09-15)
 
                         cHXInfo.Coefficient = integer;
+                        cHXInfo.DriverData = NumberTypeHelper.GetNumberType((float)item.DriveData).type;
+                        cHXInfo.DriverReturn = NumberTypeHelper.GetNumberType((float)item.DriveReturn).type;
                         fPGAChxes.Add(cHXInfo);
 
                         //CPx
@@ -595,6 +597,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
                         cpxInfo.Coefficient = integer;
                         cpxInfo.Cross = (int)item.Open; ; //for FMT_4M
+                        cpxInfo.DriverOn = NumberTypeHelper.GetNumberType((float)item.DriveOn).type;
 
                         fPGACpxes.Add(cpxInfo);
                     }

@@ -309,7 +309,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         fPGAChx.Fmt = acTiming.Format;
                         fPGAChx.DriverOn = NumberTypeHelper.GetNumberType(Convert.ToSingle(driveOnSource)).Item1;
                         // DriverOff comes from configuration rather than from the timing. Unknown
-                        // text maps to One in NumConvert.
+                        // text maps to NA in NumConvert.
                         fPGAChx.DriverOff = NumConvert(FlowRunnerContext.FlowConfiguration.DIGITALCARD_INPUT_DELAY.ToUpper());
                         fPGAChx.CompareMode = acTiming.EdgeMode;
                         // Only the fractional part of the edge is stored here, and the whole-cycle
@@ -1303,7 +1303,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             switch (numStr.Trim())
             {
                 case "NA":
-                    return NumberType.One;
+                    return NumberType.NA;
                 case "0":
                     return NumberType.Zero;
                 case "1/32":
@@ -1381,9 +1381,9 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     return NumberType.ThirtyoneOver32;
 
                 case "1":
-                    return NumberType.One;
+                    return NumberType.NA;
                 default:
-                    return NumberType.One;
+                    return NumberType.NA;
             }
         }
         /// <summary>

@@ -693,7 +693,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
 
                 // Bit i of a code maps to channel i+1. For example, a code of 0b101 flags channels
                 // 1 and 3.
-                dpsOverVoltageAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsOverCurAlarmCode, i);
+                dpsOverVoltageAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsOverVoltageAlarmCode, i);
                 dpsUnderVoltageAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsUnderVoltageAlarmCode, i);
                 dpsOverCurAlarmArray[i] = CheckBit(currentMonitorReplyData.DpsOverCurAlarmCode, i);
                 stringPrint.AppendLine(() => $"DpsOverVoltageAlarm={dpsOverVoltageAlarmArray[i]}");

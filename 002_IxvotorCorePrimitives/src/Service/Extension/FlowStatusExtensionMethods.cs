@@ -245,6 +245,8 @@ namespace Ixvotor.Core.Primitives.Service.Extension
                 {
                     case JudgeType.None:
                     case JudgeType.Average:
+                    case JudgeType.HardwareJudge:
+                    case JudgeType.SoftwareJudge:
                         {
                             t.SetResult(t.AverageResult);
                             break;

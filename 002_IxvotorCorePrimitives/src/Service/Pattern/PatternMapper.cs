@@ -13,7 +13,9 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         {
             // Compiled form to loaded form.
             cfg.CreateMap<PatternRecordCompile, PatternRecordLoad>();
-            cfg.CreateMap<PatternOrderInfoCompile, PatternOrderInfo>();
+            // The presetting tables send the driver values of the compiled form as PatDriver.
+            cfg.CreateMap<PatternOrderInfoCompile, PatternOrderInfo>()
+                .ForMember(t => t.PatDriver, o => o.MapFrom(s => s.PreSettingDriverValue));
             cfg.CreateMap<TrimOrderCompile, TrimOrder>();
             // Records to the lists shown for selection.
             cfg.CreateMap<PatternRecordCompile, PatternSourceInDto>();

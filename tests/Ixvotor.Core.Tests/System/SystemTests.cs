@@ -1,0 +1,123 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixvotor.Core.Common;
+using Ixvotor.Core.Model;
+using Ixvotor.Core.Model.ChannelMap;
+using Ixvotor.Core.Model.Dps;
+using Ixvotor.Core.Model.Enums;
+using Ixvotor.Core.Model.OI;
+using Ixvotor.Core.Model.Ppmu;
+using Ixvotor.Core.Model.Relay;
+using Ixvotor.Core.Primitives.Service;
+using Xunit;
+
+namespace Ixvotor.Core.Tests.SystemJobs
+{
+    public class SystemTests
+    {
+        [Theory]
+        [InlineData(true, DpsMode.FVMI_All, PpmuMode.FIMV_all)]
+        [InlineData(false, DpsMode.FZMV, PpmuMode.FZMV)]
+        public void ResetSendsEachCommandAloneAndLeavesTheBoardReset(bool highVoltage, DpsMode dpsMode, PpmuMode ppmuMode)
+        {
+            using var bench = Benches.With("HighVoltageMode=" + highVoltage);
+            var board = bench.Board;
+            bench.Ctx.DPS.Force(new[] { "VDD" }, 1.2, DpsMode.FVMV, DpsIRange._60mA, VRange.Normal);
+            bench.Ctx.Relay.SwitchToPPMU(new[] { "IO1" });
+            int before = board.Commands.Count;
+
+            bench.Ctx.System.Reset();
+
+            var sent = board.Commands.Skip(before).ToList();
+            Assert.DoesNotContain(sent, t => t.Name == "BAG");
+            Assert.Contains(sent, t => t.Name == "SYSTEM_RESET");
+            Assert.All(board.Pins.Skip(1), t => Assert.Equal(RelayState.OPEN, t.Relay));
+            Assert.All(board.Dps.Skip(1).Take(32), t => Assert.Equal(DpsRelayState.INT, t.Relay));
+            Assert.Equal((dpsMode, 0.0), (board.Dps[1].Mode, board.Dps[1].Force));
+            Assert.Equal((ppmuMode, 11.2), (board.Ppmu[1].Mode, board.Ppmu[1].VClampHigh));
+            Assert.Equal(highVoltage, board.Settings.ContainsKey("DAC_CODE_OFFSET/1") && board.Settings.ContainsKey("DAC_CODE_OFFSET/2"));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Theory]
+        [InlineData(4, new byte[] { 0, 1, 2, 3 })]
+        [InlineData(2, new byte[] { 0, 1 })]
+        public void DigitalCardResetResetsEachK7(int k7Count, byte[] k7s)
+        {
+            using var bench = Benches.With("MAX_K7_COUNT=" + k7Count);
+
+            bench.Ctx.System.DigitalCardReset();
+
+            Assert.Equal(k7s.Select(t => new byte[] { 0x0E, 0x03, t }), bench.Board.Commands.Select(t => t.Bytes));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData(DelayMode.Unreliable)]
+        [InlineData(DelayMode.Reliable)]
+        public void DelayWaitsOnTheHost(DelayMode? mode)
+        {
+            using var bench = new TestBench();
+            var watch = Stopwatch.StartNew();
+
+            if (mode == null)
+            {
+                bench.Ctx.System.Delay(40);
+            }
+            else
+            {
+                bench.Ctx.System.Delay(40, mode.Value);
+            }
+
+            Assert.True(watch.ElapsedMilliseconds >= 39, watch.ElapsedMilliseconds.ToString());
+            Assert.Empty(bench.Board.Commands);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// Two selected slots: a slot's wait ends when the other slot reaches the same point.
+        /// SlotResourceMultiples waits only when the setting is on.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SlotsSynchronise(bool slotResourceMultiples)
+        {
+            using var bench = new TestBench(fill: c =>
+            {
+                Benches.Configure(c, "SlotResourceMultiples=" + slotResourceMultiples);
+                Benches.AddRows(c, new ChannelDataInfo { SignalName = "IO1", SlotNumber = 2, SiteNumber = 3, ChannelNumber = 1, SignalType = AllSignalType.IO });
+                var tcp = c.GetEnumerable<SlotInfo>().Single(t => t.No == 2).TcpInfo;
+                tcp.Ip = "127.0.0.1";
+                tcp.IsSelect = true;
+            });
+            var system = (SystemService)bench.Ctx.System;
+            bool ran = false;
+
+            var other = Task.Run(() => system.SlotResourceMultiples());
+            Assert.Equal(slotResourceMultiples, !other.Wait(300));
+            if (slotResourceMultiples)
+            {
+                system.WaitSynchronization(() => ran = true);
+                Assert.True(other.Wait(5000));
+                Assert.True(ran);
+            }
+            Assert.Equal(2, bench.Flow.WaitHandler.SlotCount);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Fact]
+        public void WaferInfoComesFromTheCatalogObject()
+        {
+            using var bench = new TestBench();
+            Assert.Equal("", bench.Ctx.System.GetWaferInfo().WaferId);
+
+            bench.Catalog.SetObject("WAFER_INFORMATION", new WaferInfo { WaferId = "W07", LotId = "L1" });
+
+            Assert.Equal(("W07", "L1"), (bench.Ctx.System.GetWaferInfo().WaferId, bench.Ctx.System.GetWaferInfo().LotId));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+    }
+}
