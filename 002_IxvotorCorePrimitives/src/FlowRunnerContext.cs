@@ -276,6 +276,7 @@ namespace Ixvotor.Core.Primitives
                     break;
             }
             // Every AC timing command is compared with these per-channel caches.
+            acTimingFactory.Initialize();
             acTimingFactory.InitializeFPGAChannel();
             var acTiming = new ACTimingService(this, acTimingFactory);
 

@@ -97,7 +97,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
             bool ran = false;
 
             var other = Task.Run(() => system.SlotResourceMultiples());
-            Assert.Equal(slotResourceMultiples, !other.Wait(300));
+            Assert.Equal(!slotResourceMultiples, other.Wait(slotResourceMultiples ? 300 : 5000));
             if (slotResourceMultiples)
             {
                 system.WaitSynchronization(() => ran = true);

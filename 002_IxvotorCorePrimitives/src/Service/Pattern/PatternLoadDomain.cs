@@ -62,7 +62,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// Slot part, for the patterns loaded into the flash (Nor): digital card power-up and
         /// check, flash id check, erase of the sectors they take, their pages (one after the other
         /// from FIRSTPAT_START_SECTOR_ADDR), their presetting and run instructions, the CRC check
-        /// when IS_CHECK_PATTERN_LOADING is set, and the pattern configuration.
+        /// when IS_CHECK_PATTERN_LOADING is set (results "PatternCrc_Slot{slot}.txt", commands
+        /// ".xml" in the workspace's Pattern/Summary folder), and the pattern configuration.
         /// </summary>
         public void Load()
         {
@@ -81,11 +82,21 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             down.SendK7Count();
             new EraseOnorDomain(FlowRunnerContext).ChipErase(config.StartK7Type, config.FIRSTPAT_START_SECTOR_ADDR, sectorCount);
             int sector = config.FIRSTPAT_START_SECTOR_ADDR;
+            var crcContexts = PatternContext.ListPatternCrcContext[SlotNo - 1];
+            var crcManager = new PatternCrcManager();
             foreach (var record in records)
             {
+                int crcChecked = crcContexts.Count;
                 record.StartAddr = sector;
                 down.SendPatternPage(record, sector * config.PAR_SECTOR_HAVE_PAGE_COUNT, sector - config.FIRSTPAT_START_SECTOR_ADDR, sectorCount, records.Count);
                 sector += record.BlockDeep;
+                // With IS_CHECK_PATTERN_LOADING the download has read the pattern back into the
+                // CRC engines and recorded one check per K7: their CRC registers against the
+                // expected values.
+                foreach (var context in crcContexts.Skip(crcChecked).ToList())
+                {
+                    CheckCrc(crcManager, context);
+                }
                 for (int k7 = 0; k7 < config.MAX_K7_COUNT; k7++)
                 {
                     var orderInfo = PatternContext.PatternStorageService.GetAllPatternInfosWithSlot($"{record.PatternName}_K7{(K7Type)k7}_{SlotNo}", SlotNo);
@@ -99,7 +110,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             }
             if (config.IS_CHECK_PATTERN_LOADING)
             {
-                CheckCrc();
+                // The results and the checks' commands.
+                string folder = Directory.CreateDirectory(Path.Combine(PatternContext.PatternStorageService.GetWorkPacePath(), "Pattern", "Summary")).FullName;
+                crcManager.PrintResult(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.txt"));
+                new PatternCRCDomain(FlowContext).WriteMemoryXml(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.xml"), SlotNo - 1);
             }
             factory.PatternConfigSettingDomain.SendPatternConfigCmd();
         }
@@ -123,25 +137,16 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         }
 
         /// <summary>
-        /// Sends the CRC read of each check the download recorded (its last reply holds the CRCs
-        /// of flash chips 0, 1, ... two bytes each) and compares them with the expected ones; the
-        /// results and the commands go to "PatternCrc_Slot{slot}.txt" / ".xml" in the workspace's
-        /// Pattern/Summary folder.
+        /// Reads the CRC register of the check's K7 (its last command; the CRCs of flash chips 0,
+        /// 1, ... two bytes each) and adds each chip's CRC with the expected one.
         /// </summary>
-        private void CheckCrc()
+        private void CheckCrc(PatternCrcManager crcManager, PatternCrcContext context)
         {
-            var crcManager = new PatternCrcManager();
-            foreach (var context in PatternContext.ListPatternCrcContext[SlotNo - 1])
+            byte[] reply = Communicator.Send(context.CRC.Last()) ?? new byte[0];
+            for (int onor = 0; onor < context.Expected.Count && onor * 2 + 1 < reply.Length; onor++)
             {
-                byte[] reply = context.CRC.Select(t => Communicator.Send(t)).LastOrDefault() ?? new byte[0];
-                for (int onor = 0; onor < context.Expected.Count && onor * 2 + 1 < reply.Length; onor++)
-                {
-                    crcManager.Add(context.PatternName, new OnorCrcInfo(onor, reply.Skip(onor * 2).Take(2).ToArray(), context.Expected[onor]));
-                }
+                crcManager.Add(context.PatternName, new OnorCrcInfo(onor, reply.Skip(onor * 2).Take(2).ToArray(), context.Expected[onor]));
             }
-            string folder = Directory.CreateDirectory(Path.Combine(PatternContext.PatternStorageService.GetWorkPacePath(), "Pattern", "Summary")).FullName;
-            crcManager.PrintResult(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.txt"));
-            new PatternCRCDomain(FlowContext).WriteMemoryXml(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.xml"), SlotNo - 1);
         }
     }
 }

@@ -353,6 +353,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                 byte[] readBuf;
 
                 List<byte>[,] listOnorCrcCheckPattern = new List<byte>[k7Count, FlowCatalog.Configuration.ONOR_NUMBER];
+                if (FlowCatalog.Configuration.IS_CHECK_PATTERN_LOADING)
+                {
+                    NewListBytes(listOnorCrcCheckPattern);
+                }
 
                 //Pattern loading
                 while (true)
@@ -382,9 +386,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                         //GetEachPieceOnorBytes
                         if (FlowCatalog.Configuration.IS_CHECK_PATTERN_LOADING)
                         {
-                            //NewListBytes
-                            NewListBytes(listOnorCrcCheckPattern);
-                            GetEachPieceOnorBytes(listOnorCrcCheckPattern, 0, readBuf);
+                            GetEachPieceOnorBytes(listOnorCrcCheckPattern, j, readBuf);
                         }
                     }
 
