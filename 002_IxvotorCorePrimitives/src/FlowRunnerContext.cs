@@ -180,6 +180,8 @@ namespace Ixvotor.Core.Primitives
         /// <item>PatternVersion Origin → ACTimingCommandFactory; Origin_TTR, Origin_K7_Sync (K7_V1, K7_V2) → ACTimingCommandFactoryNew;
         /// K7_Sync_V2 (K7_V3) → ACTimingCommandFactoryV3; K7_Sync_V3 (K7_V4) → ACTimingCommandFactoryV4; other → ACTimingCommandFactoryNone;
         /// ACTimingService.</item>
+        /// <item>Pattern download at the start (<see cref="PatternLoadDomain"/>): Origin → DownPatternNorDomainForOrigin,
+        /// Origin_TTR (K7_V1) → ForK7U1, Origin_K7_Sync → ForK7Sync, K7_Sync_V2 / K7_Sync_V3 → ForK7V2, other → ForNone.</item>
         /// <item>PatternCommandFactory picks its own domains by PatternVersion; PatternService, SystemService,
         /// MixSignalService and ShmooService have one class each.</item>
         /// </list>

@@ -63,7 +63,10 @@
 // Cycles count from 1. The K7 files of one pattern may each hold some of its pins (same index and
 // vector lines): their columns are joined. 0x0E 0xE6 0x04 <index> runs pattern <index>; 0x96 + 0x97
 // run the first pattern found in the selected pages; 0x99 replaces a vector line of the last pattern
-// run (its chars as ASCII). Presetting, direction, trim and map data are kept as sent (SlotBoard
+// run (its chars as ASCII). Flash reads: 0xA3/0xA4 answer StandInOptions.FlashId; 0xA6 reads sectors
+// (SectorBytes) back into the CRC engine that 0xA7 answers: with sector bytes 0 (the erase check) both
+// CRC16s are of the region as read, 0xFF where erased, else (the download check) of flash chips 0 and
+// 1 over its pages, the bytes dealt over OnorCount chips; busy polls read ready. Presetting, direction, trim and map data are kept as sent (SlotBoard
 // .Settings / .Directions) for the later pattern-run issue. Tests may also call SlotBoard.LoadPattern.
 using System;
 using System.Collections.Generic;

@@ -19,7 +19,8 @@ namespace Ixvotor.Core.Tests.Levels
         /// <summary>
         /// Period and edges, levels and VT on IO1 and IO2 (channels 1-4) through the AC timing
         /// factory each version picks (Origin is no hardware version's pattern version: set
-        /// directly), drive off "NA" (the full period) from the configuration; a second Execute with IO2's drive-on changed sends only IO2's channels.
+        /// directly), drive off "NA" (the full period) from the configuration; a second Execute
+        /// with IO2's drive-on changed sends only IO2's channels.
         /// </summary>
         [Theory]
         [InlineData(null, PatternVersion.Origin, typeof(ACTimingCommandFactory))]

@@ -35,12 +35,12 @@ namespace Ixvotor.Core.Tests.Levels
         /// of the batch.
         /// </summary>
         [Theory]
-        [InlineData("period", 10)]
-        [InlineData("strobe", 4.5)]
-        [InlineData("vih", 6)]
-        [InlineData("vref", 5.5)]
-        [InlineData("rload", 10040)]
-        public void BatchesRefuseValuesOutsideTheirRanges(string what, double value)
+        [InlineData("period", 10, typeof(ArgumentOutOfRangeException))]
+        [InlineData("strobe", 4.5, typeof(ArgumentOutOfRangeException))]
+        [InlineData("vih", 6, typeof(ArgumentOutOfRangeException))]
+        [InlineData("vref", 5.5, typeof(Exception))]
+        [InlineData("rload", 10040, typeof(Exception))]
+        public void BatchesRefuseValuesOutsideTheirRanges(string what, double value, Type refusal)
         {
             using var bench = Create("V120Sync");
             var pattern = bench.Ctx.Pattern;
@@ -54,7 +54,7 @@ namespace Ixvotor.Core.Tests.Levels
                 _ => () => pattern.DCLevel.VT.CreateBatch().SetPin(Pins).SetVref(1).SetRload(value).Execute(),
             };
 
-            Assert.ThrowsAny<Exception>(set);
+            Assert.Throws(refusal, set);
             Assert.Empty(bench.Board.Commands);
         }
     }

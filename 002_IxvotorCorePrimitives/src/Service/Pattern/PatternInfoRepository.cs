@@ -148,7 +148,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         public string GetPatternShmooPath(string Path)
         {
             // A dated folder per day, with a caller-chosen subfolder under it. Example:
-            // Shmoo\2024-01-31\run1\.
+            // Shmoo/2024-01-31/run1/.
             return CreateIfNotExist(_ShmooTemp + DateTime.Now.ToString("yyyy-MM-dd") + "/" + Path + "/");
         }
 
