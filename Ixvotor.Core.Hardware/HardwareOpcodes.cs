@@ -91,7 +91,7 @@ namespace Ixvotor.Core.Hardware
         /// <summary>0x32 u8 times, u16 intervalUs (first commit): DPS average read; reply is the mean ADC code per DPS channel.</summary>
         public const byte DPS_READ_AVERAGE = 0x32;
 
-        /// <summary>0x3C (first commit): trim compare (0x01) and trim (0x02) data of vector lines.</summary>
+        /// <summary>0x3C (first commit): 0x01 trim compare data of vector lines (TrimCompareRegister), 0x02 end of that data.</summary>
         public const byte TRIM = 0x3C;
 
         /// <summary>0x70 (first commit): K7 channel map.</summary>
@@ -352,7 +352,7 @@ namespace Ixvotor.Core.Hardware
         /// <summary>0x9F u8 k7: VOL/VOH page.</summary>
         public const byte PAT_VOL_VOH_PAGE = 0x9F;
 
-        /// <summary>0xA0 u8 k7, en memoryType, b write, u32 address, u16 startBit, u16 bitCount, data (write: bitCount/8 bytes): one memory word; a read replies bitCount/8 bytes.</summary>
+        /// <summary>0xA0 u8 k7, en memoryType, b write, u32 address, u16 startBit, u16 bitCount, data (of a write, or of any access given data as the pattern RAM lines: bitCount/8 bytes, or the whole data when longer): one memory word; a read replies bitCount/8 bytes.</summary>
         public const byte PAT_MEMORY = 0xA0;
 
         /// <summary>0xA1 u16 first, u16 second: DDS set.</summary>

@@ -106,9 +106,14 @@ namespace Ixvotor.Core.Primitives
             return _Catalog.GetChannelInfos(_SlotNo, channels, type, isSiteMarked);
         }
 
+        /// <summary>
+        /// AllSignalType.ALL gives the channels of every type, in channel order.
+        /// </summary>
         public List<ChannelInfo> GetChannelInfos(AllSignalType type, bool isSiteMarked = false)
         {
-            return _Catalog.GetChannelInfos(_SlotNo, type, isSiteMarked);
+            return type == AllSignalType.ALL
+                ? _Catalog.GetChannelInfos(_SlotNo).Where(t => t.SiteInfo.IsMarked == isSiteMarked).OrderBy(t => t.No).ToList()
+                : _Catalog.GetChannelInfos(_SlotNo, type, isSiteMarked);
         }
 
         public List<ChannelInfo> GetChannelInfos(string pinName, bool isSiteMarked = false)

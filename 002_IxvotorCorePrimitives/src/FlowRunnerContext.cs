@@ -67,6 +67,7 @@ namespace Ixvotor.Core.Primitives
             CreateServices(config);
             // The flow's loaded patterns into this slot (nothing when there are none).
             new PatternLoadDomain(this).Load();
+            new PatternLoadDomain(this).LoadRam();
         }
 
         #region Properties

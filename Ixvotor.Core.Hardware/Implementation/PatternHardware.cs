@@ -126,9 +126,9 @@ namespace Ixvotor.Core.Hardware.Implementation
         {
             var builder = K7(HardwareOpcodes.PAT_MEMORY, memoryCommand.K7Types)
                 .Enum(memoryCommand.MemoryTypes).Bool(memoryCommand.IsWrite).U32(memoryCommand.MemAddr).U16(startBit).U16(bitCount);
-            if (memoryCommand.IsWrite)
+            if (memoryCommand.IsWrite || memoryCommand.MemDataBytes != null)
             {
-                builder.Bytes(Fit(memoryCommand.MemDataBytes, bitCount / 8));
+                builder.Bytes(Fit(memoryCommand.MemDataBytes, Math.Max(bitCount / 8, memoryCommand.MemDataBytes?.Length ?? 0)));
             }
             return builder.ToArray();
         }

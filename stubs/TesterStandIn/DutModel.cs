@@ -43,6 +43,11 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// </summary>
         public Dictionary<int, bool> StuckAt { get; } = new Dictionary<int, bool>();
 
+        /// <summary>
+        /// Weak outputs: channel → the voltage its high level reaches (at most VDD).
+        /// </summary>
+        public Dictionary<int, double> OutputHighVolts { get; } = new Dictionary<int, double>();
+
         public double AmbientCelsius { get; set; } = 25;
 
         /// <summary>

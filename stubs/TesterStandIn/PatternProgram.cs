@@ -80,8 +80,13 @@ namespace Ixvotor.Stubs.TesterStandIn
                     {
                         current = null;
                     }
-                    else if ((key == "V" || key == "C" || key == "T") && parts.Length >= 2)
+                    else if ((key == "V" || key == "C" || key == "T") && (parts.Length >= 2 || current.Pins.Count == 0))
                     {
+                        if (current.Pins.Count == 0)
+                        {
+                            // A part without pins (a K7 file that holds none of them): "V [repeat]".
+                            parts = parts.Take(1).Append("").Concat(parts.Skip(1)).ToArray();
+                        }
                         string chars = parts[1].ToUpperInvariant();
                         if (chars.Length != current.Pins.Count || chars.Any(t => "01HLXZ-".IndexOf(t) < 0))
                         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Ixvotor.Core.Hardware;
+using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Model.Relay;
 
 namespace Ixvotor.Stubs.TesterStandIn
@@ -193,21 +194,12 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return Empty;
                 }
                 case HardwareOpcodes.PAT_LINE:
-                {
+                    // The line (its line form: a 0xA0 order head, then the line) is run as a command.
                     r.Name = nameof(HardwareOpcodes.PAT_LINE);
                     f.U8();
-                    long line = f.U32();
-                    string chars = Encoding.ASCII.GetString(f.Block()).ToUpperInvariant();
-                    if (LastPattern == null || line >= LastPattern.Vectors.Count || chars.Length != LastPattern.Pins.Count)
-                    {
-                        Error(r, $"no vector line {line} of {LastPattern?.Pins.Count ?? 0} pins in the last pattern for '{chars}'");
-                    }
-                    else
-                    {
-                        LastPattern.Vectors[(int)line].Chars = chars;
-                    }
+                    f.U32();
+                    Handle(f.Block());
                     return Empty;
-                }
                 case HardwareOpcodes.PAT_DIRECTION:
                 {
                     r.Name = nameof(HardwareOpcodes.PAT_DIRECTION);
@@ -247,9 +239,13 @@ namespace Ixvotor.Stubs.TesterStandIn
                     long address = f.U32();
                     int startBit = f.U16(), bits = f.U16();
                     string key = $"{k7}/{type}/{address}/{startBit}";
+                    if (type == (int)MemoryType.PATRAM)
+                    {
+                        return PatRamAccess(k7, write, address, bits, f);
+                    }
                     if (write)
                     {
-                        Memories[key] = f.Bytes(bits / 8);
+                        Memories[key] = f.Rest();
                         return Empty;
                     }
                     return Memories.TryGetValue(key, out var word) && word.Length == bits / 8 ? word : new byte[bits / 8];
@@ -411,13 +407,14 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         /// <summary>
         /// Splits the segments: first as k equal parts (every CRC right and every address the same;
-        /// the most parts first, k = 8..1, as fewer parts of such a frame pass the CRC too), else by
-        /// walking each data part up to a matching CRC.
+        /// the most parts first, k = 8..2, as fewer parts of such a frame pass the CRC too), else by
+        /// walking each data part up to a matching CRC (also for one part: a CRC16 run over data and
+        /// its CRC is 0, so segments of unequal length at address 0 would pass as one).
         /// </summary>
         private static List<(long Address, byte[] Data)> SplitSegments(byte[] bytes, int start)
         {
             int total = bytes.Length - start;
-            for (int k = 8; k >= 1; k--)
+            for (int k = 8; k >= 2; k--)
             {
                 if (total % k != 0 || total / k < 6)
                 {
@@ -585,7 +582,7 @@ namespace Ixvotor.Stubs.TesterStandIn
         private void StartPattern(int index, ReceivedCommand r)
         {
             RebuildPatterns();
-            if (!_patterns.TryGetValue(index, out var program))
+            if (!_patterns.TryGetValue(index, out var program) && (program = RamProgram(index)) == null)
             {
                 Error(r, $"pattern #{index} is not loaded");
                 ClearResults(Enumerable.Range(0, K7_COUNT), true);
@@ -707,12 +704,12 @@ namespace Ixvotor.Stubs.TesterStandIn
                                 ErrorBitmap[k] |= fails[k];
                                 if (ErrorLog[k].Count < LOG_DEPTH)
                                 {
-                                    ErrorLog[k].Add((cycle, fails[k]));
+                                    ErrorLog[k].Add((cycle - 1, fails[k]));
                                 }
                             }
                             if (vector.Kind == 'C' && CaptureLog[k].Count < LOG_DEPTH && program.Pins.Any(t => (t - 1) / CHANNELS_PER_K7 == k))
                             {
-                                CaptureLog[k].Add((cycle, reads[k]));
+                                CaptureLog[k].Add((cycle - 1, reads[k]));
                             }
                         }
                         if (vector.Kind == 'T')
@@ -743,7 +740,7 @@ namespace Ixvotor.Stubs.TesterStandIn
             {
                 return stuckHigh ? vdd : 0;
             }
-            return works ? (expectHigh ? vdd : 0) : pin.VtVolts;
+            return works ? (expectHigh ? (Dut.OutputHighVolts.TryGetValue(pin.Channel, out double weak) ? Math.Min(weak, vdd) : vdd) : 0) : pin.VtVolts;
         }
 
         private double PeriodNs(PinState pin)

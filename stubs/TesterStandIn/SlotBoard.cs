@@ -147,7 +147,7 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         /// <summary>
         /// Configuration writes kept as sent (their fields are not used by the DUT model), by
-        /// name, e.g. "PRESETTING", "K7_MAP", "AC_CLK", "TRIM/1".
+        /// name, e.g. "PRESETTING", "K7_MAP", "AC_CLK".
         /// </summary>
         public Dictionary<string, byte[]> Settings { get; } = new Dictionary<string, byte[]>();
 
@@ -363,6 +363,10 @@ namespace Ixvotor.Stubs.TesterStandIn
             {
                 return Unknown(r);
             }
+            if (c[1] != TRIM_REGISTER)
+            {
+                ApplyTrimRegister();
+            }
             var f = new FieldReader(c, 2);
             byte[] reply = DecodeSystem(c[1], f, r) ?? DecodeInstruments(c[1], f, r) ?? DecodePattern(c[1], f, c, r) ?? DecodeMixedSignal(c[1], f, r);
             if (c[1] == HardwareOpcodes.CONFIG_WRITE && c.Length > 2)
@@ -463,16 +467,17 @@ namespace Ixvotor.Stubs.TesterStandIn
                     LoadBoardRelays = f.Bytes(4);
                     return Empty;
                 case HardwareOpcodes.TRIM:
+                    return CompareTrim(f, r);
+                case TRIM_REGISTER:
+                    r.Name = "TRIM_REGISTER (first commit 0x0E 0xEF)";
+                    return TrimRegister(f);
                 case HardwareOpcodes.K7_MAP:
                 case HardwareOpcodes.READY_FOR_START_TRIM:
                 case HardwareOpcodes.PMU_INIT:
                 case HardwareOpcodes.DPS_INIT:
-                case 0xEF:
-                    // Kept as sent: trim data and channel maps are refined with the pattern run
-                    // (later issue); 0xEF is the trim register head of TrimRegister.
-                    r.Name = op == 0xEF ? "TRIM_REGISTER (first commit 0x0E 0xEF)" : OpcodeName(op);
-                    byte[] rest = f.Rest();
-                    Settings[op == HardwareOpcodes.TRIM ? "TRIM/" + rest.FirstOrDefault() : r.Name] = rest;
+                    // Kept as sent: channel maps, the ready-for-trim mark and the init blocks.
+                    r.Name = OpcodeName(op);
+                    Settings[r.Name] = f.Rest();
                     return Empty;
                 case HardwareOpcodes.DPS_GANG:
                     r.Name = nameof(HardwareOpcodes.DPS_GANG);
@@ -942,7 +947,7 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         /// <summary>
         /// 0xE6 sub-code: 0x01 level defaults, 0x03 presetting start table (first commit,
-        /// K7U1), 0x04 start pattern, 0x06/0x07 presetting table, 0x18 register write.
+        /// K7U1), 0x04 start pattern, 0x06/0x07 presetting table, 0x15 debug pins (first commit), 0x18 register write.
         /// </summary>
         private byte[] ConfigWrite(FieldReader f, ReceivedCommand r)
         {
@@ -968,6 +973,11 @@ namespace Ixvotor.Stubs.TesterStandIn
                 case HardwareOpcodes.CONFIG_PRESETTING_PAGE:
                     r.Name = nameof(HardwareOpcodes.CONFIG_PRESETTING_PAGE);
                     Settings["PRESETTING/" + f.U16()] = f.Rest();
+                    return Empty;
+                case 0x15:
+                    // The shmoo's debug-pin setting before each point: 0x15 0x00 reg, 9 x 0x00, value.
+                    r.Name = "CONFIG_DEBUG (first commit 0x0E 0xE6 0x15)";
+                    Settings[$"DEBUG/{f.U16():X4}"] = f.Rest();
                     return Empty;
                 case HardwareOpcodes.CONFIG_REGISTER:
                 {

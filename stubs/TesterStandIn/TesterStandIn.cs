@@ -7,7 +7,7 @@
 // command gets exactly one reply frame; writes and unknown commands get an empty one. Commands are
 // those of Ixvotor.Core.Hardware.HardwareOpcodes (0x0E opcode fields) and the first-commit frames:
 // 0xFF 0xEE bags (u16 count, frames of u16 length+2, u16 sequence, command), 0x0E 0xE6 config writes
-// (0x01, 0x03, 0x04 start pattern, 0x06, 0x07, 0x18 register in its 10- and 9-byte forms),
+// (0x01, 0x03, 0x04 start pattern, 0x06, 0x07, 0x15 debug pins, 0x18 register in its 10- and 9-byte forms),
 // 0x0E 0x25 load-board relays, 0x0E 0xE4 DPS gang, 0x0E 0x1E check busy, 0x0E 0x71 / 0x0E 0x74 / file-mode
 // page writes of the pattern downloads, 0x0E 0xEF trim register, 0x0E 0x94, 0x0E 0xE0/0xE1, 0x0E 0x0F / 0x0E 0x12
 // FPGA read-back (the last 0x0E 0xE6 command of the sub-code in byte 2). The
@@ -35,8 +35,9 @@
 // - Pattern run, per cycle: the DUT works when VDD >= Dut.VddMin (1.0 V), the period of every pattern
 //   pin >= Dut.MinPeriodNs (20 ns), and every pin driven in the cycle ('0'/'1') is on the digital card
 //   (relay FPGA) with VIH >= 0.7*VDD for '1' and VIL <= 0.3*VDD for '0'. A working DUT drives each
-//   output to what the vector expects (H: VDD, L: 0 V); pins in Dut.StuckAt stay at VDD or 0 V; a DUT
-//   that does not work leaves its outputs floating at the pin's VT voltage. The comparator sees that
+//   output to what the vector expects (H: VDD, or at most Dut.OutputHighVolts of a weak output; L: 0 V);
+//   pins in Dut.StuckAt stay at VDD or 0 V; a DUT that does not work leaves its outputs floating at
+//   the pin's VT voltage. The comparator sees that
 //   voltage (VT when the pin relay is not FPGA): H passes when it is >= VOH, L when it is <= VOL; X is
 //   not compared. Period of a pin: its 0x81/0x82 period, else the 0x80 clock, else 100 ns.
 // - Results of a run (each start clears the previous ones): per K7 block, the count of failing cycles
@@ -57,10 +58,12 @@
 //   PATTERN <index> <name>
 //   PINS <channel> <channel> ...     slot channels 1..256, one column each
 //   V <chars> [repeat]               one char per pin: 0/1 drive low/high, H/L compare high/low, X (Z, -) neither
+//                                    (no chars in a part without pins)
 //   C <chars> [repeat]               as V, and the pins' states go to the capture memory
 //   T <chars> [repeat]               as V, and the PPMU takes a trigger measurement (0x57/0x58)
 //   END
-// Cycles count from 1. The K7 files of one pattern may each hold some of its pins (same index and
+// The error and capture logs number the cycles from 0 (the first vector's), as the project's cycle
+// index does. The K7 files of one pattern may each hold some of its pins (same index and
 // vector lines): their columns are joined. 0x0E 0xE6 0x04 <index> runs pattern <index>; 0x96 + 0x97
 // run the first pattern found in the selected pages; 0x99 replaces a vector line of the last pattern
 // run (its chars as ASCII). Flash reads: 0xA3/0xA4 answer StandInOptions.FlashId; 0xA6 reads sectors

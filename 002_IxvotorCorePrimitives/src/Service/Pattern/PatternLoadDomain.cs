@@ -118,6 +118,46 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             factory.PatternConfigSettingDomain.SendPatternConfigCmd();
         }
 
+        /// <summary>
+        /// Slot part, for the dynamic patterns (RAM), in index order one after the other from RAM
+        /// address 0 (StartAddr): per K7 their trim order's lines (RAMCommand.GetRAMOrders, which
+        /// also gives each line's RAM address and line form for the trim calls) written into the
+        /// pattern RAM, the RAM pattern table (RAMCommand.GetWriteBytes), and their presetting and
+        /// run instructions.
+        /// </summary>
+        public void LoadRam()
+        {
+            var records = PatternContext.PatternStorageService.GetAllPatternRecord().Where(t => t.IsDynamic).OrderBy(t => t.PatternIndex).ToList();
+            if (records.Count == 0)
+            {
+                return;
+            }
+            var factory = FlowRunnerContext.Pattern.CommandFactory;
+            int address = 0;
+            foreach (var record in records)
+            {
+                record.StartAddr = address;
+                address += record.PatternDeep;
+                for (int k7 = 0; k7 < FlowCatalog.Configuration.MAX_K7_COUNT; k7++)
+                {
+                    string key = $"{record.PatternName}_K7{(K7Type)k7}_{SlotNo}";
+                    var trimInfo = PatternContext.TrimInfos[SlotNo - 1][key];
+                    if (trimInfo != null)
+                    {
+                        factory.RAMCommand.GetRAMOrders(trimInfo, (K7Type)k7, record.StartAddr);
+                        Communicator.Send(trimInfo.DicPatOrders.Values.ToList());
+                    }
+                    var orderInfo = PatternContext.PatternStorageService.GetAllPatternInfosWithSlot(key, SlotNo);
+                    if (orderInfo != null)
+                    {
+                        factory.OrderInfoDomain.GetPatternValidInstructionSet(orderInfo);
+                        factory.OrderInfoDomain.GetPatternStartInstructionSet(orderInfo, record.PatternIndex);
+                    }
+                }
+            }
+            Communicator.Send(factory.RAMCommand.GetWriteBytes());
+        }
+
         private IDownPatternNorDomain CreateDownPatternNorDomain(PatternVersion version)
         {
             switch (version)

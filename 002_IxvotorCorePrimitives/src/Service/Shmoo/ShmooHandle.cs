@@ -387,9 +387,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
 
             string folderName = $"x-{_ShmooInfos.Setting.XType}-{xfirst}-{xlast}-{xcount}" +
                        $"-y-{_ShmooInfos.Setting.YType}-{yfirst}-{ylast}-{ycount}";
-            // The folder name ends with a backslash because GetPatternShmooPath is given a
-            // directory name.
-            folderName = folderName + guid + "\\";
+            folderName = folderName + guid;
             string path = flowContext.PatternContext.PatternStorageService.GetPatternShmooPath(folderName);
             if (logger.IsDebugEnabled)
             {
