@@ -331,7 +331,7 @@ namespace Ixvotor.Core.Hardware
         /// <summary>0x98 u8 k7, b all: clears the error summary (all: also the error and capture logs).</summary>
         public const byte PAT_CLEAR_ERROR = 0x98;
 
-        /// <summary>0x99 u8 k7, u32 line, blk lineBytes: replaces one vector line.</summary>
+        /// <summary>0x99 u8 k7, u32 line, blk lineBytes: replaces one vector line (TrimCommand's line form: the 0xA0 order head of the line's RAM address, then the line).</summary>
         public const byte PAT_LINE = 0x99;
 
         /// <summary>0x9A u8 k7, u16 value: sample configuration.</summary>

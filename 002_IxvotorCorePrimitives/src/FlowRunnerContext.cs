@@ -65,7 +65,8 @@ namespace Ixvotor.Core.Primitives
             ComPareStrobeOffsetOFFSET = new Dictionary<ComPareStrobeOffset, string>();
             ACOffsetOFFSETAll = new Dictionary<ACOffsetKey, ACOffsetValue>(ACOffsetKeyComparer.Default);
             CreateServices(config);
-            // The flow's loaded patterns into this slot (nothing when there are none).
+            // The flow's loaded patterns into this slot (nothing when there are none): the flash
+            // patterns, then the dynamic ones into the pattern RAM.
             new PatternLoadDomain(this).Load();
             new PatternLoadDomain(this).LoadRam();
         }

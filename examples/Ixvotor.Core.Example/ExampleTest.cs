@@ -9,7 +9,7 @@ namespace Ixvotor.Core.Example
 {
     /// <summary>
     /// A small test program: each method forces, measures and judges against the binning of its
-    /// test number; the judger bins the sites.
+    /// test number, or runs a pattern; the judger bins the sites.
     /// </summary>
     public class ExampleTest : IxvotorCode
     {
@@ -52,6 +52,16 @@ namespace Ixvotor.Core.Example
             var sites = PPMU.Measure(new[] { "IO1", "IO2" }, true, 400u);
             RELAY.SwitchToDigitalCard(new[] { "IO1", "IO2" });
             return sites;
+        }
+
+        /// <summary>
+        /// Pattern PAT run once on the digital card with levels for VDD 1.2 V (drive 1.2 V / 0 V,
+        /// compare above 0.8 V / below 0.4 V): pass or fail per site.
+        /// </summary>
+        public Dictionary<int, bool> Functional()
+        {
+            PATTERN.DCLevel.Set(new[] { "IO1", "IO2" }, 1.2, 0, 0.8, 0.4);
+            return PATTERN.Burst("PAT", new List<string> { "IO1", "IO2" });
         }
     }
 }

@@ -1,20 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using Ixvotor.Core.Hardware.Implementation;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.BinMap;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ChannelMap;
+using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives;
+using Ixvotor.Core.Primitives.Service.Pattern;
 
 namespace Ixvotor.Core.Example
 {
     /// <summary>
-    /// The caller's part of the start: fills a catalog (one slot, two sites), creates the flow
-    /// context and the runner context of slot 1, hands it to <see cref="ExampleTest"/> and prints
-    /// each result and the sites' bins. A forced value changed in ExampleTest changes the printed
-    /// value, and a value outside the limits puts the sites into the test's fail bin.
+    /// The caller's part of the start: fills a catalog (one slot, two sites) and writes a small
+    /// compiled pattern (the compiler's output) into the pattern workspace, creates the flow context
+    /// and the runner context of slot 1 (which load the pattern into the tester), hands it to
+    /// <see cref="ExampleTest"/> and prints each result, the pattern's pass or fail per site and the
+    /// sites' bins. A forced value changed in ExampleTest changes the printed value, and a value
+    /// outside the limits puts the sites into the test's fail bin.
     /// <para>dotnet run --project examples/Ixvotor.Core.Example -- [port (5025)], with the tester
     /// (or its stand-in) listening for slot 1 on 127.0.0.1 at that port.</para>
     /// </summary>
@@ -23,7 +29,12 @@ namespace Ixvotor.Core.Example
         public static int Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 5025;
-            var catalog = FillCatalog(port);
+            string workspace = Path.Combine(Path.GetTempPath(), "ixvotor-example");
+            if (Directory.Exists(workspace))
+            {
+                Directory.Delete(workspace, true);
+            }
+            var catalog = FillCatalog(port, workspace);
             // The data files (Frequence.xml, init values, offsets ...) are read from the root of the
             // settings; FlowContext's third argument would name another folder.
             using (var flowContext = new FlowContext(catalog, AppSettings.Resolve()))
@@ -35,6 +46,10 @@ namespace Ixvotor.Core.Example
                 Print(runnerContext, 200, test.VccCurrent());
                 Print(runnerContext, 300, test.IoLeakage());
                 Print(runnerContext, 400, test.IoOpen());
+                foreach (var site in test.Functional().OrderBy(t => t.Key))
+                {
+                    Console.WriteLine($"pattern PAT: site {site.Key} {(site.Value ? "pass" : "fail")}");
+                }
                 foreach (var site in runnerContext.ChannelMapProvider.GetAllSiteInfos())
                 {
                     var bin = site.SiteTestInfo;
@@ -46,9 +61,10 @@ namespace Ixvotor.Core.Example
 
         /// <summary>
         /// Slot 1 with sites 1 and 2: IO1, IO2 on IO channels site, site+2; VDD, VCC on DPS
-        /// channels site, site+2; a fail bin per test and a numeric binning per test.
+        /// channels site, site+2; a fail bin per test and a numeric binning per test; pattern PAT
+        /// compiled into <paramref name="workspace"/>.
         /// </summary>
-        private static FlowCatalog FillCatalog(int port)
+        private static FlowCatalog FillCatalog(int port, string workspace)
         {
             var catalog = new FlowCatalog();
             // The hardware generation; its versions choose the runner context's classes.
@@ -86,6 +102,8 @@ namespace Ixvotor.Core.Example
                 Numeric(catalog, "IoOpen", 400, "uA", -0.5f, 0.5f, "SB_OPEN_FAIL", "IO1", "IO2"),
             });
             catalog.AddJob("Main");
+            catalog.SetObject(FlowCatalogObject.WORKING_FOLDER, workspace);
+            WritePattern(catalog, workspace, "PAT", new[] { "IO1", "IO2" }, new[] { "10", "HL", "LH", "01" });
             catalog.BuildQuery();
             catalog.EvaluateAll();
             return catalog;
@@ -100,6 +118,45 @@ namespace Ixvotor.Core.Example
                 SignalGroup = catalog.CreateDummySignalGroup(pins),
                 FailSoftBin = new SoftBinMapInfo { Name = failBin }, PassSoftBin = new SoftBinMapInfo { Name = "DEFAULT_SOFT_PASS_BIN" }
             };
+        }
+
+        /// <summary>
+        /// What the pattern compiler (not part of this repository) leaves in the workspace for a
+        /// pattern of one char per pin and vector (0/1 drive, H/L compare): its source, its record,
+        /// and per K7 an order info and a binary (pin i on K7 i % MAX_K7_COUNT, in the tester's
+        /// format), the pattern indexed 1 in the catalog.
+        /// </summary>
+        private static void WritePattern(FlowCatalog catalog, string workspace, string name, string[] pins, string[] vectors)
+        {
+            var repository = new PatternInfoRepository();
+            repository.SetWorkspaceFolder(workspace);
+            string source = repository.GetPatternFilePath() + name + ".atp";
+            File.WriteAllLines(source, new[] { $"vector ($tset, {string.Join(", ", pins)})", "{" }
+                .Concat(vectors.Select(t => $"> TS1 {string.Join(" ", t.ToCharArray())};")).Append("}"));
+            int k7Count = catalog.Configuration.MAX_K7_COUNT;
+            var hardware = new PatternHardware(catalog.Configuration.PatternVersion);
+            for (int k7 = 0; k7 < k7Count; k7++)
+            {
+                var columns = Enumerable.Range(0, pins.Length).Where(t => t % k7Count == k7).ToList();
+                var channels = columns.Select(t => catalog.GetEnumerable<ChannelInfo>().Where(c => c.Name == pins[t] && c.SlotNo == 1).OrderBy(c => c.SiteNo).Select(c => c.No).ToList()).ToList();
+                string text = $"PATTERN 1 {name}\nPINS {string.Join(" ", channels.SelectMany(t => t))}\n"
+                    + string.Concat(vectors.Select(v => $"V {string.Concat(columns.Select((c, i) => new string(v[c], channels[i].Count)))} 1\n")) + "END\n";
+                File.WriteAllText(repository.GetPatternTempPath(name) + $"{name}_K7{(K7Type)k7}_1.bin", text);
+                repository.UpdatePatternInfoCompiles(new PatternOrderInfoCompile
+                {
+                    PatternName = $"{name}_K7{(K7Type)k7}_1", PatternType = PatternType.Nor,
+                    PreSettingDir = hardware.GetPatternPreSettingDir(new byte[8], (K7Type)k7),
+                    PreSettingDriverValue = hardware.GetPatternPreSettingDriverValue(new byte[8], (K7Type)k7),
+                    PreSettingCPLD = hardware.GetPatternPreSettingCPLD(0, (K7Type)k7),
+                }, 1);
+            }
+            repository.UpdatePatternRecordCompile(new PatternRecordCompile
+            {
+                PatternName = name, PinNames = pins.ToList(), Vector = vectors.Length, Cycle = vectors.Length, FilledLines = vectors.Length,
+                PatternDeep = vectors.Length, BlockDeep = 1, LastWriteTime = File.GetLastWriteTime(source), CompiledTime = DateTime.Now.ToString("s"),
+            });
+            repository.SaveCompileInfos();
+            catalog.Update(new List<PatternInfo> { new PatternInfo(name, source, 1) { PrepareDown = true } });
         }
 
         /// <summary>

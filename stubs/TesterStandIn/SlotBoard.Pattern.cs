@@ -109,7 +109,8 @@ namespace Ixvotor.Stubs.TesterStandIn
         public Dictionary<string, byte[]> Directions { get; } = new Dictionary<string, byte[]>();
 
         /// <summary>
-        /// Memory words written with 0xA0, key "k7/memoryType/address/startBit".
+        /// Memory words written with 0xA0 (a write, or any access carrying bytes after its fields)
+        /// to the memories other than the pattern RAM, key "k7/memoryType/address/startBit".
         /// </summary>
         public Dictionary<string, byte[]> Memories { get; } = new Dictionary<string, byte[]>();
 
@@ -243,7 +244,9 @@ namespace Ixvotor.Stubs.TesterStandIn
                     {
                         return PatRamAccess(k7, write, address, bits, f);
                     }
-                    if (write)
+                    // Data after the fields is written, also without the write flag (the encoder
+                    // sends the data of every memory command that has some).
+                    if (write || f.Remaining > 0)
                     {
                         Memories[key] = f.Rest();
                         return Empty;

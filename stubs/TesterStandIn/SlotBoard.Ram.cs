@@ -40,9 +40,10 @@ namespace Ixvotor.Stubs.TesterStandIn
         public SortedDictionary<int, byte[]>[] PatRam { get; } = Enumerable.Range(0, K7_COUNT).Select(t => new SortedDictionary<int, byte[]>()).ToArray();
 
         /// <summary>
-        /// 0xA0 on the pattern RAM: a write, or a read header followed by a line (the line form
-        /// TrimCommand sends: RAMCommand's order head, then the line), stores the bytes as the word
-        /// at the address; a read answers the word (zeros where none).
+        /// 0xA0 on the pattern RAM: a write, or an access that carries bytes after its fields (the
+        /// lines RAMCommand writes, and the line form TrimCommand sends: RAMCommand's order head,
+        /// then the line), stores the bytes as the word at the address; a read answers the word
+        /// (zeros where none). Start bit and bit count do not matter here.
         /// </summary>
         private byte[] PatRamAccess(int k7, bool write, long address, int bits, FieldReader f)
         {

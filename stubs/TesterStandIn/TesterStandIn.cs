@@ -9,7 +9,7 @@
 // 0xFF 0xEE bags (u16 count, frames of u16 length+2, u16 sequence, command), 0x0E 0xE6 config writes
 // (0x01, 0x03, 0x04 start pattern, 0x06, 0x07, 0x15 debug pins, 0x18 register in its 10- and 9-byte forms),
 // 0x0E 0x25 load-board relays, 0x0E 0xE4 DPS gang, 0x0E 0x1E check busy, 0x0E 0x71 / 0x0E 0x74 / file-mode
-// page writes of the pattern downloads, 0x0E 0xEF trim register, 0x0E 0x94, 0x0E 0xE0/0xE1, 0x0E 0x0F / 0x0E 0x12
+// page writes of the pattern downloads, 0x0E 0xEF trim register, 0x0E 0x3C compare trim, 0x0E 0x94, 0x0E 0xE0/0xE1, 0x0E 0x0F / 0x0E 0x12
 // FPGA read-back (the last 0x0E 0xE6 command of the sub-code in byte 2). The
 // mixed-signal card (0xD0-0xDD) answers on the same port as its slot. An unknown or malformed command
 // is written to stderr, kept in SlotBoard.Errors, and answered empty.
@@ -65,12 +65,26 @@
 // The error and capture logs number the cycles from 0 (the first vector's), as the project's cycle
 // index does. The K7 files of one pattern may each hold some of its pins (same index and
 // vector lines): their columns are joined. 0x0E 0xE6 0x04 <index> runs pattern <index>; 0x96 + 0x97
-// run the first pattern found in the selected pages; 0x99 replaces a vector line of the last pattern
-// run (its chars as ASCII). Flash reads: 0xA3/0xA4 answer StandInOptions.FlashId; 0xA6 reads sectors
+// run the first pattern found in the selected pages. Flash reads: 0xA3/0xA4 answer StandInOptions.FlashId; 0xA6 reads sectors
 // (SectorBytes) back into the CRC engine that 0xA7 answers: with sector bytes 0 (the erase check) both
 // CRC16s are of the region as read, 0xFF where erased, else (the download check) of flash chips 0 and
-// 1 over its pages, the bytes dealt over OnorCount chips; busy polls read ready. Presetting, direction, trim and map data are kept as sent (SlotBoard
+// 1 over its pages, the bytes dealt over OnorCount chips; busy polls read ready. Presetting, direction and map data are kept as sent (SlotBoard
 // .Settings / .Directions) for the later pattern-run issue. Tests may also call SlotBoard.LoadPattern.
+//
+// Pattern RAM (the dynamic patterns, SlotBoard.PatRam; SlotBoard.Ram.cs): per K7 a 32-byte word per
+// address, written by 0xA0 with memory type PATRAM (a write, or any access carrying bytes after its
+// fields: RAMCommand's lines and the line form TrimCommand sends, its order head then the line; 0x99
+// carries a line form and runs it). A word: 8-byte head (PatternHeadCmd; repeat_num = the line's
+// cycles, 0 as 1), then compare X, compare and driver, 8 bytes each: K7 node channel n (slot channel
+// k7*64+n) at bit (n-1)%8 of byte 7-(n-1)/8; the three bits 000 '0', 001 '1', 010 'L', 011 'H', else
+// 'X'. The table rows (words from 16377 down in K7 0: u16 index, u16 start, u16 depth) name the RAM
+// patterns: 0x0E 0xE6 0x04 <index> with no flash pattern of that index runs words start..start+depth-1
+// of every K7 as its vectors (channels X on every line left out), read at each start. Trims change
+// the words: 0x0E 0xEF u32 start address, u8 depth, u16 slot channel, u32 value sets the channel's
+// driver bits (bit i = line start+i; the 32-line blocks of a longer request share its start, the
+// first holding its last lines: gathered and applied at the next other command); 0x0E 0x3C 0x01
+// u32 start, u16 channel, u8 depth, a nibble per line (high nibble first; bits compare X, compare,
+// driver) sets all three bits, applied at 0x0E 0x3C 0x02.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Ixvotor.Core.Model;
+using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Pattern;

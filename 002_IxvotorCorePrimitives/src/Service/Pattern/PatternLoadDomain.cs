@@ -27,9 +27,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// <summary>
         /// Flow part: the workspace (the catalog's WORKING_FOLDER, else the data root), which
         /// patterns are compiled for every K7 of each slot (BackFilling), the records and order
-        /// infos of those into the load storages in catalog order (PipeToLoadNor / PipeToLoadRam),
-        /// the K7 direction tables, and the pre-handle of the pattern sources. A flow without
-        /// patterns only gets empty direction tables.
+        /// infos of those into the load storages in catalog order, a pattern's "_Child_" parts right
+        /// after it in name order (PipeToLoadNor / PipeToLoadRam), the K7 direction tables, and the
+        /// pre-handle of the pattern sources. A flow without patterns only gets empty direction
+        /// tables.
         /// </summary>
         public static void LoadFlow(IFlowContext flowContext, string workspace)
         {
@@ -50,7 +51,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             var compiled = patterns.Where(t => t.PrepareDown).ToList();
             var records = storage.GetAllPatternRecordCompile()
                 .Select(t => (Record: t, Order: compiled.FindIndex(x => t.PatternName == x.PatternName || t.PatternName.StartsWith(x.PatternName + "_Child_"))))
-                .Where(t => t.Order >= 0).OrderBy(t => t.Order).Select(t => t.Record).ToList();
+                .Where(t => t.Order >= 0).OrderBy(t => t.Order).ThenBy(t => t.Record.PatternName, StringComparer.Ordinal).Select(t => t.Record).ToList();
             patternContext.PatternStatusMatianer.PipeToLoadNor(records.Where(t => !t.IsDynamic).ToList());
             patternContext.PatternStatusMatianer.PipeToLoadRam(records.Where(t => t.IsDynamic).ToList());
             patternContext.SaveAllDirection();
