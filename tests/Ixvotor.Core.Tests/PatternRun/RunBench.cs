@@ -36,7 +36,12 @@ namespace Ixvotor.Core.Tests.PatternRun
         /// </summary>
         public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<FlowCatalog, string> prepare = null)
         {
-            return new TestBench(hardwareVersion, fill, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML), (catalog, root) =>
+            return new TestBench(hardwareVersion, catalog =>
+            {
+                fill?.Invoke(catalog);
+                catalog.Configuration.DELAY_BEFORE_READ_ID_MS = 1;
+                catalog.Configuration.DELAY_ERASE_BLOCK_MS = 1;
+            }, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML), (catalog, root) =>
             {
                 CompiledPattern.Add(catalog, root, PAT, 1, Pins, Vectors);
                 prepare?.Invoke(catalog, root);
