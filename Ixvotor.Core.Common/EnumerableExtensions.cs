@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Ixvotor.Core.Common
 {
@@ -28,17 +27,6 @@ namespace Ixvotor.Core.Common
             {
                 action(item);
             }
-        }
-
-        /// <summary>
-        /// Replaces the content of the list in place. The items are read before the list is
-        /// cleared, so they may come from the list itself.
-        /// </summary>
-        public static void Reset<T>(this List<T> list, IEnumerable<T> items)
-        {
-            var newItems = items.ToList();
-            list.Clear();
-            list.AddRange(newItems);
         }
     }
 }

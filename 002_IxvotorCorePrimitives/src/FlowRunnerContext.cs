@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using NLog;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Communicate.Tcp;
@@ -48,7 +47,8 @@ namespace Ixvotor.Core.Primitives
             var catalog = flowContext.FlowCatalog;
             var config = flowContext.FlowConfiguration;
             SlotInfo = catalog.GetSlotInfoByNo(slotNo);
-            Communicator = new TCPClient(CreateCommunicateConfig(catalog, config));
+            // The slot's TcpInfo with the retry and local settings of the flow configuration.
+            Communicator = new TCPClient(MixSignalService.GetTcpConfig(this));
             ChannelMapProvider = new ChannelMapProvider(catalog, slotNo);
             Judger = new FlowRunnerJudger(this);
             BinHandler = new BinHandler(catalog, ChannelMapProvider);
@@ -141,31 +141,6 @@ namespace Ixvotor.Core.Primitives
         public void Dispose()
         {
             Communicator.Dispose();
-        }
-
-        /// <summary>
-        /// The slot's TcpInfo in the catalog (the slot's own copy when the catalog has none), with
-        /// the retry and local settings of the flow configuration.
-        /// </summary>
-        private CommunicateConfig CreateCommunicateConfig(FlowCatalog catalog, FlowConfiguration config)
-        {
-            TcpInfo tcp = catalog.GetEnumerable<TcpInfo>().FirstOrDefault(t => t.No == SlotNo) ?? SlotInfo.TcpInfo;
-            return new CommunicateConfig()
-            {
-                Name = tcp.Name,
-                SlotNo = SlotNo,
-                RemoteIp = tcp.Ip,
-                RemotePort = tcp.Port,
-                ReceiveTimeout = TimeSpan.FromSeconds(tcp.Timeout),
-                CrcErrorResendCount = config.CrcErrorResendCount,
-                TimeoutRetransmissionRetry = config.TimeoutRetransmissionRetry,
-                TimeoutReconnect = config.TimeoutReconnect,
-                TimeoutReconnectDelay = config.TimeoutReconnectDelay,
-                ResendNextPkt = config.ResendNextPkt,
-                LocalIp = config.LocalIp,
-                LocalPort = CommunicateConfig.CalcLocalPort(config.LocalPort, SlotNo),
-                UDPCrcCheck = config.UDPCrcCheck,
-            };
         }
 
         /// <summary>

@@ -202,9 +202,10 @@ namespace Ixvotor.Core.Primitives
                             }
                             // A processed file is cached with its write time, and its cycle index
                             // saved, for the next start.
-                            if (indexData.LastWriteTime != new FileInfo(pat.Path).LastWriteTime)
+                            var lastWriteTime = new FileInfo(pat.Path).LastWriteTime;
+                            if (indexData.LastWriteTime != lastWriteTime)
                             {
-                                indexData.LastWriteTime = new FileInfo(pat.Path).LastWriteTime;
+                                indexData.LastWriteTime = lastWriteTime;
                                 PatternStorageService.SavePatternPreHandleInfo(indexData);
                                 PatternStorageService.SavePatternCycleIndex();
                             }

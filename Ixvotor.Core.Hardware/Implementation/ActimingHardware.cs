@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Hardware.Utils;
@@ -44,9 +43,9 @@ namespace Ixvotor.Core.Hardware.Implementation
                 if (cpx.IsSend || cpx.IsDriverSend)
                 {
                     cmds.AddLast(new CmdBuilder(HardwareOpcodes.AC_CPX)
-                        .U16(cpx.ChannelInfo.No).F64(Convert.ToDouble(cpx.Period)).U8(Convert.ToInt32(cpx.CompareMode))
-                        .U8(Convert.ToInt32(cpx.Open)).U8(Convert.ToInt32(cpx.Close)).U8(Convert.ToInt32(cpx.DriverOn))
-                        .U32(cpx.Cross).F64(Convert.ToDouble(cpx.Coefficient))
+                        .U16(cpx.ChannelInfo.No).F64(cpx.Period).Enum(cpx.CompareMode)
+                        .Enum(cpx.Open).Enum(cpx.Close).Enum(cpx.DriverOn)
+                        .U32(cpx.Cross).F64(cpx.Coefficient)
                         .ToArray());
                     cpx.IsSend = false;
                     cpx.IsDriverSend = false;
@@ -55,8 +54,8 @@ namespace Ixvotor.Core.Hardware.Implementation
             foreach (var clk in clkInfos)
             {
                 cmds.AddLast(new CmdBuilder(HardwareOpcodes.AC_CLK)
-                    .U8(Convert.ToInt32(clk.TapsType)).U8(Convert.ToInt32(clk.DriverData)).U8(Convert.ToInt32(clk.DriverReturn))
-                    .F64(Convert.ToDouble(clk.Coefficient)).F64(singleEdgePeriod)
+                    .Enum(clk.TapsType).Enum(clk.DriverData).Enum(clk.DriverReturn)
+                    .F64(clk.Coefficient).F64(singleEdgePeriod)
                     .ToArray());
             }
             return cmds;
@@ -65,10 +64,10 @@ namespace Ixvotor.Core.Hardware.Implementation
         public byte[] ResultChx(FPGACHXInfo chx)
         {
             return new CmdBuilder(HardwareOpcodes.AC_CHX)
-                .U16(chx.ChannelInfo.No).F64(Convert.ToDouble(chx.Period)).U8(Convert.ToInt32(chx.Fmt)).U8(Convert.ToInt32(chx.CompareMode))
-                .U8(Convert.ToInt32(chx.DriverOn)).U8(Convert.ToInt32(chx.DriverData)).U8(Convert.ToInt32(chx.DriverReturn))
-                .U8(Convert.ToInt32(chx.DriverOff)).U8(Convert.ToInt32(chx.Open)).U8(Convert.ToInt32(chx.TapsType)).Bool(chx.KeepAlive)
-                .F64(chx.DriveOnValue).F64(chx.DriverDataValue).F64(chx.DriveReturnValue).F64(Convert.ToDouble(chx.Coefficient))
+                .U16(chx.ChannelInfo.No).F64(chx.Period).Enum(chx.Fmt).Enum(chx.CompareMode)
+                .Enum(chx.DriverOn).Enum(chx.DriverData).Enum(chx.DriverReturn)
+                .Enum(chx.DriverOff).Enum(chx.Open).Enum(chx.TapsType).Bool(chx.KeepAlive)
+                .F64(chx.DriveOnValue).F64(chx.DriverDataValue).F64(chx.DriveReturnValue).F64(chx.Coefficient)
                 .ToArray();
         }
 

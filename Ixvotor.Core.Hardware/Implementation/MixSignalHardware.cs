@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Ixvotor.Core.Hardware.Interface;
 using Ixvotor.Core.Hardware.Utils;
@@ -101,7 +100,7 @@ namespace Ixvotor.Core.Hardware.Implementation
 
         private static CmdBuilder Wave(CmdBuilder builder, WaveformConfigInfo info)
         {
-            return builder.U16(info.Index).U8(Convert.ToInt32(info.WaveSource)).U8(Convert.ToInt32(info.WaveformLoadType))
+            return builder.U16(info.Index).Enum(info.WaveSource).Enum(info.WaveformLoadType)
                 .Enum(info.AmplitudeUnit).U32(info.Amplitude).Enum(info.WaveFrequencyUnit).U32(info.WaveFrequncy).U32(info.Phase);
         }
     }

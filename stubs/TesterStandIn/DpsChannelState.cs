@@ -1,42 +1,18 @@
 using Ixvotor.Core.Model.Dps;
-using Ixvotor.Core.Model.Enums;
 
 namespace Ixvotor.Stubs.TesterStandIn
 {
     /// <summary>
     /// What one DPS channel was told to do (0x40-0x43, 0xE4) and the load it drives.
     /// </summary>
-    public sealed class DpsChannelState
+    public sealed class DpsChannelState : SourceChannelState
     {
-        public int Channel { get; internal set; }
-
         /// <summary>
         /// Power-up: FZMV (high impedance).
         /// </summary>
         public DpsMode Mode { get; set; } = DpsMode.FZMV;
 
         public DpsIRange IRange { get; set; } = DpsIRange._60mA;
-
-        public VRange VRange { get; set; } = VRange.Normal;
-
-        /// <summary>
-        /// The value forced after the last step: force + (repeatCount - 1) x repeatOffset.
-        /// </summary>
-        public double Force { get; set; }
-
-        /// <summary>
-        /// Current clamps (used while forcing voltage); NaN = not set.
-        /// </summary>
-        public double IClampHigh { get; set; } = double.NaN;
-
-        public double IClampLow { get; set; } = double.NaN;
-
-        /// <summary>
-        /// Voltage clamps (used while forcing current); NaN = not set.
-        /// </summary>
-        public double VClampHigh { get; set; } = double.NaN;
-
-        public double VClampLow { get; set; } = double.NaN;
 
         /// <summary>
         /// Output relay. Power-up: INT (connected to the DUT supply pin).

@@ -65,11 +65,6 @@ namespace Ixvotor.Stubs.TesterStandIn
         public const double FULL_CODE = 65535;
 
         /// <summary>
-        /// Resistance of a pin shorted to ground.
-        /// </summary>
-        public const double SHORT_OHMS = 1e-3;
-
-        /// <summary>
         /// Volts and amps at a pin: <paramref name="forceVoltage"/> null means high impedance. The
         /// current limits apply while forcing voltage (then V = I·R), the voltage limits while
         /// forcing current (then I = V/R). Infinite ohms is an open output.

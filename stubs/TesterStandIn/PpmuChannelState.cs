@@ -1,4 +1,3 @@
-using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Ppmu;
 
 namespace Ixvotor.Stubs.TesterStandIn
@@ -7,28 +6,14 @@ namespace Ixvotor.Stubs.TesterStandIn
     /// What one PPMU channel was told to do (0x50-0x56). The PPMU reaches the pin only while the
     /// pin relay (<see cref="PinState.Relay"/>) is PPMU, or during a setting measure.
     /// </summary>
-    public sealed class PpmuChannelState
+    public sealed class PpmuChannelState : SourceChannelState
     {
-        public int Channel { get; internal set; }
-
         /// <summary>
         /// Power-up: FZMV (high impedance).
         /// </summary>
         public PpmuMode Mode { get; set; } = PpmuMode.FZMV;
 
         public PpmuIRange IRange { get; set; } = PpmuIRange._2mA;
-
-        public VRange VRange { get; set; } = VRange.Normal;
-
-        public double Force { get; set; }
-
-        public double IClampHigh { get; set; } = double.NaN;
-
-        public double IClampLow { get; set; } = double.NaN;
-
-        public double VClampHigh { get; set; } = double.NaN;
-
-        public double VClampLow { get; set; } = double.NaN;
 
         /// <summary>
         /// Register flag of the last force (bit0 system, bit1 mode/range, bit2 DAC).

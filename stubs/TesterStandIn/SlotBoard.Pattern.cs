@@ -21,11 +21,6 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         private const int RECORD_BYTES = 12;
 
-        /// <summary>
-        /// Patterns put in directly with <see cref="LoadPattern"/>.
-        /// </summary>
-        private readonly Dictionary<int, PatternProgram> _directPatterns = new Dictionary<int, PatternProgram>();
-
         private readonly Dictionary<int, PatternProgram> _patterns = new Dictionary<int, PatternProgram>();
 
         private readonly byte[][] _crcPairs = new byte[K7_COUNT][];
@@ -44,7 +39,7 @@ namespace Ixvotor.Stubs.TesterStandIn
         public SortedDictionary<long, byte[]>[] Flash { get; } = new SortedDictionary<long, byte[]>[K7_COUNT];
 
         /// <summary>
-        /// The loaded patterns by index: those found in the flash, and those put in directly.
+        /// The loaded patterns by index: those found in the flash.
         /// </summary>
         public IReadOnlyDictionary<int, PatternProgram> Patterns
         {
@@ -121,25 +116,7 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         #endregion
 
-        /// <summary>
-        /// Puts patterns in the stand-in's text format straight into the engine (as if they had
-        /// been downloaded); returns the faults found in the text.
-        /// </summary>
-        public List<string> LoadPattern(string text)
-        {
-            lock (_lock)
-            {
-                var errors = new List<string>();
-                foreach (var program in PatternProgram.Parse(text, errors))
-                {
-                    _directPatterns[program.Index] = program;
-                }
-                _patternsDirty = true;
-                return errors;
-            }
-        }
-
-        private byte[] DecodePattern(byte op, FieldReader f, byte[] c, ReceivedCommand r)
+        private byte[] DecodePattern(byte op, FieldReader f, ReceivedCommand r)
         {
             switch (op)
             {
@@ -191,7 +168,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                 {
                     r.Name = nameof(HardwareOpcodes.PAT_CLEAR_ERROR);
                     int k7 = f.U8();
-                    ClearResults(k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT), f.Bool());
+                    ClearResults(K7s(k7), f.Bool());
                     return Empty;
                 }
                 case HardwareOpcodes.PAT_LINE:
@@ -220,7 +197,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     int k7 = f.U8();
                     if (op == HardwareOpcodes.ONOR_CHIP_ERASE)
                     {
-                        foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
+                        foreach (int k in K7s(k7))
                         {
                             Flash[k].Clear();
                         }
@@ -285,7 +262,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     long start = f.U32() * _options.SectorBytes, count = f.U32(), sectorBytes = f.U32();
                     long end = start + count * _options.SectorBytes + f.U32();
                     f.U8();
-                    foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
+                    foreach (int k in K7s(k7))
                     {
                         _crcPairs[k] = sectorBytes == 0
                             ? RegionCrcs(Flash[k], start, end)
@@ -304,7 +281,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     r.Name = nameof(HardwareOpcodes.ONOR_ERASE);
                     int k7 = f.U8();
                     long start = f.U32(), count = f.U32(), bytes = f.U32();
-                    foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
+                    foreach (int k in K7s(k7))
                     {
                         foreach (var key in Flash[k].Keys.Where(t => t >= start * bytes && t < (start + count) * bytes).ToList())
                         {
@@ -330,7 +307,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     r.Name = nameof(HardwareOpcodes.REG_WRITE);
                     int k7 = f.U8(), type = f.U8(), bits = f.U16();
                     byte[] data = f.Bytes(bits / 8);
-                    foreach (int k in k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT))
+                    foreach (int k in K7s(k7))
                     {
                         K7Registers[$"{k}/{type}"] = data;
                     }
@@ -564,10 +541,6 @@ namespace Ixvotor.Stubs.TesterStandIn
                     }
                 }
             }
-            foreach (var direct in _directPatterns)
-            {
-                _patterns[direct.Key] = direct.Value;
-            }
             foreach (var error in errors.Distinct())
             {
                 Error(null, error);
@@ -649,9 +622,8 @@ namespace Ixvotor.Stubs.TesterStandIn
                 uint cycle = 0;
                 foreach (var vector in program.Vectors)
                 {
-                    for (int repeat = 0; repeat < vector.Repeat; repeat++)
+                    for (int repeat = 0; repeat < vector.Repeat; repeat++, cycle++)
                     {
-                        cycle++;
                         bool inputsOk = true;
                         for (int i = 0; i < pins.Length; i++)
                         {
@@ -707,12 +679,12 @@ namespace Ixvotor.Stubs.TesterStandIn
                                 ErrorBitmap[k] |= fails[k];
                                 if (ErrorLog[k].Count < LOG_DEPTH)
                                 {
-                                    ErrorLog[k].Add((cycle - 1, fails[k]));
+                                    ErrorLog[k].Add((cycle, fails[k]));
                                 }
                             }
                             if (vector.Kind == 'C' && CaptureLog[k].Count < LOG_DEPTH && program.Pins.Any(t => (t - 1) / CHANNELS_PER_K7 == k))
                             {
-                                CaptureLog[k].Add((cycle - 1, reads[k]));
+                                CaptureLog[k].Add((cycle, reads[k]));
                             }
                         }
                         if (vector.Kind == 'T')
@@ -827,6 +799,14 @@ namespace Ixvotor.Stubs.TesterStandIn
         private static int K7Index(int k7)
         {
             return k7 < K7_COUNT ? k7 : 0;
+        }
+
+        /// <summary>
+        /// The K7s a command addresses: its K7 0..3, or every K7 for anything else.
+        /// </summary>
+        private static IEnumerable<int> K7s(int k7)
+        {
+            return k7 < K7_COUNT ? new[] { k7 } : Enumerable.Range(0, K7_COUNT);
         }
 
         #endregion

@@ -50,7 +50,6 @@ namespace Ixvotor.Stubs.TesterStandIn
             var ram = PatRam[K7Index(k7)];
             if (write || f.Remaining > 0)
             {
-                ApplyTrimRegister();
                 ram[(int)address] = f.Rest();
                 return Empty;
             }
@@ -72,7 +71,6 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// </summary>
         private PatternProgram RamProgram(int index)
         {
-            ApplyTrimRegister();
             var table = PatRam[0];
             for (int address = RAM_TABLE_END; table.TryGetValue(address, out var row) && row.Length >= 6; address--)
             {
@@ -150,7 +148,7 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// first block holding the last lines: the blocks of a request (same start and channel, after
         /// 32-deep blocks only) are gathered, and block j, after which d lines of the request remain
         /// before it, sets lines start+d..; bit i of a block's value is its line i. A request is
-        /// applied at the next other command (or the next run / RAM read).
+        /// applied at the next other command.
         /// </summary>
         private byte[] TrimRegister(FieldReader f)
         {

@@ -17,7 +17,8 @@ namespace Ixvotor.Stubs.TesterStandIn
     /// One slot board of the stand-in: decodes each command (HardwareOpcodes and the first-commit
     /// frames), keeps the state it sets, and answers reads from that state through the DUT model.
     /// This file: framing, system, DPS, PPMU, relays, VT, levels, AC timing. Pattern engine and
-    /// result memories: SlotBoard.Pattern.cs. Mixed-signal card: SlotBoard.MixedSignal.cs.
+    /// result memories: SlotBoard.Pattern.cs. Pattern RAM and trims: SlotBoard.Ram.cs.
+    /// Mixed-signal card: SlotBoard.MixedSignal.cs.
     /// </summary>
     public sealed partial class SlotBoard
     {
@@ -46,11 +47,12 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         private static readonly double[] DpsFullScale = { 5e-6, 20e-6, 200e-6, 2e-3, 60e-3, 1 };
 
-        private static readonly double[] DpsSense = { 200000, 50000, 5000, 500, 10 };
-
         private static readonly double[] PpmuFullScale = { 5e-6, 20e-6, 200e-6, 2e-3, 60e-3 };
 
-        private static readonly double[] PpmuSense = { 200000, 50000, 5000, 500, 10 };
+        /// <summary>
+        /// Sense resistor of each current range up to 60 mA, DPS and PPMU alike.
+        /// </summary>
+        private static readonly double[] SenseOhms = { 200000, 50000, 5000, 500, 10 };
 
         private readonly object _lock = new object();
 
@@ -272,8 +274,7 @@ namespace Ixvotor.Stubs.TesterStandIn
             double ohms = connected || pin?.Relay == RelayState.PPMU ? pin?.PinOhms ?? 100000 : double.PositiveInfinity;
             int range = (int)ppmu.IRange;
             double full = range < PpmuFullScale.Length ? PpmuFullScale[range] : 60e-3;
-            bool? forceVoltage = ppmu.Mode == PpmuMode.FZMV ? (bool?)null : !(ppmu.Mode == PpmuMode.FIMV || ppmu.Mode == PpmuMode.FIMV_all);
-            return Electrics.Solve(forceVoltage, ppmu.Force, ohms,
+            return Electrics.Solve(PpmuForcesVoltage(ppmu.Mode), ppmu.Force, ohms,
                 Math.Min(full, Electrics.Or(ppmu.IClampHigh, full)), Math.Max(-full, Electrics.Or(ppmu.IClampLow, -full)),
                 Electrics.Or(ppmu.VClampHigh, PPMU_COMPLIANCE_V), Electrics.Or(ppmu.VClampLow, -PPMU_COMPLIANCE_V));
         }
@@ -289,7 +290,7 @@ namespace Ixvotor.Stubs.TesterStandIn
             if (state.Mode == DpsMode.FVMI || state.Mode == DpsMode.FVMI_All)
             {
                 int range = (int)state.IRange;
-                double sense = range < DpsSense.Length ? DpsSense[range] : _options.Dps1AResistance;
+                double sense = range < SenseOhms.Length ? SenseOhms[range] : _options.Dps1AResistance;
                 return Electrics.AmpsCode(reading.Amps, _options.AdcZeroCode, sense);
             }
             return Electrics.VoltsCode(reading.Volts, _options.AdcZeroCode, (int)state.VRange == _dpsHighPrecision);
@@ -306,7 +307,7 @@ namespace Ixvotor.Stubs.TesterStandIn
             if (measureCurrent ?? (ppmu.Mode == PpmuMode.FVMI || ppmu.Mode == PpmuMode.FVMI_all))
             {
                 int range = (int)ppmu.IRange;
-                return Electrics.AmpsCode(reading.Amps, _options.AdcZeroCode, range < PpmuSense.Length ? PpmuSense[range] : 10);
+                return Electrics.AmpsCode(reading.Amps, _options.AdcZeroCode, range < SenseOhms.Length ? SenseOhms[range] : 10);
             }
             return Electrics.VoltsCode(reading.Volts, _options.AdcZeroCode, highPrecision);
         }
@@ -318,6 +319,15 @@ namespace Ixvotor.Stubs.TesterStandIn
                 return null;
             }
             return !(mode == DpsMode.FIMV || mode == DpsMode.FIMV_All);
+        }
+
+        private static bool? PpmuForcesVoltage(PpmuMode mode)
+        {
+            if (mode == PpmuMode.FZMV)
+            {
+                return null;
+            }
+            return !(mode == PpmuMode.FIMV || mode == PpmuMode.FIMV_all);
         }
 
         private byte[] DpsCodes()
@@ -368,7 +378,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                 ApplyTrimRegister();
             }
             var f = new FieldReader(c, 2);
-            byte[] reply = DecodeSystem(c[1], f, r) ?? DecodeInstruments(c[1], f, r) ?? DecodePattern(c[1], f, c, r) ?? DecodeMixedSignal(c[1], f, r);
+            byte[] reply = DecodeSystem(c[1], f, r) ?? DecodeInstruments(c[1], f, r) ?? DecodePattern(c[1], f, r) ?? DecodeMixedSignal(c[1], f, r);
             if (c[1] == HardwareOpcodes.CONFIG_WRITE && c.Length > 2)
             {
                 ConfigWrites[c[2]] = c;
@@ -508,17 +518,13 @@ namespace Ixvotor.Stubs.TesterStandIn
                     var mode = (DpsMode)f.U8();
                     var range = (DpsIRange)f.U8();
                     var vRange = (VRange)f.U8();
-                    double force = f.F64();
-                    f.Bool();
-                    int repeat = f.U16();
-                    f.U32();
-                    double repeatOffset = f.F64();
+                    double force = LastStep(f, f.F64());
                     foreach (var dps in DpsChannels(f.Channels(_options.DpsChannels), r))
                     {
                         dps.Mode = mode;
                         dps.IRange = range;
                         dps.VRange = vRange;
-                        dps.Force = force + Math.Max(0, repeat - 1) * repeatOffset;
+                        dps.Force = force;
                     }
                     return Empty;
                 }
@@ -533,7 +539,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     bool current = DpsForcesVoltage(mode) != false;
                     foreach (var dps in DpsChannels(f.Channels(_options.DpsChannels), r))
                     {
-                        SetClamp(current, isHigh, value, v => dps.IClampHigh = v, v => dps.IClampLow = v, v => dps.VClampHigh = v, v => dps.VClampLow = v);
+                        dps.SetClamp(current, isHigh, value);
                     }
                     return Empty;
                 }
@@ -596,23 +602,20 @@ namespace Ixvotor.Stubs.TesterStandIn
                     double clampHigh = f.F64();
                     double clampLow = f.F64();
                     int regFlag = f.U8();
-                    f.Bool();
-                    int repeat = f.U16();
-                    f.U32();
-                    double repeatOffset = f.F64();
+                    double last = LastStep(f, force);
+                    bool current = PpmuForcesVoltage(mode) != false;
                     foreach (var ppmu in PpmuChannels(f.Channels(_options.PpmuChannels), r))
                     {
                         ppmu.Mode = mode;
                         ppmu.IRange = range;
                         ppmu.VRange = vRange;
-                        ppmu.Force = force + Math.Max(0, repeat - 1) * repeatOffset;
+                        ppmu.Force = last;
                         ppmu.RegFlag = regFlag;
                         // Clamps ride along only when given as a real window (the factories send 0, 0).
                         if (clampHigh > clampLow)
                         {
-                            bool current = mode != PpmuMode.FIMV && mode != PpmuMode.FIMV_all;
-                            SetClamp(current, true, clampHigh, v => ppmu.IClampHigh = v, v => ppmu.IClampLow = v, v => ppmu.VClampHigh = v, v => ppmu.VClampLow = v);
-                            SetClamp(current, false, clampLow, v => ppmu.IClampHigh = v, v => ppmu.IClampLow = v, v => ppmu.VClampHigh = v, v => ppmu.VClampLow = v);
+                            ppmu.SetClamp(current, true, clampHigh);
+                            ppmu.SetClamp(current, false, clampLow);
                         }
                     }
                     return Empty;
@@ -626,10 +629,10 @@ namespace Ixvotor.Stubs.TesterStandIn
                     bool isHigh = f.Bool();
                     f.Bool();
                     double value = f.F64();
-                    bool current = mode != PpmuMode.FIMV && mode != PpmuMode.FIMV_all;
+                    bool current = PpmuForcesVoltage(mode) != false;
                     foreach (var ppmu in PpmuChannels(f.Channels(_options.PpmuChannels), r))
                     {
-                        SetClamp(current, isHigh, value, v => ppmu.IClampHigh = v, v => ppmu.IClampLow = v, v => ppmu.VClampHigh = v, v => ppmu.VClampLow = v);
+                        ppmu.SetClamp(current, isHigh, value);
                     }
                     return Empty;
                 }
@@ -1006,9 +1009,16 @@ namespace Ixvotor.Stubs.TesterStandIn
 
         #region instrument helpers
 
-        private static void SetClamp(bool current, bool isHigh, double value, Action<double> iHigh, Action<double> iLow, Action<double> vHigh, Action<double> vLow)
+        /// <summary>
+        /// The value a stepped force ends at, from the fields after the force (b offset, u16
+        /// repeatCount, u32 delayNs, f64 repeatOffset): force + (repeatCount - 1) x repeatOffset.
+        /// </summary>
+        private static double LastStep(FieldReader f, double force)
         {
-            (current ? (isHigh ? iHigh : iLow) : (isHigh ? vHigh : vLow))(value);
+            f.Bool();
+            int repeat = f.U16();
+            f.U32();
+            return force + Math.Max(0, repeat - 1) * f.F64();
         }
 
         /// <summary>
@@ -1108,7 +1118,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                         dps.Force = start + i * step;
                         var reading = DpsReading(channel);
                         int volts = Electrics.VoltsCode(reading.Volts, _options.AdcZeroCode, false);
-                        int amps = Electrics.AmpsCode(reading.Amps, _options.AdcZeroCode, DpsSense[(int)DpsIRange._60mA]);
+                        int amps = Electrics.AmpsCode(reading.Amps, _options.AdcZeroCode, SenseOhms[(int)DpsIRange._60mA]);
                         groups.AddRange(new[] { (byte)(volts >> 8), (byte)volts, (byte)(amps >> 8), (byte)amps });
                     }
                     groupCount++;

@@ -69,7 +69,7 @@
 // (SectorBytes) back into the CRC engine that 0xA7 answers: with sector bytes 0 (the erase check) both
 // CRC16s are of the region as read, 0xFF where erased, else (the download check) of flash chips 0 and
 // 1 over its pages, the bytes dealt over OnorCount chips; busy polls read ready. Presetting, direction and map data are kept as sent (SlotBoard
-// .Settings / .Directions) for the later pattern-run issue. Tests may also call SlotBoard.LoadPattern.
+// .Settings / .Directions).
 //
 // Pattern RAM (the dynamic patterns, SlotBoard.PatRam; SlotBoard.Ram.cs): per K7 a 32-byte word per
 // address, written by 0xA0 with memory type PATRAM (a write, or any access carrying bytes after its
@@ -123,11 +123,6 @@ namespace Ixvotor.Stubs.TesterStandIn
         /// The slot boards, slot 1 first.
         /// </summary>
         public IReadOnlyList<SlotBoard> Boards { get; }
-
-        /// <summary>
-        /// Port of slot 1.
-        /// </summary>
-        public int Port => PortOf(1);
 
         /// <summary>
         /// Every board's errors (unknown or malformed commands and other faults).

@@ -7,7 +7,12 @@ using Ixvotor.Core.Model.BinMap;
 using Ixvotor.Core.Model.Binning;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Primitives;
+using Ixvotor.Core.Tests.Model;
 using Ixvotor.Stubs.TesterStandIn;
+
+// The start's background pattern pre-handle has a static cancel flag (first commit): a flow that ends cancels
+// every flow's pre-handle, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Ixvotor.Core.Tests
 {
@@ -37,7 +42,7 @@ namespace Ixvotor.Core.Tests
             {
                 foreach (var (name, type, channel) in new[] { ("IO1", AllSignalType.IO, site), ("IO2", AllSignalType.IO, site + 2), ("VDD", AllSignalType.Power, site), ("VCC", AllSignalType.Power, site + 2) })
                 {
-                    rows.Add(new ChannelDataInfo { SignalName = name, SlotNumber = 1, SiteNumber = site, ChannelNumber = channel, SignalType = type });
+                    rows.Add(ModelTestCatalog.Row(name, 1, site, channel, type));
                 }
             }
             Catalog.UpdateChannelMap(rows);

@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using NLog;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.Pattern;
+using Ixvotor.Core.Primitives.Service.Pattern;
 
 namespace Ixvotor.Core.Gramar
 {
@@ -35,7 +36,7 @@ namespace Ixvotor.Core.Gramar
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
-        private static readonly string[] VectorItem = new string[] { "0", "1", "L", "H", "X", "M" };
+        private static readonly PatternFileCheckDomain LineReader = new PatternFileCheckDomain(null);
 
         private static readonly Regex LabelRegex = new Regex(@"^\s*([A-Za-z_]\w*)\s*:(.*)$");
         private static readonly Regex LoopStartRegex = new Regex(@"^LOOP\s+(\S+)\s*$", RegexOptions.IgnoreCase);
@@ -208,97 +209,19 @@ namespace Ixvotor.Core.Gramar
             }
 
             /// <summary>
-            /// One vector line, the way the line-based reader reads it (PatternFileCheckDomain).
+            /// One vector line, read by the line-based reader (PatternFileCheckDomain); its cycle is
+            /// set when the nodes are run.
             /// </summary>
             private PatternLineMsg ReadVector(string row, int rowIndex)
             {
                 var line = new PatternLineMsg { RowIndex = rowIndex };
-                if (!row.Contains(";"))
+                int cycle = -1;
+                LineReader.CheckVectorData(line, _patternName, row, _pre.PinNames, rowIndex, !row.StartsWith(">"), ref cycle);
+                if (line.PatternKeyWord == OpCode.CAP)
                 {
-                    throw Error("_10022", row, rowIndex);
+                    _pre.ShouldChangeCap = true;
                 }
-                string[] res = row.Split(';')[0].Split(new string[] { ">", " ", "\t" }, StringSplitOptions.RemoveEmptyEntries);
-                int repeat = 1;
-                int index = 1;
-                if (!row.StartsWith(">"))
-                {
-                    string upper = res[0].ToUpper();
-                    if (upper == "REPEAT" || upper == "MATCH" || upper == "FREQ")
-                    {
-                        if (res.Length < 2 || !int.TryParse(res[1], out repeat) || repeat < 0)
-                        {
-                            throw Error("_10107", row, rowIndex);
-                        }
-                        line.PatternKeyWord = (OpCode)Enum.Parse(typeof(OpCode), upper);
-                        line.KeyWordValue = repeat;
-                        index = 3;
-                        if (upper == "REPEAT" && res.Length > 2 && res[2].StartsWith("CAP", StringComparison.OrdinalIgnoreCase))
-                        {
-                            line.CapValue = res[2];
-                            index = 4;
-                        }
-                        else if (upper == "REPEAT" && res.Length > 2 && res[2].StartsWith("SEND", StringComparison.OrdinalIgnoreCase))
-                        {
-                            line.PatternKeyWord = GetSendOpcode(res[2].ToUpper(), row, rowIndex);
-                            index = 4;
-                        }
-                    }
-                    else if (upper == "HALT")
-                    {
-                        line.PatternKeyWord = OpCode.HALT;
-                        return line;
-                    }
-                    else if (upper.StartsWith("CAP"))
-                    {
-                        line.PatternKeyWord = OpCode.CAP;
-                        line.CapValue = res[0];
-                        _pre.ShouldChangeCap = true;
-                        index = 2;
-                    }
-                    else if (upper.StartsWith("SEND"))
-                    {
-                        line.PatternKeyWord = GetSendOpcode(upper, row, rowIndex);
-                        index = 2;
-                    }
-                    else
-                    {
-                        throw Error("_10028", row, rowIndex);
-                    }
-                }
-
-                int pinCount = _pre.PinNames.Count;
-                // The data is one packed token ("01LH") or one token per pin.
-                if (res.Length == index + 1 && res[index].Length > 1 && res[index].Length == pinCount
-                    && res[index].All(x => VectorItem.Contains(x.ToString())))
-                {
-                    line.Msg = res[index].ToList();
-                }
-                else
-                {
-                    for (var i = index; i < res.Length; i++)
-                    {
-                        if (!VectorItem.Contains(res[i].ToUpper()))
-                        {
-                            throw Error("_10024", row, rowIndex);
-                        }
-                        line.Msg.Add(Convert.ToChar(res[i].ToUpper()));
-                    }
-                    if (line.Msg.Count != pinCount)
-                    {
-                        throw Error("_10025", row, rowIndex);
-                    }
-                }
-                line.Repeat = repeat;
                 return line;
-            }
-
-            private OpCode GetSendOpcode(string key, string row, int rowIndex)
-            {
-                if (Regex.IsMatch(key, @"^SEND\d+$") && Enum.TryParse(key, out OpCode opCode))
-                {
-                    return opCode;
-                }
-                throw Error("_10028", row, rowIndex);
             }
 
             /// <summary>

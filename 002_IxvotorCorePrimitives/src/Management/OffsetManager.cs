@@ -51,20 +51,7 @@ namespace Ixvotor.Core.Primitives.Management
         {
             var offsetMode = mode.IsMeasureVoltage() ? DPSOffsetMode.MV : DPSOffsetMode.MI;
             var rangeData = _dpsRangeDatas.FirstOrDefault(t => t.Range == iRange && t.Mode == offsetMode);
-            if (rangeData == null)
-            {
-                return new DCOffsetInfo[0];
-            }
-            return ToChannelArray(rangeData.OffsetValueDatas, data => new DPSDCOffsetInfo
-            {
-                Channel = data.Channel,
-                Gain = data.Gain,
-                Offset = data.Offset,
-                AllSignalType = AllSignalType.Power,
-                Mode = offsetMode.ToString(),
-                Precision = vRange.ToString(),
-                Range = iRange,
-            });
+            return ToChannelArray(rangeData?.OffsetValueDatas, () => new DPSDCOffsetInfo(), AllSignalType.Power, offsetMode.ToString(), vRange, iRange);
         }
 
         /// <summary>
@@ -74,20 +61,7 @@ namespace Ixvotor.Core.Primitives.Management
         {
             var offsetMode = mode.IsMeasureVoltage() ? PPMUOffsetMode.MV : PPMUOffsetMode.MI;
             var rangeData = _ppmuRangeDatas.FirstOrDefault(t => t.Range == iRange && t.Mode == offsetMode);
-            if (rangeData == null)
-            {
-                return new DCOffsetInfo[0];
-            }
-            return ToChannelArray(rangeData.OffsetValueDatas, data => new PPMUDCOffsetInfo
-            {
-                Channel = data.Channel,
-                Gain = data.Gain,
-                Offset = data.Offset,
-                AllSignalType = AllSignalType.IO,
-                Mode = offsetMode.ToString(),
-                Precision = vRange.ToString(),
-                Range = iRange,
-            });
+            return ToChannelArray(rangeData?.OffsetValueDatas, () => new PPMUDCOffsetInfo(), AllSignalType.IO, offsetMode.ToString(), vRange, iRange);
         }
 
         /// <summary>
@@ -112,20 +86,37 @@ namespace Ixvotor.Core.Primitives.Management
         #region Private Methods
 
         /// <summary>
-        /// One entry per channel from 1 to the largest channel with data; a channel without data
-        /// gets gain 1 and offset 0.
+        /// One entry per channel from 1 to the largest channel with data, none without a table; a
+        /// channel without data gets gain 1 and offset 0.
         /// </summary>
-        private static DCOffsetInfo[] ToChannelArray(List<OffsetValueData> datas, Func<OffsetValueData, DCOffsetInfo> create)
+        private static DCOffsetInfo[] ToChannelArray<T>(List<OffsetValueData> datas, Func<DCOffsetInfo<T>> create,
+            AllSignalType allSignalType, string mode, VRange vRange, T range)
         {
+            if (datas == null)
+            {
+                return new DCOffsetInfo[0];
+            }
+            DCOffsetInfo ToInfo(OffsetValueData data)
+            {
+                var info = create();
+                info.Channel = data.Channel;
+                info.Gain = data.Gain;
+                info.Offset = data.Offset;
+                info.AllSignalType = allSignalType;
+                info.Mode = mode;
+                info.Precision = vRange.ToString();
+                info.Range = range;
+                return info;
+            }
             int count = datas.Count == 0 ? 0 : datas.Max(t => t.Channel);
             var result = new DCOffsetInfo[count];
             for (int i = 0; i < count; i++)
             {
-                result[i] = create(new OffsetValueData { Channel = i + 1, Gain = 1d, Offset = 0d });
+                result[i] = ToInfo(new OffsetValueData { Channel = i + 1, Gain = 1d, Offset = 0d });
             }
             foreach (var data in datas.Where(t => t.Channel >= 1))
             {
-                result[data.Channel - 1] = create(data);
+                result[data.Channel - 1] = ToInfo(data);
             }
             return result;
         }

@@ -9,14 +9,14 @@ namespace Ixvotor.Core.Primitives.Management
         protected static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// Only DEFALUT_SUB_MAX_RANGE and DEFAULT_ADD_OR_SUB_VALUE are used here: 192 is the
-        /// minimum array length to swap, 64 the block size and shift.
-        /// </summary>
-        /// <summary>
         /// 偏移文件一行中各字段的分隔符
         /// </summary>
         protected const char SPLIT_CHAR = ',';
 
+        /// <summary>
+        /// Only DEFALUT_SUB_MAX_RANGE and DEFAULT_ADD_OR_SUB_VALUE are used here: 192 is the
+        /// minimum array length to swap, 64 the block size and shift.
+        /// </summary>
         private const int DEFALUT_ADD_MIN_RANGE = 65, DEFALUT_ADD_MAX_RANGE = 128, DEFALUT_SUB_MAX_RANGE = 192, DEFAULT_ADD_OR_SUB_VALUE = 64, SUBVALUE = 1;
    
         /// <summary>

@@ -47,13 +47,13 @@ namespace Ixvotor.Core.Primitives.Service
         /// 获取 TCP 连接需要的参数
         /// </summary>
         /// <returns></returns>
-        private CommunicateConfig GetTcpConfig()
+        internal static CommunicateConfig GetTcpConfig(IFlowRunnerContext context)
         {
-            IFlowConfiguration flowConfiguration = Context.FlowConfiguration;
+            IFlowConfiguration flowConfiguration = context.FlowConfiguration;
 
             // First() throws if the catalog has no TCP entry for this slot; the entry is cloned so
             // later edits to the config leave the catalog alone.
-            TcpInfo tcp = Context.FlowCatalog.GetEnumerable<TcpInfo>().Where(t => t.No == Context.SlotNo).First().Clone();
+            TcpInfo tcp = context.FlowCatalog.GetEnumerable<TcpInfo>().Where(t => t.No == context.SlotNo).First().Clone();
 
             return new CommunicateConfig()
             {
@@ -82,7 +82,7 @@ namespace Ixvotor.Core.Primitives.Service
         {
             // Retry, timeout and local settings come from the flow configuration; only the remote
             // address is replaced by the caller's values.
-            CommunicateConfig communicateConfig = GetTcpConfig();
+            CommunicateConfig communicateConfig = GetTcpConfig(Context);
 
             communicateConfig.RemoteIp = ip;
             communicateConfig.RemotePort = port;

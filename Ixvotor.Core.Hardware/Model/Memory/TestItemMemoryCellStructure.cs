@@ -1,3 +1,5 @@
+using Ixvotor.Core.Hardware.Utils;
+
 namespace Ixvotor.Core.Hardware.Model.Memory
 {
     /// <summary>
@@ -18,15 +20,10 @@ namespace Ixvotor.Core.Hardware.Model.Memory
         /// </summary>
         public byte[] GetBytes()
         {
-            int addr = PatternSectorAddrOrblockEraseAddrOrBramAddr;
-            int count = PatternSectorsOrBlockEraseNumbersOrBramBytes;
-            return new byte[]
-            {
-                (byte)(ResidueSectorLinesInPatternOrConfigurationByte >> 8), (byte)ResidueSectorLinesInPatternOrConfigurationByte,
-                (byte)OperationType,
-                (byte)(addr >> 24), (byte)(addr >> 16), (byte)(addr >> 8), (byte)addr,
-                (byte)(count >> 24), (byte)(count >> 16), (byte)(count >> 8), (byte)count
-            };
+            return new CmdBuilder()
+                .U16(ResidueSectorLinesInPatternOrConfigurationByte).U8(OperationType)
+                .U32(PatternSectorAddrOrblockEraseAddrOrBramAddr).U32(PatternSectorsOrBlockEraseNumbersOrBramBytes)
+                .ToArray();
         }
     }
 }

@@ -1,3 +1,5 @@
+using Ixvotor.Core.Hardware.Utils;
+
 namespace Ixvotor.Core.Hardware.Model.RegConfig
 {
     /// <summary>
@@ -14,11 +16,7 @@ namespace Ixvotor.Core.Hardware.Model.RegConfig
         /// </summary>
         public byte[] GetBytes()
         {
-            return new byte[]
-            {
-                (byte)(HeadOfCurrentTfInTestItemMem >> 8), (byte)HeadOfCurrentTfInTestItemMem,
-                (byte)(ExecutionDepthOfTestItemMemForCurrentTf >> 8), (byte)ExecutionDepthOfTestItemMemForCurrentTf
-            };
+            return new CmdBuilder().U16(HeadOfCurrentTfInTestItemMem).U16(ExecutionDepthOfTestItemMemForCurrentTf).ToArray();
         }
     }
 }

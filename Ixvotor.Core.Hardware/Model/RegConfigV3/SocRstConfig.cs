@@ -1,3 +1,5 @@
+using Ixvotor.Core.Hardware.Utils;
+
 namespace Ixvotor.Core.Hardware.Model.RegConfigV3
 {
     /// <summary>
@@ -16,7 +18,7 @@ namespace Ixvotor.Core.Hardware.Model.RegConfigV3
         /// </summary>
         public byte[] GetBytes()
         {
-            return new byte[] { 0x00, HardwareOpcodes.ADDR_SOC_RESET, (byte)(ResInf >> 8), (byte)ResInf };
+            return new CmdBuilder().U8(0x00).U8(HardwareOpcodes.ADDR_SOC_RESET).U16(ResInf).ToArray();
         }
     }
 }

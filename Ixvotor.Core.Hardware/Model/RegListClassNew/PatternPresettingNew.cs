@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixvotor.Core.Hardware.Utils;
 
 namespace Ixvotor.Core.Hardware.Model.RegListClassNew
 {
@@ -31,16 +32,10 @@ namespace Ixvotor.Core.Hardware.Model.RegListClassNew
             for (int page = 0; page * _pageCount < _items.Count; page++)
             {
                 var pageItems = _items.Skip(page * _pageCount).Take(_pageCount).ToList();
-                var cmd = new List<byte>
-                {
-                    HardwareOpcodes.HEAD, HardwareOpcodes.CONFIG_WRITE, HardwareOpcodes.CONFIG_PRESETTING_PAGE,
-                    (byte)(page >> 8), (byte)page,
-                    (byte)(pageItems.Count * 2 >> 8), (byte)(pageItems.Count * 2)
-                };
+                var cmd = new CmdBuilder(HardwareOpcodes.CONFIG_WRITE).U8(HardwareOpcodes.CONFIG_PRESETTING_PAGE).U16(page).U16(pageItems.Count * 2);
                 foreach (var item in pageItems)
                 {
-                    cmd.AddRange(item.PreSetting);
-                    cmd.AddRange(item.PatDriver);
+                    cmd.Bytes(item.PreSetting).Bytes(item.PatDriver);
                 }
                 cmds.Add(cmd.ToArray());
             }

@@ -1,10 +1,10 @@
-using System.IO;
 using System.Linq;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Relay;
+using Ixvotor.Core.Tests.Levels;
 using Xunit;
 
 namespace Ixvotor.Core.Tests.DpsPpmu
@@ -109,9 +109,7 @@ namespace Ixvotor.Core.Tests.DpsPpmu
         public void TestModeMeasureSendsTheOtherPinVoltage(string hardwareVersion)
         {
             // Origin sets the AC timing to 250 ns first: its band comes from Frequence.xml.
-            using var bench = new TestBench(hardwareVersion, files: root => File.WriteAllText(Path.Combine(root, "Frequence.xml"),
-                "<Frequence><Version version=\"V1_1_1_2_1_13\"><Level><PortFrequenceMax>200000</PortFrequenceMax><PortFrequenceMin>1</PortFrequenceMin>" +
-                "<Coefficient>8</Coefficient><SubCoefficient>1</SubCoefficient></Level></Version></Frequence>"));
+            using var bench = LevelsBench.Create(hardwareVersion);
 
             var sites = bench.Ctx.PPMU.Measure(new[] { "IO1", "IO2" }, false, PpmuMode.FVMI, 1.0, PpmuIRange._20uA, VRange.Normal, "NA", "NA", TestMode.Serial, 50, 0.5, null);
 

@@ -15,7 +15,7 @@ namespace Ixvotor.Core.Tests.Hardware
         public void DpsForceThenReadThroughTcpClientGivesTheCodeOfTheForcedVoltage()
         {
             using var standIn = TesterStandIn.Start(0);
-            using var client = new TCPClient(new CommunicateConfig { SlotNo = 1, RemoteIp = "127.0.0.1", RemotePort = standIn.Port, ReceiveTimeout = TimeSpan.FromSeconds(5) });
+            using var client = new TCPClient(new CommunicateConfig { SlotNo = 1, RemoteIp = "127.0.0.1", RemotePort = standIn.PortOf(1), ReceiveTimeout = TimeSpan.FromSeconds(5) });
             var dps = new DpsHardware(64);
 
             client.Send(dps.GetDPSCmd(new[] { 1 }, DpsMode.FVMV_All, 1.2, DpsIRange._60mA, VRange.Normal));

@@ -19,19 +19,22 @@ namespace Ixvotor.Core.Tests.Levels
         /// Frequence.xml as the caller's data root holds it (the layout of the Model's
         /// FrequenceByVersionXmlInfo): one band over every period the versions allow.
         /// </summary>
-        public const string FREQUENCE_XML =
+        private const string FREQUENCE_XML =
             "<Frequence><Version version=\"V1_1_1_2_1_13\"><Level><PortFrequenceMax>200000</PortFrequenceMax>" +
             "<PortFrequenceMin>1</PortFrequenceMin><Coefficient>8</Coefficient><SubCoefficient>1</SubCoefficient></Level></Version></Frequence>";
 
         public static readonly string[] Pins = { "IO1", "IO2" };
 
-        public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null)
+        /// <summary>
+        /// A <see cref="TestBench"/> with Frequence.xml in its data root, written before <paramref name="files"/>.
+        /// </summary>
+        public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null, Action<FlowCatalog, string> prepare = null)
         {
             return new TestBench(hardwareVersion, fill, root =>
             {
                 File.WriteAllText(Path.Combine(root, "Frequence.xml"), FREQUENCE_XML);
                 files?.Invoke(root);
-            });
+            }, prepare);
         }
 
         public static ACTimingSetting Setting(string pin, double period, double driveOn, double data, double ret, double open)

@@ -12,7 +12,10 @@ namespace Ixvotor.Core.Tests.Logging
 {
     public class JudgingTests
     {
-        private static TestBench Bench()
+        /// <summary>
+        /// A bench with the numeric binning IDD: test 100, 0 to 2 mA on VDD, failing into SB_FAIL.
+        /// </summary>
+        internal static TestBench Bench()
         {
             return new TestBench(fill: c => c.Update(new List<BinningInfo> { TestBench.Numeric(c, "IDD", 100, "mA", 0f, 2f, "VDD") }));
         }

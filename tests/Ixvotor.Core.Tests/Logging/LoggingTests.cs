@@ -58,7 +58,7 @@ namespace Ixvotor.Core.Tests.Logging
         [Fact]
         public void TwoSitesMeasuredAgainstANumericBinningAreLoggedAndBinned()
         {
-            using var bench = new TestBench(fill: c => c.Update(new List<BinningInfo> { TestBench.Numeric(c, "IDD", 100, "mA", 0f, 2f, "VDD") }));
+            using var bench = JudgingTests.Bench();
             bench.Board.Dps[2].LoadOhms = 500;
             var program = new TestProgram();
             program.Inject(bench.Ctx);

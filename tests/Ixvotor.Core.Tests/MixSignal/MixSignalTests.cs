@@ -4,7 +4,9 @@ using System.Linq;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.MixSignal;
+using Ixvotor.Core.Tests.SystemJobs;
 using Xunit;
+using static Ixvotor.Core.Tests.Model.ModelTestCatalog;
 
 namespace Ixvotor.Core.Tests.MixSignal
 {
@@ -16,16 +18,9 @@ namespace Ixvotor.Core.Tests.MixSignal
         /// </summary>
         private static TestBench Bench()
         {
-            return new TestBench(fill: catalog =>
-            {
-                var rows = catalog.GetAll<ChannelInfo>().Select(c => new ChannelDataInfo { SignalName = c.Name, SlotNumber = c.SlotNo, SiteNumber = c.SiteNo, ChannelNumber = c.No, SignalType = c.Type }).ToList();
-                foreach (int site in new[] { 1, 2 })
-                {
-                    rows.Add(new ChannelDataInfo { SignalName = "AOUT", SlotNumber = 1, SiteNumber = site, ChannelNumber = site, SignalType = AllSignalType.SRC_HP });
-                    rows.Add(new ChannelDataInfo { SignalName = "AIN", SlotNumber = 1, SiteNumber = site, ChannelNumber = site, SignalType = AllSignalType.CAP_HP });
-                }
-                catalog.UpdateChannelMap(rows);
-            });
+            return new TestBench(fill: catalog => Benches.AddRows(catalog,
+                Row("AOUT", 1, 1, 1, AllSignalType.SRC_HP), Row("AIN", 1, 1, 1, AllSignalType.CAP_HP),
+                Row("AOUT", 1, 2, 2, AllSignalType.SRC_HP), Row("AIN", 1, 2, 2, AllSignalType.CAP_HP)));
         }
 
         [Fact]

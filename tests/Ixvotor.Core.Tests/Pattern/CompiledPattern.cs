@@ -42,8 +42,7 @@ namespace Ixvotor.Core.Tests.Pattern
         /// </summary>
         public static void Add(FlowCatalog catalog, string root, string name, int index, string[] pins, string[] vectors, bool dynamic, params int[] skipK7)
         {
-            var repository = new PatternInfoRepository();
-            repository.SetWorkspaceFolder(root);
+            var repository = Repository(root);
             var opCodes = vectors.Select(t => t.Contains(' ') ? Enum.Parse<OpCode>(t.Split(' ')[0]) : OpCode.None).ToList();
             var lines = vectors.Select(t => t.Split(' ').Last().Split('*')).Select(t => (Chars: t[0], Repeat: t.Length > 1 ? int.Parse(t[1]) : 1)).ToList();
             string source = repository.GetPatternFilePath() + name + ".atp";
@@ -99,6 +98,16 @@ namespace Ixvotor.Core.Tests.Pattern
                 File.WriteAllBytes(repository.GetPatternTempPath(name) + binary.File, binary.Bytes);
             }
             catalog.Update(catalog.GetAll<PatternInfo>().Append(new PatternInfo(name, source, index) { PrepareDown = true, IsDynamic = dynamic }).ToList());
+        }
+
+        /// <summary>
+        /// The pattern repository of the workspace <paramref name="root"/>.
+        /// </summary>
+        internal static PatternInfoRepository Repository(string root)
+        {
+            var repository = new PatternInfoRepository();
+            repository.SetWorkspaceFolder(root);
+            return repository;
         }
 
         private static TrimOrderCompile RamLines(FlowCatalog catalog, int slot, int k7, string name, string[] pins, List<(string Chars, int Repeat)> lines, List<OpCode> opCodes)

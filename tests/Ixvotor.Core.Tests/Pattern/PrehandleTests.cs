@@ -52,8 +52,7 @@ namespace Ixvotor.Core.Tests.Pattern
             var cached = new DateTime(2020, 1, 1);
             using var bench = new TestBench(prepare: (catalog, root) =>
             {
-                var storage = new Primitives.Service.Pattern.PatternInfoRepository();
-                storage.SetWorkspaceFolder(root);
+                var storage = CompiledPattern.Repository(root);
                 foreach (string name in new[] { "KEEP", "NEW" })
                 {
                     string path = storage.GetPatternFilePath() + name + ".atp";

@@ -9,7 +9,6 @@ using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives;
-using Ixvotor.Core.Primitives.Service.Pattern;
 using Ixvotor.Core.Tests.Levels;
 using Ixvotor.Core.Tests.Pattern;
 
@@ -36,12 +35,12 @@ namespace Ixvotor.Core.Tests.PatternRun
         /// </summary>
         public static TestBench Create(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<FlowCatalog, string> prepare = null)
         {
-            return new TestBench(hardwareVersion, catalog =>
+            return LevelsBench.Create(hardwareVersion, catalog =>
             {
                 fill?.Invoke(catalog);
                 catalog.Configuration.DELAY_BEFORE_READ_ID_MS = 1;
                 catalog.Configuration.DELAY_ERASE_BLOCK_MS = 1;
-            }, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML), (catalog, root) =>
+            }, prepare: (catalog, root) =>
             {
                 CompiledPattern.Add(catalog, root, PAT, 1, Pins, Vectors);
                 prepare?.Invoke(catalog, root);
@@ -87,7 +86,7 @@ namespace Ixvotor.Core.Tests.PatternRun
             string child = $"{pattern}_Child_{start}_{end}";
             CompiledPattern.Add(catalog, root, child, index, Pins, vectors);
             catalog.Update(catalog.GetAll<PatternInfo>().Where(t => t.PatternName != child).ToList());
-            var repository = Repository(root);
+            var repository = CompiledPattern.Repository(root);
             repository.LoadPatternRecordCompile(new List<string> { pattern });
             var record = repository.GetPatternRecordCompile(pattern);
             record.StartLabels.Add(start);
@@ -103,7 +102,7 @@ namespace Ixvotor.Core.Tests.PatternRun
         /// </summary>
         public static void Capture(FlowCatalog catalog, string root, string pattern, string[] vectors, OpCode opCode, params int[] lines)
         {
-            var repository = Repository(root);
+            var repository = CompiledPattern.Repository(root);
             foreach (string file in Directory.GetFiles(repository.GetPatternTempPath(pattern), "*.bin"))
             {
                 var text = File.ReadAllText(file).Split('\n');
@@ -126,13 +125,6 @@ namespace Ixvotor.Core.Tests.PatternRun
                 }
             }
             repository.SaveCaptureInfos();
-        }
-
-        private static PatternInfoRepository Repository(string root)
-        {
-            var repository = new PatternInfoRepository();
-            repository.SetWorkspaceFolder(root);
-            return repository;
         }
     }
 }

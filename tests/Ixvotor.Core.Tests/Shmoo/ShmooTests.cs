@@ -13,6 +13,7 @@ using Ixvotor.Core.Primitives.DebugTool;
 using Ixvotor.Core.Primitives.Service.Shmoo;
 using Ixvotor.Core.Tests.Levels;
 using Ixvotor.Core.Tests.Pattern;
+using Ixvotor.Core.Tests.PatternRun;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using DatalogFiles = Ixvotor.Core.Primitives.Datalog;
@@ -23,13 +24,16 @@ namespace Ixvotor.Core.Tests.Shmoo
     /// Sweeps on site 1 (VDD on DPS channel 1, the stand-in DUT's supply) of pattern P1: IO1 drives,
     /// IO2 compares what the DUT drives back, so a point passes where the DUT works (VDD &gt;= 1.0 V,
     /// period &gt;= 20 ns). The supply DPS_VDD is forced at the spec VDDSPEC, the timing T1 runs at
-    /// the spec TPER, so the sweeps' coefficients are volts and nanoseconds.
+    /// the spec TPER, so the sweeps' coefficients are volts and nanoseconds. The error lines read per
+    /// pin need the start's background pre-handle, which every flow's end may cancel: these tests
+    /// run with the pre-handle tests, alone.
     /// </summary>
+    [Collection("PrehandleTests")]
     public class ShmooTests
     {
         private static TestBench Create()
         {
-            var bench = new TestBench(fill: c =>
+            var bench = LevelsBench.Create(fill: c =>
             {
                 PatternLoadTests.TwoK7(c);
                 c.Update(new List<VariableInfo> { new VariableInfo("VDDSPEC", 1.2), new VariableInfo("TPER", 40) });
@@ -43,11 +47,8 @@ namespace Ixvotor.Core.Tests.Shmoo
                 c.Update(new List<DCLevelInfo> { LevelsBench.Level(c, "L1", 1.8, 0, 0.5, 0.2) });
                 // What the sequencer sets for a loaded STIL test program.
                 c.SetObject(FlowCatalogObject.STIL_FILE_PATH, "P1.stil");
-            }, files: root =>
-            {
-                File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML);
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "DebugToolConfig.xml"), Path.Combine(root, "DebugToolConfig.xml"));
-            }, prepare: (c, root) => CompiledPattern.Add(c, root, "P1", 1, LevelsBench.Pins, new[] { "1H", "0L", "1H*3" }));
+            }, files: root => File.Copy(Path.Combine(AppContext.BaseDirectory, "DebugToolConfig.xml"), Path.Combine(root, "DebugToolConfig.xml")),
+                prepare: (c, root) => CompiledPattern.Add(c, root, "P1", 1, LevelsBench.Pins, new[] { "1H", "0L", "1H*3" }));
             bench.Ctx.DPS.Force(new[] { "VDD" }, 1.2, DpsMode.FVMI, DpsIRange._60mA, VRange.Normal);
             bench.Ctx.Pattern.DCLevel.Set("L1");
             bench.Ctx.Pattern.ACTiming.Execute("T1");
@@ -142,6 +143,7 @@ namespace Ixvotor.Core.Tests.Shmoo
             shmoo.YSpecFrom = 30;
             shmoo.YSpecStep = 1;
             shmoo.SelectPins = LevelsBench.Pins;
+            RunBench.WaitCycleIndex(bench, "P1");
             bench.Ctx.Shmoo.Result(shmoo, true);
             var results = shmoo.ShmooToolSliceResult;
             Assert.Equal(new uint[] { 4, 4, 0, 0 }, results.Select(t => t.ErrorCount));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ChannelMap;
+using Ixvotor.Core.Tests.Model;
 
 namespace Ixvotor.Core.Tests.SystemJobs
 {
@@ -30,7 +31,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
         public static void AddRows(FlowCatalog catalog, params ChannelDataInfo[] rows)
         {
             var all = catalog.GetAll<ChannelInfo>()
-                .Select(t => new ChannelDataInfo { SignalName = t.Name, SlotNumber = t.SlotNo, SiteNumber = t.SiteNo, ChannelNumber = t.No, SignalType = t.Type })
+                .Select(t => ModelTestCatalog.Row(t.Name, t.SlotNo, t.SiteNo, t.No, t.Type))
                 .Concat(rows).ToList();
             catalog.UpdateChannelMap(all);
         }

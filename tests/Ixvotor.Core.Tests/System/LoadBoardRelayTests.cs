@@ -4,6 +4,7 @@ using Ixvotor.Core.Model.ChannelMap;
 using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.LoadBoard;
 using Xunit;
+using static Ixvotor.Core.Tests.Model.ModelTestCatalog;
 
 namespace Ixvotor.Core.Tests.SystemJobs
 {
@@ -15,10 +16,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
         private static TestBench UtBench()
         {
             return new TestBench(fill: c => Benches.AddRows(c,
-                new ChannelDataInfo { SignalName = "UT1", SlotNumber = 1, SiteNumber = 1, ChannelNumber = 1, SignalType = AllSignalType.UT },
-                new ChannelDataInfo { SignalName = "UT1", SlotNumber = 1, SiteNumber = 2, ChannelNumber = 2, SignalType = AllSignalType.UT },
-                new ChannelDataInfo { SignalName = "UT2", SlotNumber = 1, SiteNumber = 1, ChannelNumber = 7, SignalType = AllSignalType.UT },
-                new ChannelDataInfo { SignalName = "UT2", SlotNumber = 1, SiteNumber = 2, ChannelNumber = 8, SignalType = AllSignalType.UT }));
+                Row("UT1", 1, 1, 1, AllSignalType.UT), Row("UT1", 1, 2, 2, AllSignalType.UT), Row("UT2", 1, 1, 7, AllSignalType.UT), Row("UT2", 1, 2, 8, AllSignalType.UT)));
         }
 
         [Theory]

@@ -10,6 +10,7 @@ using Ixvotor.Core.Model.OI;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Relay;
 using Ixvotor.Core.Primitives.Service;
+using Ixvotor.Core.Tests.Model;
 using Xunit;
 
 namespace Ixvotor.Core.Tests.SystemJobs
@@ -88,7 +89,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
             using var bench = new TestBench(fill: c =>
             {
                 Benches.Configure(c, "SlotResourceMultiples=" + slotResourceMultiples);
-                Benches.AddRows(c, new ChannelDataInfo { SignalName = "IO1", SlotNumber = 2, SiteNumber = 3, ChannelNumber = 1, SignalType = AllSignalType.IO });
+                Benches.AddRows(c, ModelTestCatalog.Row("IO1", 2, 3, 1));
                 var tcp = c.GetEnumerable<SlotInfo>().Single(t => t.No == 2).TcpInfo;
                 tcp.Ip = "127.0.0.1";
                 tcp.IsSelect = true;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model.Pattern;
@@ -29,16 +28,15 @@ namespace Ixvotor.Core.Tests.Trim
 
         private static TestBench Create(bool ttrTrim = true, string hardwareVersion = null)
         {
-            var bench = new TestBench(hardwareVersion, c =>
+            var bench = LevelsBench.Create(hardwareVersion, c =>
             {
                 c.Configuration.StopOnFail = false;
                 c.Configuration.TTR_TRIM = ttrTrim;
-            }, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML),
-                (catalog, root) =>
-                {
-                    CompiledPattern.Add(catalog, root, "R0", 1, RunBench.Pins, new[] { "11", "00" }, true);
-                    CompiledPattern.Add(catalog, root, PAT, 2, RunBench.Pins, Vectors, true);
-                });
+            }, prepare: (catalog, root) =>
+            {
+                CompiledPattern.Add(catalog, root, "R0", 1, RunBench.Pins, new[] { "11", "00" }, true);
+                CompiledPattern.Add(catalog, root, PAT, 2, RunBench.Pins, Vectors, true);
+            });
             RunBench.SetLevels(bench.Ctx, voh: 1.0);
             RunBench.WeakSite2(bench);
             return bench;
@@ -95,8 +93,8 @@ namespace Ixvotor.Core.Tests.Trim
         [Fact]
         public void LongTrims_GoInSeveralBlocks_EveryLineChanges()
         {
-            using var bench = new TestBench(null, c => c.Configuration.StopOnFail = false, root => File.WriteAllText(Path.Combine(root, "Frequence.xml"), LevelsBench.FREQUENCE_XML),
-                (catalog, root) => CompiledPattern.Add(catalog, root, PAT, 1, RunBench.Pins, Enumerable.Repeat("HL", 300).ToArray(), true));
+            using var bench = LevelsBench.Create(fill: c => c.Configuration.StopOnFail = false,
+                prepare: (catalog, root) => CompiledPattern.Add(catalog, root, PAT, 1, RunBench.Pins, Enumerable.Repeat("HL", 300).ToArray(), true));
             RunBench.SetLevels(bench.Ctx);
             var drive = Enumerable.Range(0, 70).Select(t => t % 3 == 0 ? '1' : '0').ToArray();
             var compare = Enumerable.Range(0, 270).Select(t => "01HLX"[t * 7 % 5]).ToArray();

@@ -435,7 +435,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// Parses one vector row into patternLineMsg and advances cycle by the row's repeat count.
         /// HALT rows return before any pin data is read and do not advance cycle.
         /// </summary>
-        private void CheckVectorData(PatternLineMsg patternLineMsg, string patternFileName, string row, List<string> PinNameLength, int ErrorLine, bool hasKeyWord,ref int cycle)
+        internal void CheckVectorData(PatternLineMsg patternLineMsg, string patternFileName, string row, List<string> PinNameLength, int ErrorLine, bool hasKeyWord,ref int cycle)
         {
             int repeat = 1;
             // This runs for every vector row. Any duplicate among the declared pins therefore
