@@ -1,3 +1,4 @@
+// Part of TesterStandIn, the stand-in for the tester hardware (see TesterStandIn.cs).
 using System.Collections.Generic;
 using Ixvotor.Core.Model.Relay;
 
