@@ -257,8 +257,9 @@ namespace Ixvotor.Core.Hardware
         /// <summary>0x73 u16 n, n x (f64 voh, f64 vol): VOH/VOL preset table, address = index.</summary>
         public const byte DCL_PRESET_VOHVOL = 0x73;
 
-        /// <summary>0x74 b isVih, u16 address, u8 k7Count, u32 delay: every channel takes the preset VIH (or VIL) at address.</summary>
-        public const byte DCL_FLOW_VIHVIL = 0x74;
+        /// <summary>0x7E b isVih, u16 address, u8 k7Count, u32 delay: every channel takes the preset VIH (or VIL) at address
+        /// (0x74 is the first commit's multi-K7 page write).</summary>
+        public const byte DCL_FLOW_VIHVIL = 0x7E;
 
         /// <summary>0x75 en vohVol, u16 address, u8 k7Count, u32 delay: every channel takes the preset VOH/VOL pair at address (VOH, VOL or both by vohVol).</summary>
         public const byte DCL_FLOW_VOHVOL = 0x75;

@@ -819,17 +819,16 @@ namespace Ixvotor.Stubs.TesterStandIn
                     }
                     return Empty;
                 }
+                case 0x74:
+                {
+                    // The first-commit multi-K7 page write of the K7Sync and K7V2 downloads (0x0E 0x74,
+                    // then per K7 address, data, CRC16).
+                    r.Name = "PAGE_WRITE (first commit 0x0E 0x74)";
+                    WritePages(f.Rest(), 0, r);
+                    return Empty;
+                }
                 case HardwareOpcodes.DCL_FLOW_VIHVIL:
                 {
-                    // 0x74 is also the first-commit multi-K7 page write of the K7Sync and K7V2
-                    // downloads (0x0E 0x74, then per K7 address, data, CRC16); the level command is
-                    // exactly 10 bytes.
-                    if (f.Remaining != 8)
-                    {
-                        r.Name = "PAGE_WRITE (first commit 0x0E 0x74)";
-                        WritePages(f.Rest(), 0, r);
-                        return Empty;
-                    }
                     r.Name = nameof(HardwareOpcodes.DCL_FLOW_VIHVIL);
                     bool isVih = f.Bool();
                     int address = f.U16();
