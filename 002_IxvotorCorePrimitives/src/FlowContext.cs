@@ -42,7 +42,7 @@ namespace Ixvotor.Core.Primitives
             AppSettings = appSettings;
             FlowCatalog = flowCatalog;
             GlobalUserData = new UserDataManager();
-            WaitHandler = new WaitHandler(Math.Max(1, flowCatalog.GetAvailableSlotInfos().Count));
+            WaitHandler = new WaitHandler(flowCatalog.GetAvailableSlotInfos().Count);
             FrequenceXmlInfos = LoadFrequenceXmlInfos(appSettings.FreqXmlFile, FlowConfiguration.FrequencyVersion);
             EnableWordMap = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             // Both read this context at once: the pattern context the catalog, the debug tool the

@@ -69,6 +69,13 @@ namespace Ixvotor.Core.Example
             var catalog = new FlowCatalog();
             // The hardware generation; its versions choose the runner context's classes.
             catalog.UpdateConfig(new Dictionary<string, string> { ["HardwareVersion"] = "V120Sync" });
+            // Slot 1 at the stand-in, selected before UpdateChannelMap copies it into the slot.
+            foreach (var tcp in catalog.GetEnumerable<TcpInfo>().Where(t => t.No == 1))
+            {
+                tcp.Ip = "127.0.0.1";
+                tcp.Port = port;
+                tcp.IsSelect = true;
+            }
             var rows = new List<ChannelDataInfo>();
             foreach (int site in new[] { 1, 2 })
             {
@@ -78,12 +85,6 @@ namespace Ixvotor.Core.Example
                 rows.Add(new ChannelDataInfo { SignalName = "VCC", SlotNumber = 1, SiteNumber = site, ChannelNumber = site + 2, SignalType = AllSignalType.Power });
             }
             catalog.UpdateChannelMap(rows);
-            foreach (var tcp in catalog.GetEnumerable<TcpInfo>().Where(t => t.No == 1))
-            {
-                tcp.Ip = "127.0.0.1";
-                tcp.Port = port;
-                tcp.IsSelect = true;
-            }
 
             var dcFail = new HardBinInfo("HB_DC_FAIL", 2, BinType.FAIL, BinMapColor.Red);
             catalog.Update(catalog.GetAll<HardBinInfo>().Append(dcFail).ToList());

@@ -26,9 +26,10 @@ namespace Ixvotor.Core.Tests
         /// <param name="files">Writes data files (Frequence.xml, offsets ...) into the data root before the contexts read it.</param>
         /// <param name="prepare">Called after <paramref name="fill"/> with the catalog and the data root (also the pattern
         /// workspace), before the start: for example Pattern.CompiledPattern.Add for a pattern the start loads.</param>
-        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null, Action<FlowCatalog, string> prepare = null)
+        /// <param name="slots">Slots 1..slots, each with two sites (slot n: sites 2n-1, 2n on the same channels).</param>
+        public TestBench(string hardwareVersion = null, Action<FlowCatalog> fill = null, Action<string> files = null, Action<FlowCatalog, string> prepare = null, int slots = 1)
         {
-            StandIn = TesterStandIn.Start(0);
+            StandIn = TesterStandIn.Start(0, new StandInOptions { Slots = slots });
             Root = Path.Combine(Path.GetTempPath(), "ixvotor-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             files?.Invoke(Root);
@@ -37,21 +38,24 @@ namespace Ixvotor.Core.Tests
             {
                 Catalog.UpdateConfig(new Dictionary<string, string> { ["HardwareVersion"] = hardwareVersion });
             }
-            var rows = new List<ChannelDataInfo>();
-            foreach (int site in new[] { 1, 2 })
+            foreach (var tcp in Catalog.GetEnumerable<TcpInfo>().Where(t => t.No <= slots))
             {
-                foreach (var (name, type, channel) in new[] { ("IO1", AllSignalType.IO, site), ("IO2", AllSignalType.IO, site + 2), ("VDD", AllSignalType.Power, site), ("VCC", AllSignalType.Power, site + 2) })
+                tcp.Ip = "127.0.0.1";
+                tcp.Port = StandIn.PortOf(tcp.No);
+                tcp.IsSelect = true;
+            }
+            var rows = new List<ChannelDataInfo>();
+            foreach (int slot in Enumerable.Range(1, slots))
+            {
+                foreach (int site in new[] { 1, 2 })
                 {
-                    rows.Add(ModelTestCatalog.Row(name, 1, site, channel, type));
+                    foreach (var (name, type, channel) in new[] { ("IO1", AllSignalType.IO, site), ("IO2", AllSignalType.IO, site + 2), ("VDD", AllSignalType.Power, site), ("VCC", AllSignalType.Power, site + 2) })
+                    {
+                        rows.Add(ModelTestCatalog.Row(name, slot, site + 2 * (slot - 1), channel, type));
+                    }
                 }
             }
             Catalog.UpdateChannelMap(rows);
-            foreach (var tcp in Catalog.GetEnumerable<TcpInfo>().Where(t => t.No == 1))
-            {
-                tcp.Ip = "127.0.0.1";
-                tcp.Port = StandIn.PortOf(1);
-                tcp.IsSelect = true;
-            }
             var hard = new HardBinInfo("HB_FAIL", 2, BinType.FAIL, BinMapColor.Red);
             Catalog.Update(Catalog.GetAll<HardBinInfo>().Append(hard).ToList());
             Catalog.Update(Catalog.GetAll<SoftBinMapInfo>().Append(new SoftBinMapInfo("SB_FAIL", 5, hard)).ToList());

@@ -9,6 +9,7 @@ using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.OI;
 using Ixvotor.Core.Model.Ppmu;
 using Ixvotor.Core.Model.Relay;
+using Ixvotor.Core.Primitives;
 using Ixvotor.Core.Primitives.Service;
 using Ixvotor.Core.Tests.Model;
 using Xunit;
@@ -78,34 +79,28 @@ namespace Ixvotor.Core.Tests.SystemJobs
         }
 
         /// <summary>
-        /// Two selected slots: a slot's wait ends when the other slot reaches the same point.
-        /// SlotResourceMultiples waits only when the setting is on.
+        /// Two slots selected as the README says: both are available, a slot's wait ends when the other
+        /// slot reaches the same point. SlotResourceMultiples waits only when the setting is on.
         /// </summary>
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
         public void SlotsSynchronise(bool slotResourceMultiples)
         {
-            using var bench = new TestBench(fill: c =>
-            {
-                Benches.Configure(c, "SlotResourceMultiples=" + slotResourceMultiples);
-                Benches.AddRows(c, ModelTestCatalog.Row("IO1", 2, 3, 1));
-                var tcp = c.GetEnumerable<SlotInfo>().Single(t => t.No == 2).TcpInfo;
-                tcp.Ip = "127.0.0.1";
-                tcp.IsSelect = true;
-            });
-            var system = (SystemService)bench.Ctx.System;
+            using var bench = new TestBench(fill: c => Benches.Configure(c, "SlotResourceMultiples=" + slotResourceMultiples), slots: 2);
+            using var slot2 = new FlowRunnerContext(bench.Flow, 2);
             bool ran = false;
 
-            var other = Task.Run(() => system.SlotResourceMultiples());
+            Assert.Equal(new[] { 1, 2 }, bench.Catalog.GetAvailableSlotInfos().Select(t => t.No));
+            var first = Task.Run(() => bench.Ctx.System.WaitSynchronization(() => ran = true));
+            Assert.False(first.Wait(300) || ran);
+            slot2.System.WaitSynchronization();
+            Assert.True(first.Wait(5000) && ran);
+
+            var other = Task.Run(() => ((SystemService)bench.Ctx.System).SlotResourceMultiples());
             Assert.Equal(!slotResourceMultiples, other.Wait(slotResourceMultiples ? 300 : 5000));
-            if (slotResourceMultiples)
-            {
-                system.WaitSynchronization(() => ran = true);
-                Assert.True(other.Wait(5000));
-                Assert.True(ran);
-            }
-            Assert.Equal(2, bench.Flow.WaitHandler.SlotCount);
+            ((SystemService)slot2.System).SlotResourceMultiples();
+            Assert.True(other.Wait(5000));
             Assert.Empty(bench.StandIn.Errors);
         }
 
