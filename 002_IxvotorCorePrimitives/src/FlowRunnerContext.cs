@@ -66,9 +66,13 @@ namespace Ixvotor.Core.Primitives
             ACOffsetOFFSETAll = new Dictionary<ACOffsetKey, ACOffsetValue>(ACOffsetKeyComparer.Default);
             CreateServices(config);
             // The flow's loaded patterns into this slot (nothing when there are none): the flash
-            // patterns, then the dynamic ones into the pattern RAM.
+            // patterns, then the dynamic ones into the pattern RAM, then the configuration of both.
             new PatternLoadDomain(this).Load();
             new PatternLoadDomain(this).LoadRam();
+            if (flowContext.PatternContext.PatternStorageService.GetAllPatternRecord().Count != 0)
+            {
+                Pattern.CommandFactory.PatternConfigSettingDomain.SendPatternConfigCmd();
+            }
         }
 
         #region Properties

@@ -87,6 +87,28 @@ namespace Ixvotor.Core.Tests.Trim
         }
 
         /// <summary>
+        /// A flow with a flash pattern (RunBench's) beside the RAM pattern starts; the flash pattern
+        /// fails site 2 as its vectors give, and a trim of the RAM pattern changes only that pattern's result.
+        /// </summary>
+        [Fact]
+        public void FlashAndRamPatterns_FlowStarts_FlashRunsAndTrimTakes()
+        {
+            using var bench = RunBench.Create(fill: c => (c.Configuration.StopOnFail, c.Configuration.TTR_TRIM) = (false, true),
+                prepare: (catalog, root) => CompiledPattern.Add(catalog, root, PAT, 2, RunBench.Pins, Vectors, true));
+            RunBench.SetLevels(bench.Ctx, voh: 1.0);
+            RunBench.WeakSite2(bench);
+            Assert.Equal(new[] { 2 }, bench.Ctx.Pattern.Burst(RunBench.PAT, RunBench.Pins, 1).FailSites);
+            Assert.Equal(new[] { 2 }, FailSites(bench));
+
+            bench.Ctx.Pattern.Update(PAT, "IO1", 2, 4, 1, new[] { '0' });
+            bench.Ctx.Pattern.Refresh();
+
+            Assert.Empty(FailSites(bench));
+            Assert.Equal(new[] { 2 }, bench.Ctx.Pattern.Burst(RunBench.PAT, RunBench.Pins, 1).FailSites);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
         /// Trims longer than a register block (32 drive bits, 255 compare states) go in several
         /// blocks; the loaded pattern then holds every new vector, in order, from the start line on.
         /// </summary>

@@ -64,7 +64,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// check, flash id check, erase of the sectors they take, their pages (one after the other
         /// from FIRSTPAT_START_SECTOR_ADDR), their presetting and run instructions, the CRC check
         /// when IS_CHECK_PATTERN_LOADING is set (results "PatternCrc_Slot{slot}.txt", commands
-        /// ".xml" in the workspace's Pattern/Summary folder), and the pattern configuration.
+        /// ".xml" in the workspace's Pattern/Summary folder).
         /// </summary>
         public void Load()
         {
@@ -116,7 +116,6 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 crcManager.PrintResult(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.txt"));
                 new PatternCRCDomain(FlowContext).WriteMemoryXml(Path.Combine(folder, $"PatternCrc_Slot{SlotNo}.xml"), SlotNo - 1);
             }
-            factory.PatternConfigSettingDomain.SendPatternConfigCmd();
         }
 
         /// <summary>
@@ -124,7 +123,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         /// address 0 (StartAddr): per K7 their trim order's lines (RAMCommand.GetRAMOrders, which
         /// also gives each line's RAM address and line form for the trim calls) written into the
         /// pattern RAM, the RAM pattern table (RAMCommand.GetWriteBytes), and their presetting and
-        /// run instructions.
+        /// run instructions (as the flash patterns').
         /// </summary>
         public void LoadRam()
         {
@@ -151,6 +150,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                     var orderInfo = PatternContext.PatternStorageService.GetAllPatternInfosWithSlot(key, SlotNo);
                     if (orderInfo != null)
                     {
+                        factory.StartPatternPage(orderInfo, FlowCatalog.Configuration.StartK7Type, record.PatternIndex, orderInfo.PatternType, (K7Type)k7);
                         factory.OrderInfoDomain.GetPatternValidInstructionSet(orderInfo);
                         factory.OrderInfoDomain.GetPatternStartInstructionSet(orderInfo, record.PatternIndex);
                     }
