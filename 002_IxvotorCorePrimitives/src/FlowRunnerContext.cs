@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using NLog;
 using Ixvotor.Core.Communicate;
 using Ixvotor.Core.Communicate.Tcp;
@@ -8,6 +9,7 @@ using Ixvotor.Core.Hardware.Dps;
 using Ixvotor.Core.Hardware.Implementation;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.ChannelMap;
+using Ixvotor.Core.Model.DCLevel;
 using Ixvotor.Core.Model.Flow;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives.Interface;
@@ -65,6 +67,12 @@ namespace Ixvotor.Core.Primitives
             ComPareStrobeOffsetOFFSET = new Dictionary<ComPareStrobeOffset, string>();
             ACOffsetOFFSETAll = new Dictionary<ACOffsetKey, ACOffsetValue>(ACOffsetKeyComparer.Default);
             CreateServices(config);
+            // The catalog's DC levels into this slot's preset tables (nothing when there are none).
+            var dcLevelNames = catalog.GetEnumerable<DCLevelInfo>().Select(t => t.Name).ToList();
+            if (dcLevelNames.Count > 0)
+            {
+                Communicator.Send(Pattern.DCLevel.CommandFactory.GetPreinstallCmdsByFunctionNames(dcLevelNames));
+            }
             // The flow's loaded patterns into this slot (nothing when there are none): the flash
             // patterns, then the dynamic ones into the pattern RAM.
             new PatternLoadDomain(this).Load();

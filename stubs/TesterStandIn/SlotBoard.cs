@@ -834,7 +834,8 @@ namespace Ixvotor.Stubs.TesterStandIn
                     int address = f.U16();
                     f.U8();
                     f.U32();
-                    ApplyPreset(isVih ? DCLevelParaTypeVih : DCLevelParaTypeVil, address, r);
+                    // The address factory spaces the VIH/VIL presets 2 apart.
+                    ApplyPreset(isVih ? DCLevelParaTypeVih : DCLevelParaTypeVil, address / 2, r);
                     return Empty;
                 }
                 case HardwareOpcodes.DCL_FLOW_VOHVOL:
@@ -844,13 +845,14 @@ namespace Ixvotor.Stubs.TesterStandIn
                     int address = f.U16();
                     f.U8();
                     f.U32();
+                    // The address factory spaces the VOH/VOL pairs 8 apart.
                     if (which != VOHVOL.VOL)
                     {
-                        ApplyPreset(DCLevelParaTypeVoh, address, r);
+                        ApplyPreset(DCLevelParaTypeVoh, address / 8, r);
                     }
                     if (which != VOHVOL.VOH)
                     {
-                        ApplyPreset(DCLevelParaTypeVol, address, r);
+                        ApplyPreset(DCLevelParaTypeVol, address / 8, r);
                     }
                     return Empty;
                 }
@@ -870,7 +872,8 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return Empty;
                 case HardwareOpcodes.DCL_START_GROUP:
                     r.Name = nameof(HardwareOpcodes.DCL_START_GROUP);
-                    ApplyPreset(f.U8(), f.U16(), r);
+                    // Groups are numbered from 1 (DCLevelCommandFactoryV1).
+                    ApplyPreset(f.U8(), f.U16() - 1, r);
                     return Empty;
                 case HardwareOpcodes.DCL_LEVEL_SHIFT_BORDER:
                     r.Name = nameof(HardwareOpcodes.DCL_LEVEL_SHIFT_BORDER);

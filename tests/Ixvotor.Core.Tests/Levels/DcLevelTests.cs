@@ -75,6 +75,30 @@ namespace Ixvotor.Core.Tests.Levels
         }
 
         /// <summary>
+        /// By name an all-pin level starts from the presets the start loaded (each factory's own
+        /// table); a second one changes every pin again.
+        /// </summary>
+        [Theory]
+        [InlineData(null, DCLevelVersion.V_1_1_1_1)]
+        [InlineData("V120", null)]
+        [InlineData("V120Sync", null)]
+        public void SetAllPinLevelsByNameFromThePresetsTheStartLoaded(string hardwareVersion, DCLevelVersion? version)
+        {
+            using var bench = Create(hardwareVersion, c =>
+            {
+                c.Configuration.DCLevelVersion = version ?? c.Configuration.DCLevelVersion;
+                c.Update(new[] { Level(c, "A", 2.5, 0.25, 1.5, 1.0, DCLevelMode.OP), Level(c, "B", 3.3, 0.2, 1.8, 1.2, DCLevelMode.OP) });
+            });
+
+            foreach (var (name, levels) in new[] { ("A", (2.5, 0.25, 1.5, 1.0)), ("B", (3.3, 0.2, 1.8, 1.2)) })
+            {
+                bench.Ctx.Pattern.DCLevel.Set(name);
+                Assert.All(new[] { 1, 2, 3, 4 }, t => Assert.Equal(levels, (bench.Board.Pins[t].Vih, bench.Board.Pins[t].Vil, bench.Board.Pins[t].Voh, bench.Board.Pins[t].Vol)));
+            }
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
         /// Under DCLevelVersion V3 four levels by pins go through a dummy info (which the
         /// address-table factory the version gets turns into no commands) and one level by type
         /// is refused.

@@ -56,11 +56,11 @@ namespace Ixvotor.Core.Tests.Levels
             };
         }
 
-        public static DCLevelInfo Level(FlowCatalog catalog, string name, double vih, double vil, double voh, double vol)
+        public static DCLevelInfo Level(FlowCatalog catalog, string name, double vih, double vil, double voh, double vol, DCLevelMode mode = DCLevelMode.Per_Pin)
         {
             return new DCLevelInfo
             {
-                Name = name, Mode = DCLevelMode.Per_Pin, VIH = new Expressionable<double>(vih), VIL = new Expressionable<double>(vil),
+                Name = name, Mode = mode, VIH = new Expressionable<double>(vih), VIL = new Expressionable<double>(vil),
                 VOH = new Expressionable<double>(voh), VOL = new Expressionable<double>(vol), SignalGroup = catalog.CreateDummySignalGroup(Pins)
             };
         }
