@@ -6,7 +6,8 @@ using System.Threading;
 namespace Ixvotor.Stubs.TesterStandIn
 {
     /// <summary>
-    /// dotnet run --project stubs/TesterStandIn -- [port (5025)] [slots (1)]: serves until Ctrl+C.
+    /// dotnet run --project stubs/TesterStandIn -- [port (5025)] [slots (1)] [capture start address (66; 1 for V130)]:
+    /// serves until Ctrl+C.
     /// </summary>
     public static class Program
     {
@@ -14,6 +15,10 @@ namespace Ixvotor.Stubs.TesterStandIn
         {
             int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 5025;
             var options = new StandInOptions { Slots = args.Length > 1 ? int.Parse(args[1], CultureInfo.InvariantCulture) : 1 };
+            if (args.Length > 2)
+            {
+                options.CaptureStartAddress = int.Parse(args[2], CultureInfo.InvariantCulture);
+            }
             using (var standIn = TesterStandIn.Start(port, options))
             using (var stopped = new ManualResetEventSlim())
             {

@@ -60,8 +60,9 @@ namespace Ixvotor.Stubs.TesterStandIn
         public int SectorBytes { get; set; } = 4096;
 
         /// <summary>
-        /// Address of the first capture record (1; 66 for the V2 capture window).
+        /// Address of the first capture record: 66, where the tester of the default generation
+        /// (V120Sync, Origin_K7_Sync) puts it; 1 for the other window (V130).
         /// </summary>
-        public int CaptureStartAddress { get; set; } = 1;
+        public int CaptureStartAddress { get; set; } = 66;
     }
 }

@@ -8,25 +8,29 @@ using static Ixvotor.Core.Tests.PatternRun.RunBench;
 namespace Ixvotor.Core.Tests.PatternRun
 {
     /// <summary>
-    /// J9: capture memory after a run, on K7_V3 (V130, whose capture window starts at address 1 as
-    /// the stand-in's does). Lines 1 and 2 of PAT ("LH", "HL" twice) are capture vectors, cycles
-    /// 1 to 3 as CAP1; site 2's IO1 high (0.9 V) stays below VOH 1 V. And the pattern RAM read.
+    /// J9: capture memory after a run, on the default V120Sync (capture window from address 66, the
+    /// stand-in's default) and on K7_V3 (V130, window from address 1, set on the stand-in). Lines 1
+    /// and 2 of PAT ("LH", "HL" twice) are capture vectors, cycles 1 to 3 as CAP1; site 2's IO1 high
+    /// (0.9 V) stays below VOH 1 V. And the pattern RAM read.
     /// </summary>
     public class CaptureTests
     {
         private const string CHILD = "PAT_Child_start_stop";
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void DigCap_GivesEachPinsCapturedBitsPerSite_AndClearsTheCaptureMemory(bool betweenLabels)
+        [InlineData("V120Sync", false)]
+        [InlineData("V120Sync", true)]
+        [InlineData("V130", false)]
+        [InlineData("V130", true)]
+        public void DigCap_GivesEachPinsCapturedBitsPerSite_AndClearsTheCaptureMemory(string hardwareVersion, bool betweenLabels)
         {
-            using var bench = Create("V130", prepare: (c, root) =>
+            using var bench = Create(hardwareVersion, prepare: (c, root) =>
             {
                 Capture(c, root, PAT, Vectors, OpCode.CAP1, 1, 2);
                 AddChild(c, root, PAT, "start", "stop", 2, new[] { "LH", "HL*2" });
                 Capture(c, root, CHILD, new[] { "LH", "HL*2" }, OpCode.CAP1, 0, 1);
             });
+            UseWindowOf(bench, hardwareVersion);
             WeakSite2(bench);
             SetLevels(bench.Ctx, 1.0);
 
@@ -49,10 +53,13 @@ namespace Ixvotor.Core.Tests.PatternRun
             Assert.Empty(bench.StandIn.Errors);
         }
 
-        [Fact]
-        public void CaptureFailedCycle_GivesThePinsCapturedCyclesPerSite()
+        [Theory]
+        [InlineData("V120Sync")]
+        [InlineData("V130")]
+        public void CaptureFailedCycle_GivesThePinsCapturedCyclesPerSite(string hardwareVersion)
         {
-            using var bench = Create("V130", prepare: (c, root) => Capture(c, root, PAT, Vectors, OpCode.CAP1, 1, 2));
+            using var bench = Create(hardwareVersion, prepare: (c, root) => Capture(c, root, PAT, Vectors, OpCode.CAP1, 1, 2));
+            UseWindowOf(bench, hardwareVersion);
             WeakSite2(bench);
             SetLevels(bench.Ctx, 1.0);
             bench.Ctx.Pattern.Burst(PAT, Pins);
@@ -65,6 +72,17 @@ namespace Ixvotor.Core.Tests.PatternRun
             Assert.Equal(new[] { "1:0 2:1 3:1", "1:0 2:0 3:0" }, captured.Select(t => string.Join(" ", t.DicCycleValue.Select(c => $"{c.Key}:{c.Value}"))));
             Assert.Empty(bench.Board.CaptureLog[0]);
             Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// V130's tester puts the capture window at address 1, the stand-in's other window.
+        /// </summary>
+        private static void UseWindowOf(TestBench bench, string hardwareVersion)
+        {
+            if (hardwareVersion == "V130")
+            {
+                bench.StandIn.Options.CaptureStartAddress = 1;
+            }
         }
 
         /// <summary>
