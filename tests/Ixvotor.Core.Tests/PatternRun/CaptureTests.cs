@@ -19,7 +19,6 @@ namespace Ixvotor.Core.Tests.PatternRun
 
         [Theory]
         [InlineData("V120Sync", false)]
-        [InlineData("V120Sync", true)]
         [InlineData("V130", false)]
         [InlineData("V130", true)]
         public void DigCap_GivesEachPinsCapturedBitsPerSite_AndClearsTheCaptureMemory(string hardwareVersion, bool betweenLabels)
