@@ -9,10 +9,11 @@ namespace Ixvotor.Core.Common
     {
         /// <summary>
         /// Upper-case hex, two digits a byte; with <paramref name="withSpace"/> each byte is
-        /// followed by a space ("C2 80 3B C2 ").
+        /// followed by a space ("C2 80 3B C2 "); null gives an empty text.
         /// </summary>
         public static string ByteToHexStr(this byte[] bytes, bool withSpace = false)
         {
+            bytes = bytes ?? Array.Empty<byte>();
             var hex = Convert.ToHexString(bytes);
             if (!withSpace)
             {

@@ -57,8 +57,9 @@ namespace Ixvotor.Core.Model
 
             _ChannelInfoByChannelNoDictionary = _ChannelInfos.GroupBy(t => t.No).ToDictionary(t => t.Key, t => t.OrderBy(x => x.No).ToList());
 
-            // ToDictionary throws if two sites share a number.
-            _ChannelInfoBySiteNoDictionary = _SiteInfos.ToDictionary(t => t.No, t => t.Channels.OrderBy(x => x.No).ToList());
+            // ToDictionary throws if two sites share a number. A site spanning several slots gives
+            // only its channels on this slot.
+            _ChannelInfoBySiteNoDictionary = _SiteInfos.ToDictionary(t => t.No, t => t.Composite[slotInfo.No].Channels.OrderBy(x => x.No).ToList());
         }
 
         public bool TryQueryBySignal(string signal, out List<DT.ChannelInfo> channelInfos)

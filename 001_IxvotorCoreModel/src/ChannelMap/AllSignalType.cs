@@ -49,8 +49,8 @@ namespace Ixvotor.Core.Model.ChannelMap
         /// <summary>
         /// Spellings of the other versions: the supply names are Power, the PPMU and pin names are IO.
         /// </summary>
-        Dps = Power, DPS = Power, DPSVS = Power, PowerPin = Power,
-        Ppmu = IO, PPMU = IO, IOChannel = IO, SIGNAL = IO, Pin = IO, GPIO = IO, DriverPin = IO, Hsd = IO, VALID = IO,
+        Dps = Power, DPS = Power, DPSVS = Power, PowerPin = Power, Hsd = Power,
+        Ppmu = IO, PPMU = IO, IOChannel = IO, SIGNAL = IO, Pin = IO, GPIO = IO, DriverPin = IO, VALID = IO,
         None = ALL
     }
 }

@@ -14,7 +14,8 @@ namespace Ixvotor.Core.Tests.Logging
     {
         /// <summary>
         /// The first temperature read sees the supplies' heat, the reset switches them off, the
-        /// second read then gives 25 C (400 counts) on each of the 4 sensors.
+        /// second read then gives 25 C (400 counts) on each of the 4 sensors; a command without
+        /// expected bytes fails alone (it stopped the file before the mend).
         /// </summary>
         [Fact]
         public void XmlCommandsAreSentAndEachReplyIsComparedWithItsExpectedBytes()
@@ -26,21 +27,22 @@ namespace Ixvotor.Core.Tests.Logging
                 + Cmd("hot", "0E 05 01", 0, "00 00")
                 + Cmd("reset", "0E 02", 1, "00 00")
                 + Cmd("cold", "0E 05 01", 0, "01 90 01 90 01 90 01 90")
+                + Cmd("unchecked", "0E 05 01", 0, null)
                 + Cmd("still cold", "0E 05 01", 0, "01 92 01 92 01 92 01 92")
                 + "</root>");
             var log = new List<string>();
 
             ReadXmlCommand.GetXmlCommand(path, bench.Ctx.Communicator, log.Add);
 
-            Assert.Equal(new[] { "True", "True", "True", "False" }, log.Select(t => Field(t, "Result")));
+            Assert.Equal(new[] { "True", "True", "True", "False", "False" }, log.Select(t => Field(t, "Result")));
             Assert.Equal("01 92 01 92 01 92 01 92", Field(log[0], "Receive"));
-            Assert.Equal(new[] { "READ_TEMPERATURE", "SYSTEM_RESET", "READ_TEMPERATURE", "READ_TEMPERATURE" }, bench.Board.Commands.Skip(bench.Board.Commands.Count - 4).Select(t => t.Name));
+            Assert.Equal(new[] { "READ_TEMPERATURE", "SYSTEM_RESET", "READ_TEMPERATURE", "READ_TEMPERATURE", "READ_TEMPERATURE" }, bench.Board.Commands.Skip(bench.Board.Commands.Count - 5).Select(t => t.Name));
             Assert.Empty(bench.StandIn.Errors);
         }
 
         private static string Cmd(string name, string hex, int delay, string expected)
         {
-            return $"<cmd><name>{name}</name><commandcontext>{hex}</commandcontext><delay>{delay}</delay><expected>{expected}</expected></cmd>";
+            return $"<cmd><name>{name}</name><commandcontext>{hex}</commandcontext><delay>{delay}</delay>{(expected == null ? "" : $"<expected>{expected}</expected>")}</cmd>";
         }
 
         private static string Field(string log, string name)

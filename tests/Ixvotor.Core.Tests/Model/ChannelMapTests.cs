@@ -37,6 +37,8 @@ namespace Ixvotor.Core.Tests.Model
             var site1 = Assert.IsType<CompositeSiteInfo>(catalog.GetSiteInfoByNo(1));
             Assert.Equal(new[] { 1, 2 }, site1.SlotNos.OrderBy(t => t));
             Assert.IsType<PartialSiteInfo>(catalog.GetChannelInfo(2, 1, "IO2").SiteInfo);
+            // Failed before the mend: slot 1 answered with site 1's channel 7 on slot 2.
+            Assert.Null(catalog.GetChannelInfo(1, 1, "IO2"));
             Assert.Equal(new[] { 1, 2 }, catalog.GetAll<SlotInfo>().Select(t => t.No));
             Assert.Equal("127.0.0.1", catalog.GetSlotInfoByNo(2).TcpInfo.Ip);
             Assert.Equal(16, catalog.GetAll<TcpInfo>().Count);

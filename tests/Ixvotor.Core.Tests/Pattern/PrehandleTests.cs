@@ -24,7 +24,11 @@ namespace Ixvotor.Core.Tests.Pattern
 
         private const string LOOP = "vector ($tset, IO1, IO2)\n{\nstart: > TS1 0 1;\nlp: LOOP 2\nREPEAT 2 > TS1 1 0;\n> TS1 H L;\nend_lp\nstop: > TS1 L H;\nHALT > TS1 X X;\n}";
 
+        // A leading repeat block: its cycles 0 and 1 were put on lines 5 and 6 before the mend.
+        private const string LEAD = "vector ($tset, IO1, IO2)\n{\nstart: REPEAT 3 > TS1 H L;\nlp: LOOP 2\n> TS1 0 1;\nend_lp\nstop: > TS1 L H;\nHALT > TS1 X X;\n}";
+
         [Theory]
+        [InlineData(LEAD, true, new[] { 3, 3, 3, 5, 5, 7 }, 3, new[] { 0, 1, 2 })]
         [InlineData(FLAT, false, new[] { 3, 4, 4, 4, 5 }, 4, new[] { 1, 2, 3 })]
         [InlineData(LOOP, true, new[] { 3, 5, 5, 6, 5, 5, 6, 8 }, 5, new[] { 1, 2, 4, 5 })]
         public void GetOrignList_IndexesEachCycleToItsSourceLine(string source, bool hasLoop, int[] lineOfCycle, int line, int[] cyclesOfLine)

@@ -574,8 +574,14 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                     logger.Debug("GetErrorLineFormCycle: cycle:{0},result:{1} target != null", cycle, result);
                     return result;
                 }
-                // No recorded cycle lies below the request, so the cycle is offset from the
-                // single-repeat entry's line instead.
+                // No recorded cycle lies below the request: a cycle within the first entry's
+                // repeat block is on that entry's line, others are offset from the single-repeat
+                // entry's line.
+                var first = patternCycleIndex.OrderByAscendingCycleInfos.FirstOrDefault();
+                if (first != null && first.Cycle - first.Repeat < cycle)
+                {
+                    return first.Line;
+                }
                 if (patternCycleIndex.RepeatOnceOnly != null)
                 {
                     result = cycle + patternCycleIndex.RepeatOnceOnly.Line;
