@@ -13,13 +13,7 @@ namespace Ixvotor.Core.Hardware.Implementation
         VOH = 2,
         /// <summary>Compare low.</summary>
         VOL = 3,
-        /// <summary>Clamp high.</summary>
-        VCH = 4,
-        /// <summary>Clamp low.</summary>
-        VCL = 5,
-        /// <summary>Comparator high threshold.</summary>
-        VCompH = 6,
-        /// <summary>Comparator low threshold.</summary>
-        VCompL = 7
+        /// <summary>Spellings of the other versions.</summary>
+        VCH = VIH, VCL = VIL, VCompH = VOH, VCompL = VOL
     }
 }

@@ -13,15 +13,12 @@ namespace Ixvotor.Core.Model.Shmoo
         VOH,
         VOL,
         FreeRunning,
-        DCVCH,
-        DCVCL,
-        DCVCMPH,
-        DCVCMPL,
-        PIN,
+        PIN = 12,
         /// <summary>
         /// Spellings of the other versions.
         /// </summary>
         ACPeriod = Period, RISING = Period, DCDPSLevel = DPS, FRC = FreeRunning,
-        DCVIH = VIH, DCVIL = VIL, DCVOH = VOH, DCVOL = VOL
+        DCVIH = VIH, DCVIL = VIL, DCVOH = VOH, DCVOL = VOL,
+        DCVCH = VIH, DCVCL = VIL, DCVCMPH = VOH, DCVCMPL = VOL
     }
 }

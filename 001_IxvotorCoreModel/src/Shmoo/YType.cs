@@ -18,11 +18,7 @@ namespace Ixvotor.Core.Model.Shmoo
         DriverReturn,
         CompareStrobe = 11,
         FreeRunning,
-        DCVCH,
-        DCVCL,
-        DCVCMPH,
-        DCVCMPL,
-        PIN,
+        PIN = 17,
         RCRatio,
         PPMCoef,
         ZScptr,
@@ -32,6 +28,7 @@ namespace Ixvotor.Core.Model.Shmoo
         /// </summary>
         ACPeriod = Period, RISING = Period, DCDPSLevel = DPS, FRC = FreeRunning,
         DCVIH = VIH, DCVIL = VIL, DCVOH = VOH, DCVOL = VOL,
+        DCVCH = VIH, DCVCL = VIL, DCVCMPH = VOH, DCVCMPL = VOL,
         SPDO = DriverOn, SPDL = DriverData, SPDH = DriverReturn, SPEC = CompareStrobe,
         AC_TIMING_DRV_DATA = DriverData, AC_TIMING_DRV_RTRN = DriverReturn
     }

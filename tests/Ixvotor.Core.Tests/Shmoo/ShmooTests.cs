@@ -31,12 +31,13 @@ namespace Ixvotor.Core.Tests.Shmoo
     [Collection("PrehandleTests")]
     public class ShmooTests
     {
-        private static TestBench Create()
+        private static TestBench Create(DCLevelVersion? dcLevelVersion = null)
         {
             var bench = LevelsBench.Create(fill: c =>
             {
                 PatternLoadTests.TwoK7(c);
-                c.Update(new List<VariableInfo> { new VariableInfo("VDDSPEC", 1.2), new VariableInfo("TPER", 40) });
+                c.Configuration.DCLevelVersion = dcLevelVersion ?? c.Configuration.DCLevelVersion;
+                c.Update(new List<VariableInfo> { new VariableInfo("VDDSPEC", 1.2), new VariableInfo("TPER", 40), new VariableInfo("VOHCOEF", 1) });
                 c.Update(new List<DpsInfo>
                 {
                     new DpsInfo { Name = "DPS_VDD", Mode = DpsMode.FVMI, IRange = DpsIRange._60mA, VRange = VRange.Normal, Unit = "V", Force = new Expressionable<double>("$VDDSPEC"), SignalGroup = c.CreateDummySignalGroup(new[] { "VDD" }) }
@@ -99,6 +100,27 @@ namespace Ixvotor.Core.Tests.Shmoo
             // The store is shared by every sweep until it is saved: this sweep's points are the last.
             var points = JObject.Parse(File.ReadAllText(saved))["Value"].TakeLast(20).ToList();
             Assert.Equal(9, points.Count(t => (uint)t["Result"] == 0));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// Supply against VOH of L1 (coefficients on its 0.5 V) through the TTR factory (V120's
+        /// DCLevelVersion): a point passes where the DUT works and its output high (VDD) reaches VOH.
+        /// The sweep leaves the last VOH; the caller's PostSetup sets L1 again, which the sweep left as it was.
+        /// </summary>
+        [Fact]
+        public void SupplyAgainstVohPassesWhereTheOutputReachesVoh()
+        {
+            using var bench = Create(DCLevelVersion.V_1_1_1_2);
+            var shmoo = SupplyAgainstPeriod();
+            (shmoo.YType, shmoo.YSpecName, shmoo.YSpecFrom, shmoo.YSpecTo, shmoo.YSpecStep) = (YType.VOH, "VOHCOEF", 1.1, 3.1, 2);
+            shmoo.PostSetup = () => bench.Ctx.Pattern.DCLevel.Set("L1");
+
+            bench.Ctx.Shmoo.Result(shmoo);
+
+            Assert.Equal(15, shmoo.ShmooToolSliceResult.Count);
+            Assert.All(shmoo.ShmooToolSliceResult, t => Assert.Equal(t.XAxis >= 1.0 && t.XAxis >= 0.5 * t.YAxis, t.ErrorCount == 0));
+            Assert.Equal(0.5, bench.Board.Pins[3].Voh);
             Assert.Empty(bench.StandIn.Errors);
         }
 

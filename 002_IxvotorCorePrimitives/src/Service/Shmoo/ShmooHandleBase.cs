@@ -104,7 +104,6 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
         {
             double newValue = IsDebugTool ? IxvotorUnit.Convert(value, "mV", "V") : value;
             DCLevelInfo dcLevel = Context.Pattern.DCLevel.Clone(DCLevelName);
-            // A type outside these four leaves the level unchanged, but it is still written back.
             switch (type)
             {
                 case DCLevelParaType.VIH:
