@@ -80,6 +80,15 @@ namespace Ixvotor.Core.Common
         }
 
         /// <summary>
+        /// <see cref="Format(Type, object)"/> of an enum value: where an enum has aliases,
+        /// ToString may print any of the names.
+        /// </summary>
+        public static string Format(this Enum value)
+        {
+            return Format(value.GetType(), value);
+        }
+
+        /// <summary>
         /// Parse&lt;T&gt; without regard to case.
         /// </summary>
         public static T ToEnum<T>(this string value) where T : struct, Enum

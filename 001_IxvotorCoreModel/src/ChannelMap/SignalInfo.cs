@@ -59,7 +59,7 @@ namespace Ixvotor.Core.Model.ChannelMap
 
         public override string ToString()
         {
-            return $"Signal: {Name}, Type: {Type}";
+            return $"Signal: {Name}, Type: {Type.Format()}";
         }
     }
 }

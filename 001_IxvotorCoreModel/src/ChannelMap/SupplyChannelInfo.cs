@@ -1,3 +1,4 @@
+using Ixvotor.Core.Common;
 using Ixvotor.Core.Common.Attributes;
 using Ixvotor.Core.Model.Dps;
 using Ixvotor.Core.Model.Enums;
@@ -52,7 +53,7 @@ namespace Ixvotor.Core.Model.ChannelMap
         public override string ToString()
         {
             // PC_InterfaceDesign 2.3.51.6
-            return $"SupplyChannelInfo: No: {No}, Signal: {Name}, Type: {Type}";
+            return $"SupplyChannelInfo: No: {No}, Signal: {Name}, Type: {Type.Format()}";
         }
     }
 

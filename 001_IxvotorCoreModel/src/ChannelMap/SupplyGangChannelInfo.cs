@@ -1,5 +1,6 @@
 namespace Ixvotor.Core.Model.ChannelMap
 {
+    using Ixvotor.Core.Common;
     using System.Collections.Generic;
     using System.Linq;
     using Ixvotor.Core.Common.Attributes;
@@ -106,7 +107,7 @@ namespace Ixvotor.Core.Model.ChannelMap
             // PC_InterfaceDesign 2.3.51.6
             return SupplyGangChannelInfos == null
                 ? base.ToString()
-                : $"SupplyGangChannelInfo: Signal: {Name}, Type: {Type}, No: {string.Join(",", SupplyGangChannelInfos.Select(t=>t.No.ToString()))}.";
+                : $"SupplyGangChannelInfo: Signal: {Name}, Type: {Type.Format()}, No: {string.Join(",", SupplyGangChannelInfos.Select(t=>t.No.ToString()))}.";
         }
     }
 }

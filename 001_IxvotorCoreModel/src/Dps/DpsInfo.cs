@@ -113,7 +113,7 @@ namespace Ixvotor.Core.Model.Dps
                     default:
                         // Raised for any DpsMode outside the seven listed, so a new mode must be
                         // added here.
-                        throw new IxvotorException(Level.Error, Module.IxvotorUnitTest, "_70139", null, $"DPS {Mode}", Module.Dut);
+                        throw new IxvotorException(Level.Error, Module.IxvotorUnitTest, "_70139", null, $"DPS {Mode.Format()}", Module.Dut);
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Ixvotor.Core.Common;
 using Ixvotor.Core.Model.Validation;
 
 namespace Ixvotor.Core.Model.Flow
@@ -48,8 +49,8 @@ namespace Ixvotor.Core.Model.Flow
                 return formatter.Format(separator);
             }
 
-            // A null value gives null, not an empty string.
-            return this.Value?.ToString();
+            // A null value gives null, not an empty string; an enum value gives its declared name.
+            return this.Value is Enum value ? value.Format() : this.Value?.ToString();
         }
 
         public bool IsValid(out string error)

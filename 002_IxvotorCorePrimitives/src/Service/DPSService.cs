@@ -1,3 +1,4 @@
+using Ixvotor.Core.Common;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -469,7 +470,7 @@ namespace Ixvotor.Core.Primitives.Service
             catch (Exception ex)
             {
                 logger.Error(ex.ToString());
-                throw new IxvotorException(Level.Error, Module.PrimitiveService, "_30010", ex, dpsStatusInfo.DpsMode.ToString());
+                throw new IxvotorException(Level.Error, Module.PrimitiveService, "_30010", ex, dpsStatusInfo.DpsMode.Format());
             }
         }
         #endregion

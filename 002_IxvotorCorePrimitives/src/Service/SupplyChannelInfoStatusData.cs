@@ -1,3 +1,4 @@
+using Ixvotor.Core.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -73,11 +74,11 @@ internal class SupplyChannelInfoStatusData : ChannelInfoStatusDataBase
             var siteState = FormatSiteState(channelInfo.SiteInfo.LastSiteState);
             var siteMarkState = FormatSiteMarkState(channelInfo.SiteInfo.IsMarked);
             sb.Append($"{channelInfo.Name,-10}")
-                .Append($"{channelInfo.Type,-10}")
+                .Append($"{channelInfo.Type.Format(),-10}")
                 .Append($"{channelInfo.SiteNo,-10}")
                 .Append($"{siteState,-10}")
                 .Append($"{channelInfo.No,-10}")
-                .Append($"{channelInfo.DPSStatusInfo.DpsMode,-10}")
+                .Append($"{channelInfo.DPSStatusInfo.DpsMode.Format(),-10}")
                 .Append($"{channelInfo.DPSStatusInfo.DpsRange,-13}")
                 .Append($"{channelInfo.DPSStatusInfo.VRange,-10}")
                 .Append($"{force,-10}")

@@ -32,6 +32,8 @@ namespace Ixvotor.Core.Tests.Model
             });
 
             Assert.Equal(new[] { "IO1", "IO2", "VDD", "UT1", "SRC" }, catalog.GetAll<SignalInfo>().Select(t => t.Name));
+            // Printed an alias of Power before the mend.
+            Assert.Equal("Signal: VDD, Type: Power", catalog.GetAll<SignalInfo>()[2].ToString());
             Assert.Equal(new[] { typeof(IOChannelInfo), typeof(IOChannelInfo), typeof(IOChannelInfo), typeof(SupplyGangChannelInfo), typeof(UTChannelInfo), typeof(AnalogChannelInfo) },
                 catalog.GetAll<ChannelInfo>().Select(t => t.GetType()));
             var site1 = Assert.IsType<CompositeSiteInfo>(catalog.GetSiteInfoByNo(1));

@@ -101,6 +101,7 @@ namespace Ixvotor.Core.Tests.Model
         [InlineData("DefaultType", "SelfCalibration[4.8,5.2]", "Max", "5.2")]
         [InlineData("DefaultType", "Editing[TC1]", "Test Case", "TC1")]
         [InlineData("DefaultType", "Shmoo[P1,DC,AC,S,X,DPS,0,1,5,IO1,NULL,Y,CompareStrobe,2,4,3,NULL,DPS1,9]", "DPSNames", "DPS1")]
+        [InlineData("DefaultType", "Shmoo[P1,DC,AC,S,X,DPS,0,1,5,IO1,NULL,Y,CompareStrobe,2,4,3,NULL,DPS1,9]", "XType", "DPS")]
         [InlineData("DefaultType", "PinMargin[P1,AC,S,Spec,VIH,0,1,5,0.5,IO1,3]", "SpecForm", "0")]
         [InlineData("DefaultType", "VMinVMax[P1,AC,S,Spec,DPS,1,2,5,0.1,2,DPS1,3]", "StepAgain", "2")]
         [InlineData("DefaultType", "FreeRunning[20,IO1,VDD,Start]", "PinNames", "IO1,VDD")]

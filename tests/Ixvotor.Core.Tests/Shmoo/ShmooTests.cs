@@ -97,6 +97,7 @@ namespace Ixvotor.Core.Tests.Shmoo
             ShmooHandle.SaveShmooInfos(bench.Flow, "grid");
             string saved = Directory.GetFiles(Path.Combine(bench.Root, "Shmoo"), "grid.json", SearchOption.AllDirectories).Single();
             Assert.DoesNotContain("\\", saved);
+            Assert.Matches("/x-DPS-[^/]*-y-Period-", saved);
             // The store is shared by every sweep until it is saved: this sweep's points are the last.
             var points = JObject.Parse(File.ReadAllText(saved))["Value"].TakeLast(20).ToList();
             Assert.Equal(9, points.Count(t => (uint)t["Result"] == 0));
@@ -243,6 +244,9 @@ namespace Ixvotor.Core.Tests.Shmoo
 
             Assert.Equal(9, points.Count);
             Assert.All(points, t => Assert.Equal(t.X >= 1000 && t.Y >= 20, t.Result == 0));
+            string log = File.ReadAllText(Path.Combine(bench.Ctx.Datalog.GetOutputFolder(), DatalogFiles.RAW_TEXT_FILE));
+            Assert.Contains("XType:DPS \t XBegin:800", log);
+            Assert.Contains("YType:Period \t YBegin:10", log);
             Assert.Empty(new ShmooOperation(data).GetResult(800, 1200, 2, 10, 30, 2, 1));
             Assert.Empty(bench.StandIn.Errors);
         }

@@ -93,7 +93,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             if (logger.IsDebugEnabled)
             {
                 logger.Debug(
-                    $"Slot:{Context.SlotNo},PatternName:{PatternName} Site:{Site},XType:{XType},XValue={XValue},YType:{YType},YValue={YValue} -----Result:{ret}");
+                    $"Slot:{Context.SlotNo},PatternName:{PatternName} Site:{Site},XType:{XType.Format()},XValue={XValue},YType:{YType.Format()},YValue={YValue} -----Result:{ret}");
             }
             
             
@@ -140,7 +140,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             if (logger.IsDebugEnabled)
             {
                 logger.Debug(
-                    $"IsPinMargin:{IsPinMargin},Slot:{Context.SlotNo},PatternName:{PatternName} Site:{Site},XType:{XType},XValue={XValue},YType:{YType},YValue={YValue} -----Result:{ret}");
+                    $"IsPinMargin:{IsPinMargin},Slot:{Context.SlotNo},PatternName:{PatternName} Site:{Site},XType:{XType.Format()},XValue={XValue},YType:{YType.Format()},YValue={YValue} -----Result:{ret}");
             }
 
 
@@ -385,8 +385,8 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             var ylast = xValue.Last();
             var ycount = xValue.Count();
 
-            string folderName = $"x-{_ShmooInfos.Setting.XType}-{xfirst}-{xlast}-{xcount}" +
-                       $"-y-{_ShmooInfos.Setting.YType}-{yfirst}-{ylast}-{ycount}";
+            string folderName = $"x-{_ShmooInfos.Setting.XType.Format()}-{xfirst}-{xlast}-{xcount}" +
+                       $"-y-{_ShmooInfos.Setting.YType.Format()}-{yfirst}-{ylast}-{ycount}";
             folderName = folderName + guid;
             string path = flowContext.PatternContext.PatternStorageService.GetPatternShmooPath(folderName);
             if (logger.IsDebugEnabled)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Text;
+using Ixvotor.Core.Common;
 using Ixvotor.Core.Globalization;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.Shmoo;
@@ -116,12 +117,12 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             sb.AppendLine($"Slot:{_shmooData.FlowRunnerContext.SlotNo}");
             sb.AppendLine("Pattern:" + _shmooData.PatternName);
             sb.AppendLine();
-            sb.AppendLine($"XType:{_shmooData.XType} \t XBegin:{xFrom} \t XEnd:{xTo} \t XStep:{xStep}");
-            sb.AppendLine($"YType:{_shmooData.YType} \t YBegin:{yFrom} \t YEnd:{yTo} \t YStep:{yStep}");
+            sb.AppendLine($"XType:{_shmooData.XType.Format()} \t XBegin:{xFrom} \t XEnd:{xTo} \t XStep:{xStep}");
+            sb.AppendLine($"YType:{_shmooData.YType.Format()} \t YBegin:{yFrom} \t YEnd:{yTo} \t YStep:{yStep}");
             sb.AppendLine();
             sb.AppendLine("Result:");
             sb.AppendLine();
-            sb.AppendLine($"Y:{_shmooData.YType}");
+            sb.AppendLine($"Y:{_shmooData.YType.Format()}");
             List<(double X, double Y, uint Result)> resultList = new List<(double X, double Y, uint Result)>();
 
             // The step counts are intervals, so each axis runs step+1 points including both ends.
@@ -169,7 +170,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                 }
                 sb.Append($"{x:0.000}\t");
             }
-            sb.Append($"X:{_shmooData.XType}");
+            sb.Append($"X:{_shmooData.XType.Format()}");
             sb.Append("-------------------------------------------------------------------------------------------------------");
             logger.Info(sb);
             // The same map goes to NLog and to the flow's raw-text log.
