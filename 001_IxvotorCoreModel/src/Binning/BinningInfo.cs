@@ -329,15 +329,21 @@ namespace Ixvotor.Core.Model.Binning
                 return false;
             }
 
+            // A NaN limit leaves that side unbounded, so it stands for an infinite bound here.
+            float firstLow = float.IsNaN(first.LowLimit) ? float.NegativeInfinity : first.LowLimit;
+            float firstHigh = float.IsNaN(first.HighLimit) ? float.PositiveInfinity : first.HighLimit;
+            float secondLow = float.IsNaN(second.LowLimit) ? float.NegativeInfinity : second.LowLimit;
+            float secondHigh = float.IsNaN(second.HighLimit) ? float.PositiveInfinity : second.HighLimit;
+
             // first 的范围内包含了 second 至少一个边界
-            var firstCase1 = first.JudgeInternal(second.LowLimit);
-            var firstCase2 = first.JudgeInternal(second.HighLimit);
-            var firstCase3 = first.JudgeInternal((second.LowLimit + second.HighLimit) / 2.0f);
+            var firstCase1 = first.JudgeInternal(secondLow);
+            var firstCase2 = first.JudgeInternal(secondHigh);
+            var firstCase3 = first.JudgeInternal((secondLow + secondHigh) / 2.0f);
 
             // second 的范围内包含了 first 至少一个边界
-            var secondCase1 = second.JudgeInternal(first.LowLimit);
-            var secondCase2 = second.JudgeInternal(first.HighLimit);
-            var secondCase3 = second.JudgeInternal((first.LowLimit + first.HighLimit) / 2.0f);
+            var secondCase1 = second.JudgeInternal(firstLow);
+            var secondCase2 = second.JudgeInternal(firstHigh);
+            var secondCase3 = second.JudgeInternal((firstLow + firstHigh) / 2.0f);
 
             return new[] { firstCase1, firstCase2, firstCase3, secondCase1, secondCase2, secondCase3 }.Count(t => t == JudgeRangeResult.InRange) > 1;
         }
@@ -355,6 +361,7 @@ namespace Ixvotor.Core.Model.Binning
             TestSuite = source.TestSuite;
             HighLimit = source.HighLimit;
             LowLimit = source.LowLimit;
+            LimitFlags = source.LimitFlags;
             Unit = source.Unit;
             Type = source.Type;
             Offset = source.Offset;

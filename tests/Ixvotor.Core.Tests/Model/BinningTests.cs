@@ -83,6 +83,7 @@ namespace Ixvotor.Core.Tests.Model
             var rule = Rule(new FlowCatalog(), 1, "S", -1, 1, pins: "", flags: flags);
 
             Assert.Equal(expected, rule.Judge(value).result);
+            Assert.Equal(expected, rule.Clone().Judge(value).result);
             Assert.Equal(expected == JudgeRangeResult.InRange, rule.JudgePF(value));
         }
 
