@@ -68,10 +68,19 @@ namespace Ixvotor.Core.Model
 
         public void Update(Dictionary<string, BinningOffsetInfo> binningOffsetInfoByTestNoDic)
         {
-            // The new offsets are stored before validation, so a unit mismatch throws but the
-            // offsets remain active.
+            // The new offsets are stored before validation; if validation throws, the
+            // previous offsets are restored.
+            var previous = _BinningOffsetInfoByTestNoDic;
             _BinningOffsetInfoByTestNoDic = binningOffsetInfoByTestNoDic;
-            Initialize();
+            try
+            {
+                Initialize();
+            }
+            catch
+            {
+                _BinningOffsetInfoByTestNoDic = previous;
+                throw;
+            }
         }
 
         public BinningOffsetInfo GetBinningOffsetInfo(string testSuite, string pinName)
