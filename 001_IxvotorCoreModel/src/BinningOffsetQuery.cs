@@ -44,7 +44,7 @@ namespace Ixvotor.Core.Model
                 foreach (var binningOffset in _BinningOffsetMap.Values)
                 {
                     // Throws if an offset's suite or pin is blank or has no binning rule. This
-                    // stops Update, but the new map has already been assigned.
+                    // stops Update, and Update then restores the previous map.
                     var binning = GetBinningByTestSuiteAndSignal(binningOffset.TestSuite, binningOffset.PinName);
 
                     // Units are compared without regard to case, so "mV" and "MV" match. A null
@@ -103,8 +103,17 @@ namespace Ixvotor.Core.Model
         {
             // The caller's dictionary is held by reference, not copied, so later changes by the
             // caller show up in lookups without being checked again.
+            var previousMap = this._BinningOffsetMap;
             this._BinningOffsetMap = binningOffsetInfoByTestNoDic;
-            Initialize();
+            try
+            {
+                Initialize();
+            }
+            catch
+            {
+                this._BinningOffsetMap = previousMap;
+                throw;
+            }
         }
         /// <summary>
         ///根据被测试套件（Test Suite）和管脚（Pin）名称获取BinningOffset信息
