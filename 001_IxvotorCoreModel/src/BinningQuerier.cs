@@ -88,7 +88,7 @@ namespace Ixvotor.Core.Model
             // Both indexes are replaced only after the loop succeeds, so a failed build leaves the
             // previous ones in place.
             this._ByTestSuiteDictionary = byTestSuiteDic
-                .ToDictionary(t => t.Key, t => new BinningByTestSuiteMap(t.Value, _StringComparer));
+                .ToDictionary(t => t.Key, t => new BinningByTestSuiteMap(t.Value, _StringComparer), _StringComparer);
 
             // Lookups by test number return one representative per number, with siblings linked,
             // rather than the full list.
