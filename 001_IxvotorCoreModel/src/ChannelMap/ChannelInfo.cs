@@ -80,6 +80,8 @@ namespace Ixvotor.Core.Model.ChannelMap
         protected void UpdatePayloadFieldsFrom(ChannelInfo source)
         {
             base.UpdatePayloadFieldsFrom(source);
+            SetParent(source.SiteInfo);
+            SetParent(source.SlotInfo);
             No = source.No;
             SiteNo = source.SiteNo;
             SlotNo = source.SlotNo;
@@ -87,8 +89,6 @@ namespace Ixvotor.Core.Model.ChannelMap
             Unit = source.Unit;
             IsMeasured = source.IsMeasured;
             IsShared = source.IsShared;
-            SetParent(source.SiteInfo);
-            SetParent(source.SlotInfo);
         }
 
         public void CopyFrom(ChannelInfo source)
@@ -312,9 +312,9 @@ namespace Ixvotor.Core.Model.ChannelMap
             {
                 return intResult;
             }
-            // Never returns 0, so two items with the same type and number keep no stable order
+            // Returns 0 for two items with the same type and number, so they keep no stable order
             // between them.
-            return 1;
+            return 0;
         }
     }
 }
