@@ -29,9 +29,9 @@ namespace Ixvotor.Core.Model.ChannelMap
 
                 return Composite.Values.All(t => t.CurrentSiteState == null) ? (bool?)null : true;
             }, _ReaderWriterLockSlim);
-            // Writes fan the same value out to every sub-site while holding only the upgradeable
-            // read lock, which admits one upgradeable holder at a time.
-            set => UpgradeByLock(() =>
+            // Writes fan the same value out to every sub-site while holding the write lock, which
+            // excludes readers and other writers.
+            set => WriteByLock(() =>
             {
                 foreach (var subSite in Composite.Values)
                 {
@@ -54,7 +54,7 @@ namespace Ixvotor.Core.Model.ChannelMap
 
                 return Composite.Values.All(t => t.LastSiteState == null) ? (bool?)null : true;
             }, _ReaderWriterLockSlim);
-            set => UpgradeByLock(() =>
+            set => WriteByLock(() =>
             {
                 foreach (var subSite in Composite.Values)
                 {
@@ -85,15 +85,15 @@ namespace Ixvotor.Core.Model.ChannelMap
         }
 
         /// <summary>
-        /// Upgradeable read allows concurrent readers but only one upgradeable holder, so two
-        /// setters cannot interleave their fan-out.
+        /// The write lock excludes readers and other writers, so two setters cannot interleave
+        /// their fan-out and readers never see it half done.
         /// </summary>
-        private static void UpgradeByLock(Action upgradeAction, ReaderWriterLockSlim lockSlim)
+        private static void WriteByLock(Action writeAction, ReaderWriterLockSlim lockSlim)
         {
             try
             {
-                lockSlim.EnterUpgradeableReadLock();
-                upgradeAction();
+                lockSlim.EnterWriteLock();
+                writeAction();
             }
             catch (Exception)
             {
@@ -101,7 +101,7 @@ namespace Ixvotor.Core.Model.ChannelMap
             }
             finally
             {
-                lockSlim.ExitUpgradeableReadLock();
+                lockSlim.ExitWriteLock();
             }
         }
 
