@@ -204,13 +204,14 @@ namespace Ixvotor.Core.Model.ChannelMap
         public double VTResistance { get; set; } = double.NaN;
 
         /// <summary>
-        /// VTVoltage is not copied; the clone keeps NaN for it.
+        /// VTVoltage is copied with the levels; the clamp and compare levels (VCH, VCL, VCompH, VCompL) are not.
         /// </summary>
         public DCLevelStatusInfo Clone()
         {
             return new DCLevelStatusInfo
             {
                 VIH = VIH,
+                VTVoltage = VTVoltage,
                 VIL = VIL,
                 VOH = VOH,
                 VOL = VOL,
