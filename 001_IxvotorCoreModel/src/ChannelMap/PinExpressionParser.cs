@@ -29,7 +29,7 @@ namespace Ixvotor.Core.Model.ChannelMap
             var matches = Regex.Matches(format, @"[+-]");
             // There must be exactly one sign between each pair of names. A doubled sign gives an
             // empty segment here.
-            if (matches.Count != segments.Count - 1)
+            if (matches.Count != segments.Count - 1 || segments.Any(string.IsNullOrEmpty))
             {
                 throw new InvalidOperationException("Invalid format of pin expression: " + expression);
             }
