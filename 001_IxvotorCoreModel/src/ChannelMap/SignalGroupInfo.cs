@@ -26,7 +26,7 @@ namespace Ixvotor.Core.Model.ChannelMap
         /// <summary>
         /// Gets all children, grandchildren and so on, in the tree of this signal groups.
         /// </summary>
-        public IEnumerable<SignalGroupInfo> Descendants => Children.Union(Children.SelectMany(t => t.Children));
+        public IEnumerable<SignalGroupInfo> Descendants => Children.Union(Children.SelectMany(t => t.Descendants));
 
         /// <summary>
         /// Gets this and its all descendants.
