@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace Ixvotor.Core.Model
@@ -135,7 +136,7 @@ namespace Ixvotor.Core.Model
             // EvaluatedValue is compared through CompareTo, so for double and float two NaN
             // results count as equal here.
             return _Value == other._Value
-                && _EvaluatedValue.CompareTo(other._EvaluatedValue) == 0
+                && Comparer<TValue>.Default.Compare(_EvaluatedValue, other._EvaluatedValue) == 0
                 && _IsEvaluated == other._IsEvaluated;
         }
 
