@@ -271,11 +271,11 @@ namespace Ixvotor.Core.Model.FPGA
             }
             int n = s_32_frequency.IndexOf(num);
 
-            // When the nearest point is above data it is moved one step further up; at step 0 or
-            // step 32 the index is left as it is.
-            if (num > data)
+            // When the nearest point is below data it is moved one step up; at step 32 the
+            // index is left as it is.
+            if (num < data)
             {
-                if (n > 0 && n != 32)
+                if (n < 32)
                 {
                     n += 1;
                 }
