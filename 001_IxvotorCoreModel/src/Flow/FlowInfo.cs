@@ -117,6 +117,9 @@ namespace Ixvotor.Core.Model.Flow
         private void UpdatePayloadFieldsFrom(FlowInfo source)
         {
             base.UpdatePayloadFieldsFrom(source);
+            var enabledWords = source.EnabledEnableWords.ToList();
+            this.EnabledEnableWords.Clear();
+            this.EnabledEnableWords.AddRange(enabledWords);
         }
 
         public new void CopyFrom(FlowInfo source)
