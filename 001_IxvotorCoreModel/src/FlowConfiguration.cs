@@ -982,7 +982,7 @@ namespace Ixvotor.Core.Model
         /// DirectionMaxCount returns only 2048 or 256, so this flag is true exactly when the 2048
         /// limit applies.
         /// </summary>
-        public bool Direction2048Version { get { return this.DirectionMaxCount > 128; } }
+        public bool Direction2048Version { get { return this.DirectionMaxCount > 256; } }
 
         /// <summary>
         /// The value is twice MAX_K7_COUNT, cast directly to the enum. For example, the default 4
