@@ -50,9 +50,9 @@ namespace Ixvotor.Core.Model
 			Description = source.Description;
 			CodeClassType = source.CodeClassType;
 
-			// The copies are built with the source object as Parent, not this one. Throws if
+			// The copies are built with this object as Parent. Throws if
 			// source.TestCases is null.
-			TestCases = source.TestCases.CopyList(t => new IxvotorCodeTestCaseInfo(source));
+			TestCases = source.TestCases.CopyList(t => new IxvotorCodeTestCaseInfo(this));
 		}
 
 		public void CopyFrom(IxvotorCodeInfo source)
@@ -67,8 +67,8 @@ namespace Ixvotor.Core.Model
 
 		public override string ToString()
 		{
-			// Throws NullReferenceException when CodeClassType is null.
-			return $"Ixvotor Code: {Name}, Type: {CodeClassType.Name}, Desc: {Description}";
+			// Shows an empty type when CodeClassType is null.
+			return $"Ixvotor Code: {Name}, Type: {CodeClassType?.Name}, Desc: {Description}";
 		}
 
 	}  // End of class
