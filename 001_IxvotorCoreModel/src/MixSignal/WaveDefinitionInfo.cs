@@ -97,8 +97,8 @@ namespace Ixvotor.Core.Model.MixSignal
         }
 
         /// <summary>
-        /// The Guid is copied too, so the target takes the source's identity; AxisType and Comment
-        /// are not copied.
+        /// The Guid is copied too, so the target takes the source's identity; Comment is not
+        /// copied.
         /// </summary>
         private void UpdatePayloadFieldsFrom(WaveDefinitionInfo source)
         {
@@ -108,6 +108,7 @@ namespace Ixvotor.Core.Model.MixSignal
             WaveDefType = source.WaveDefType;
             WaveDefComponent = source.WaveDefComponent;
             RepeatCount = source.RepeatCount;
+            AxisType = source.AxisType;
             Interval = source.Interval;
             RelativeAmplitude = source.RelativeAmplitude;
             RelativeOffset = source.RelativeOffset;
