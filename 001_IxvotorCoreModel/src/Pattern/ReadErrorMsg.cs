@@ -72,15 +72,15 @@ namespace Ixvotor.Core.Model.Pattern
             {
                 return false;
             }
-            // Equality uses ChannelInfo, not ChannelNo, so it throws once ChannelInfo is null, as
+            // Equality uses ChannelInfo.No, falling back to ChannelNo when ChannelInfo is null, as
             // after JSON deserialization where it is ignored.
-            return ErrorCycle == other.ErrorCycle && ChannelInfo.No == other.ChannelInfo.No;
+            return ErrorCycle == other.ErrorCycle && (ChannelInfo?.No ?? ChannelNo) == (other.ChannelInfo?.No ?? other.ChannelNo);
         }
 
         public override int GetHashCode()
         {
-            // Matches Equals: cycle plus ChannelInfo.No.
-            return (ErrorCycle, ChannelInfo.No).GetHashCode();
+            // Matches Equals: cycle plus ChannelInfo.No, or ChannelNo when ChannelInfo is null.
+            return (ErrorCycle, ChannelInfo?.No ?? ChannelNo).GetHashCode();
         }
 
         public string GetErrorMsg()
