@@ -62,17 +62,15 @@ namespace Ixvotor.Core.Model
 
 		public void UpdateInfos(T info, int slotNo)
 		{
-			// TryGetValue followed by TryAdd is not atomic. If two callers add the same new slot
-			// at once, only one map is stored and the other caller's write lands in a map that is
-			// dropped. The inner Dictionary is not thread-safe either.
-			if (!MapInfoDict.TryGetValue(slotNo, out var map))
-			{
-				map = new Dictionary<string, T>();
-				MapInfoDict.TryAdd(slotNo, map);
-			}
+			// GetOrAdd returns the single stored map for the slot. The inner Dictionary is not
+			// thread-safe, so writes to it are made under a lock on the map.
+			var map = MapInfoDict.GetOrAdd(slotNo, _ => new Dictionary<string, T>());
 
 			// A later record with the same PatternName replaces the earlier one for that slot.
-			map[info.PatternName] = info;
+			lock (map)
+			{
+				map[info.PatternName] = info;
+			}
 		}
 
 		public void LoadInfos(int slotNo, string path)
