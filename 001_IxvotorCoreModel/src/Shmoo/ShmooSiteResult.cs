@@ -32,6 +32,7 @@ namespace Ixvotor.Core.Model.Shmoo
             var res = SliceResults.Find(x => x.Site == site && x.XAxis == xValue && x.YAxis == yValue);
             // Find returns null when no slice matches the site and point, which makes this line
             // throw; the site must match the one passed to InitializeDic.
+            res.ErrorCount = errorCount;
             if (res.ReadErrorMsgs == null)
             {
                 res.ReadErrorMsgs = readErrorMsgs;
