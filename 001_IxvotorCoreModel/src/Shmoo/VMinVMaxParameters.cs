@@ -67,7 +67,7 @@ namespace Ixvotor.Core.Model.Shmoo
             {
                 // A pass window covering the whole range is treated as not continuous, and so is a
                 // window with either end at 0.
-                if ((VMin == GetCoef(0)) && (VMax == GetCoef(SpecStep)))
+                if ((VMin == Math.Min(GetCoef(0), GetCoef(SpecStep))) && (VMax == Math.Max(GetCoef(0), GetCoef(SpecStep))))
                 {
                     return false;
                 }
@@ -158,6 +158,7 @@ namespace Ixvotor.Core.Model.Shmoo
 
             double validfirstValue = 0;
             double validlastValue = 0;
+            bool bFound = false;
 
 
             foreach (var p in sortedDic)
@@ -182,8 +183,9 @@ namespace Ixvotor.Core.Model.Shmoo
                     {
                         // The strict comparison keeps the lower run on a tie, and a single passing
                         // point has width 0, so it is recorded only if no run was found before.
-                        if (lastValue - firstValue > validlastValue - validfirstValue)
+                        if (!bFound || lastValue - firstValue > validlastValue - validfirstValue)
                         {
+                            bFound = true;
                             validfirstValue = firstValue;
                             validlastValue = lastValue;
                         }
@@ -195,8 +197,9 @@ namespace Ixvotor.Core.Model.Shmoo
             // Closes a run that reaches the top of the range, where no failing point follows.
             if (bIsBegin == true)
             {
-                if (lastValue - firstValue > validlastValue - validfirstValue)
+                if (!bFound || lastValue - firstValue > validlastValue - validfirstValue)
                 {
+                    bFound = true;
                     validfirstValue = firstValue;
                     validlastValue = lastValue;
                 }
