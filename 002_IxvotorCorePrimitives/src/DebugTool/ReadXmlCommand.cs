@@ -95,8 +95,7 @@ namespace Ixvotor.Core.Primitives.DebugTool
         }
 
         /// <summary>
-        /// Reads each child of the document's first node as one command. If the file starts with an
-        /// XML declaration, FirstChild is that declaration and no commands are read.
+        /// Reads each child of the document's root element as one command.
         /// </summary>
         public static List<DebugCommand> GetCommand(string commandPath)
         {
@@ -106,7 +105,7 @@ namespace Ixvotor.Core.Primitives.DebugTool
             xmlDocument.XmlResolver = null;
             xmlDocument.Load(commandPath);
 
-            foreach (XmlNode xmlNode in xmlDocument.FirstChild.ChildNodes)
+            foreach (XmlNode xmlNode in xmlDocument.DocumentElement.ChildNodes)
             {
                 DebugCommand Command = new DebugCommand { isSelected = true };
                 foreach (XmlNode childrenNode in xmlNode.ChildNodes)
