@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using Ixvotor.Core.Model.ChannelMap;
 
 namespace Ixvotor.Core.Primitives.Management
@@ -50,8 +51,8 @@ namespace Ixvotor.Core.Primitives.Management
                 entity.Channel = Convert.ToInt32(data[0]);
                 entity.AllSignalType = AllSignalType.GPIO;
             }
-            entity.Gain = Convert.ToDouble(data[1]);
-            entity.Offset = Convert.ToDouble(data[2]);
+            entity.Gain = Convert.ToDouble(data[1], CultureInfo.InvariantCulture);
+            entity.Offset = Convert.ToDouble(data[2], CultureInfo.InvariantCulture);
             // Range is upper-cased so later comparisons do not depend on the case used in the
             // file.
             entity.Range = data[3].ToUpper();
