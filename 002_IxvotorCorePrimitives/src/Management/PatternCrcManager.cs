@@ -41,15 +41,23 @@ namespace Ixvotor.Core.Primitives.Management
         /// <param name="onorCrcInfo"></param>
         public void Add(string patternName, OnorCrcInfo onorCrcInfo)
         {
-            // The check and the insert are two steps, and List is not thread-safe, so concurrent
-            // Add calls for one pattern can race despite the concurrent dictionary.
+            // The check and the insert are two steps, so a lost insert falls back to the existing
+            // list; List is not thread-safe, so each list is locked while appending.
             if (this.PatternCrcDic.ContainsKey(patternName))
             {
-                this.PatternCrcDic[patternName].Add(onorCrcInfo);
+                var list = this.PatternCrcDic[patternName];
+                lock (list)
+                {
+                    list.Add(onorCrcInfo);
+                }
             }
-            else
+            else if (!PatternCrcDic.TryAdd(patternName, new List<OnorCrcInfo>() { onorCrcInfo }))
             {
-                PatternCrcDic.TryAdd(patternName, new List<OnorCrcInfo>() { onorCrcInfo });
+                var list = this.PatternCrcDic[patternName];
+                lock (list)
+                {
+                    list.Add(onorCrcInfo);
+                }
             }
         }
 
