@@ -312,6 +312,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         clkInfo.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTiming.DriveData)).Item1;
                         clkInfo.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTiming.DriveReturn)).Item1;
                         fPGAClks.Add(clkInfo);
+                        clkCount++;
                     }
                     #endregion
                 }
@@ -614,6 +615,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     acclk.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle(edgeInfo.DriverData)).Item1;
                     acclk.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(edgeInfo.DriverReturn)).Item1;
                     clk.Add(acclk);
+                    clkCount++;
                 }
                 #endregion
             }
