@@ -360,6 +360,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                        Clk.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)acTiming.DriveData)).Item1;
                         Clk.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)acTiming.DriveReturn)).Item1;
                         fPGAClks.Add(Clk);
+                        edgeIndex++;
                     }
                 }
             }
@@ -775,6 +776,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     Clk.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle(edgeInfo.DriverData)).Item1;
                     Clk.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(edgeInfo.DriverReturn)).Item1;
                     fPGAClks.Add(Clk);
+                    edgeIndex++;
                 }
 
             }
