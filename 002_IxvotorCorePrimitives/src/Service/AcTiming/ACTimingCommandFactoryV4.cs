@@ -186,7 +186,6 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             {
                 var channels = channelMapProvider.GetChannelInfos(fPGAClks[i].SignalName).Select(t => t.No).ToArray();
                 channels = ChannelMapConverter.K7Convert(channels, FlowRunnerContext.FlowContext.ChannelMapType).ToArray();
-                channels = ChannelMapConverter.K7Convert(channels, FlowRunnerContext.FlowContext.ChannelMapType).ToArray();
 
                 for (int c = 0; c < channels.Length; c++)
                 {
@@ -412,6 +411,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         clk.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle(driverData)).type;
                         clk.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(driverReturn)).type;
                         fPGAClks.Add(clk);
+                        i++;
                     }
                     #endregion 取13配置数据
                 }
@@ -843,6 +843,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     clk.DriverData = NumberTypeHelper.GetNumberType(Convert.ToSingle(driverData)).type;
                     clk.DriverReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(driverReturn)).type;
                     clkInfos.Add(clk);
+                    i++;
                 }
                 #endregion 取13配置数据   
             }
