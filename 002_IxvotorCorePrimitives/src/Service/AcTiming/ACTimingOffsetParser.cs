@@ -102,6 +102,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             foreach (var line in text.Skip(1))
             {
+                if (string.IsNullOrWhiteSpace(line))
+                    continue;
                 var splitValue = line.Split(',');
                 // The second column of each data row is the slot number. Rows for a slot that
                 // repeats are merged, and a later value overwrites an earlier one for the same
