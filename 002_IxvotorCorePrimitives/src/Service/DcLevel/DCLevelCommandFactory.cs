@@ -496,7 +496,8 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
 
                     VohVol voh = new VohVol();
                     //通过split函数获取voh，vol
-                    string[] dd = Values[i].Split(new char[] { '-' });
+                    int sep = Values[i].IndexOf('-', 1);
+                    string[] dd = new string[] { Values[i].Substring(0, sep), Values[i].Substring(sep + 1) };
                     voh.Voh = Convert.ToDouble(dd[0]);
                     voh.Vol = Convert.ToDouble(dd[1]);
                     //转换成功结果list
