@@ -103,13 +103,17 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         }
 
         /// <summary>
-        /// Unlike the resistance path, this leaves channel status unchanged and sends no matter
+        /// This records the new voltage in each requested IO channel's status and sends no matter
         /// what the current value is.
         /// </summary>
         public override List<List<byte>> GetVTVoltageCmdsByChannel(IFlowRunnerContext context, double voltage, int[] channels)
         {
             var cmds = new List<List<byte>>();
             cmds.AddRange(Hardware.GetVTVoltageCmdByChannel(voltage, channels));
+            context.ChannelMapProvider.GetChannelInfos(channels, AllSignalType.IO).OfType<IOChannelInfo>().ToList().ForEach(t =>
+            {
+                t.DCLevelStatusInfo.VTVoltage = voltage;
+            });
             return cmds;
         }
 
