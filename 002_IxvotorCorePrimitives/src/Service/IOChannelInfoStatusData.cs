@@ -68,11 +68,11 @@ internal class IOChannelInfoStatusData : ChannelInfoStatusDataBase
         // Rows are grouped by site, then by channel number within each site.
         foreach (var channelInfo in _channelInfos.OrderBy(t => t.SiteNo).ThenBy(t => t.No))
         {
-            // Force and the clamp values are read through PPMUStatusInfo without a null check, so
-            // a channel lacking it fails here before the null-conditional reads below are reached.
-            var force = FormatDouble(channelInfo.PPMUStatusInfo.Force);
-            var clampL = FormatClamp(channelInfo.PPMUStatusInfo.LowClampValue);
-            var clampH = FormatClamp(channelInfo.PPMUStatusInfo.HighClampValue);
+            // Force and the clamp values are read through PPMUStatusInfo with null-conditionals, so
+            // a channel lacking it prints "N/A" for these columns.
+            var force = FormatDouble(channelInfo.PPMUStatusInfo?.Force ?? double.NaN);
+            var clampL = FormatClamp(channelInfo.PPMUStatusInfo?.LowClampValue);
+            var clampH = FormatClamp(channelInfo.PPMUStatusInfo?.HighClampValue);
             var siteState = FormatSiteState(channelInfo.SiteInfo.LastSiteState);
             var siteMarkState = FormatSiteMarkState(channelInfo.SiteInfo.IsMarked);
 
