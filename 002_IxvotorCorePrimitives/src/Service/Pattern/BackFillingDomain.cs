@@ -71,6 +71,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 }
                 //过滤从其它Flow加入列表的文件
                 listNoExist = listNoExist.Where(x => !x.IsMarked).ToList();
+                _needCompilePatternInfos.Clear();
+                _needCompilePatternInfos.AddRange(listNoExist);
 
             }
             catch (Exception exc)
@@ -82,7 +84,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         }
 
         /// <summary>
-        /// Nothing shown adds to this list, so it stays empty unless another member fills it.
+        /// Patterns found by the last BackFilling run to lack compiled K7 files, excluding marked ones.
         /// </summary>
         public List<PatternInfo> GetPatternsNeedComplie()
         {
