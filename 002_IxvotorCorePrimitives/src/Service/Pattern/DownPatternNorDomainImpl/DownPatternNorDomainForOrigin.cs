@@ -243,11 +243,32 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                 //check pattern is loading
                 int k7Num = FlowCatalog.Configuration.MAX_K7_COUNT;
                 int blockCount = 0;
-                // Per-chip byte lists are created empty here and nothing in this method fills
-                // them, so the CRCs recorded from this method are those of empty data.
+                // Per-chip byte lists are filled below from the pattern's temp files, so the CRCs
+                // recorded from this method are those of the pattern data.
                 List<byte>[,] listOnorCrc = new List<byte>[k7Num, FlowCatalog.Configuration.ONOR_NUMBER];
                 K7Type k7Index = FlowCatalog.Configuration.StartK7Type;
                 NewListBytes(listOnorCrc);
+                FileStream[] fileStreams = new FileStream[k7Num];
+                BinaryReader[] binaryReader = new BinaryReader[k7Num];
+                try
+                {
+                    GetBinaryReader(fileStreams, binaryReader, patternMessageBase.PatternName, SlotNo);
+                    for (int block = 0; block < patternMessageBase.BlockDeep; block++)
+                    {
+                        for (int onorIdx = 0; onorIdx < k7Num; onorIdx++)
+                        {
+                            GetEachPieceOnorBytes(listOnorCrc, onorIdx, binaryReader[onorIdx].ReadBytes(FlowCatalog.Configuration.PAT_SECTOR_SIZE_BYTES));
+                        }
+                    }
+                }
+                finally
+                {
+                    for (int onorIdx = 0; onorIdx < k7Num; onorIdx++)
+                    {
+                        binaryReader[onorIdx]?.Dispose();
+                        fileStreams[onorIdx]?.Dispose();
+                    }
+                }
 
                 int startSector = patternMessageBase.StartAddr;
                 int filledLines = patternMessageBase.FilledLines;
