@@ -200,10 +200,9 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
 
             if (FlowCatalog.Configuration.IS_CHECK_ONOR_ERASE)
             {
-                // Read-back always starts at the configured first pattern sector, not at
-                // startSector, so the verified region can differ from the erased one when they are
-                // not the same.
-                List<byte[]> readffOrder = PatternHardware.ReadFF(k7Type, FlowCatalog.Configuration.FIRSTPAT_START_SECTOR_ADDR, sectorDeep, 0, 0, k7Type);
+                // Read-back starts at startSector, so the verified region is the one that was
+                // erased.
+                List<byte[]> readffOrder = PatternHardware.ReadFF(k7Type, startSector, sectorDeep, 0, 0, k7Type);
                 // The expected CRC depends only on sectorDeep, so it is computed once and shared
                 // by every K7.
                 byte[] readffcrc16Byte = GetReadFFCrc16(sectorDeep);
@@ -249,7 +248,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             // Integer division rounds the start down to the block that contains startSector. For
             // example, with 16 sectors per block, sector 35 falls in block 2.
             int beginPar = startSector / FlowCatalog.Configuration.PAR_BLOCK_HAVE_SECTOR_COUNT;
-            int blockDeep = GetBlockDeep(sectorDeep);
+            int blockDeep = GetBlockDeep(startSector % FlowCatalog.Configuration.PAR_BLOCK_HAVE_SECTOR_COUNT + sectorDeep);
             List<byte[]> eraseonorOrder = PatternHardware.OnorErase(k7Type, beginPar, blockDeep, FlowCatalog.Configuration.PAT_BLOCK_SIZE_BYTES);
             Communicator.Send(eraseonorOrder);
             logger.Debug("ErasePatternTakeupBlock Send End");
