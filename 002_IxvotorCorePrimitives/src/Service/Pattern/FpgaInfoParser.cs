@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Ixvotor.Core.Model.ChannelMap;
@@ -63,8 +64,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                         FpgaInfo fpga = new FpgaInfo();
                         fpgaInfo.SlotNo = Convert.ToInt32(slotChannelStr[0]);
                         fpgaInfo.No = Convert.ToInt32(slotChannelStr[1]);
-                        fpga.DriveOn = Convert.ToDouble(singleLineValue[1]);
-                        fpga.Compare = Convert.ToDouble(singleLineValue[2]);
+                        fpga.DriveOn = Convert.ToDouble(singleLineValue[1], CultureInfo.InvariantCulture);
+                        fpga.Compare = Convert.ToDouble(singleLineValue[2], CultureInfo.InvariantCulture);
                         fpgaInfo.FpgaInfo = fpga;
 
                         fpgaDriveOnInfos.Add(fpgaInfo);
