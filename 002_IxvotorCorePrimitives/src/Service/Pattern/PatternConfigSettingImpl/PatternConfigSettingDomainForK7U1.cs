@@ -157,6 +157,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
                         }
                     }
                 });
+
+                byte[] byteCount = GetBytesCount((short)(patternCount * 2));
+                bytes[basePreSetting.Length] = byteCount[0];
+                bytes[basePreSetting.Length + 1] = byteCount[1];
             }
 
             return bytes?.ToArray();
