@@ -167,13 +167,17 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                             {
                                 eachLink.AddLast(allK7[j].ToList()[k]);
                                 tempcountList[j]++;
+                                if (k + 1 == countList[j])
+                                {
+                                    k7Over[j] = true;
+                                }
                             }
                             else
                             {
                                 // In the board's last partial group, the entry at count % 256 - 1
                                 // marks the board finished, so later groups skip it. A board whose
-                                // count is an exact multiple of 256 never matches here, and the
-                                // index k can run past the end of its list.
+                                // count is an exact multiple of 256 never matches here; it is
+                                // marked finished at its last entry in the full-group branch.
                                 if(k % 256 + 1 == countList[j] % 256)
                                 {
                                     eachLink.AddLast(allK7[j].ToList()[k]);
