@@ -42,12 +42,14 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
         private void GetFlowItemNodeInfo(FlowItemNodeInfo flowItemInfo)
         {
             if (!flowItemInfo.IsEnabled || flowItemInfo.Functions.Count == 0)
+            {
+                ItemIndex++;
                 return;
+            }
             FunctionIndex = 0;
             flowItemInfo.Functions.ForEach(GetFlowItemInfo);
-            // ItemIndex advances only for enabled items that have functions, yet it indexes
-            // FlowInfo.Items directly. It matches the real item position only while no earlier
-            // item was skipped.
+            // ItemIndex advances for every item, including skipped ones, so it matches the
+            // item's position in FlowInfo.Items.
             ItemIndex++;
         }
 
