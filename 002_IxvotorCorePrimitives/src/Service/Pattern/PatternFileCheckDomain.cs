@@ -91,9 +91,9 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 else
                 {
                     // FileMode.OpenOrCreate creates the file if it does not exist.
-                    using (MemoryMappedFile mmf = MemoryMappedFile.CreateFromFile(patternInfo.Path, FileMode.OpenOrCreate))
+                    using (MemoryMappedFile mmf = MemoryMappedFile.CreateFromFile(patternInfo.Path, FileMode.OpenOrCreate, null, 0, MemoryMappedFileAccess.Read))
                     {
-                        using (MemoryMappedViewStream view = mmf.CreateViewStream())
+                        using (MemoryMappedViewStream view = mmf.CreateViewStream(0, streamReader.BaseStream.Length, MemoryMappedFileAccess.Read))
                         {
                             StreamReader sw = new StreamReader(view);
                             var index = new PatternCycleIndex(patternInfo.PatternName);
