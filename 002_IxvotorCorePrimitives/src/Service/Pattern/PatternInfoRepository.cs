@@ -192,8 +192,12 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             if (IsCapFile)
             {//将文件拷贝到Bak文件中
                 var currPath = GetPatternFileBackUpPath();
+                var bakFilePath = Path.Combine(currPath, Path.GetFileName(path.Path));
                 // Copying overwrites any earlier backup with the same file name.
-                File.Copy(path.Path, Path.Combine(currPath, Path.GetFileName(path.Path)), true);
+                if (!string.Equals(Path.GetFullPath(path.Path), Path.GetFullPath(bakFilePath), StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Copy(path.Path, bakFilePath, true);
+                }
                 // Only the first original path is kept. A second call would otherwise record the
                 // backup path as the original.
                 if (!OriginPathDic.ContainsKey(path.Name))
@@ -1137,7 +1141,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 return true;
             }
 
-            string path = pattnRecordLoad.PatternFilePath;//如果做了修改，伪装或时间不一样
+            string path = Path.Combine(_WorkspacePath, pattnRecordLoad.PatternFilePath ?? string.Empty);//如果做了修改，伪装或时间不一样
             if (File.Exists(path))
             {
                 FileInfo fileInfo = new FileInfo(path);
