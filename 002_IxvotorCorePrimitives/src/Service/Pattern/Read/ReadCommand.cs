@@ -192,6 +192,13 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
         {
             var channelInfos = FlowRunnerContext.ChannelMapProvider.GetChannelInfos(pinNames); //全映射信号获取
 
+            if (channelInfos == null || channelInfos.Count == 0)
+            {
+                endIndex = 0;
+                channelNos = null;
+                return 0;
+            }
+
             // This assumes GetChannelInfos returns channels in ascending order, so the first and
             // last entries bound the range of memory blocks to read.
             int startChannel = channelInfos[0].No;
@@ -1228,6 +1235,12 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
 
             // The site overload selects every channel of the listed sites, whatever its signal.
             var tempChannels = FlowRunnerContext.ChannelMapProvider.GetChannelInfos(AllSignalType.ALL).Where(t => siteArray.Contains(t.SiteNo)).ToList();
+
+            if (tempChannels.Count == 0)
+            {
+                logger.Debug($"ReadErrorMemory pattern:{patternName} no channel mapped for sites:{string.Join(",", siteArray)}");
+                return default;
+            }
 
             TraceLog(patternName, null, tempChannels);
 
