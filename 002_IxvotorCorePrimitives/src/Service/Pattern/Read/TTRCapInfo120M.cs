@@ -67,7 +67,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
                 // Channels per frame is the byte limit divided by bytes per channel: 1446 / 100 =
                 // 14, so 20 channels go out as frames of 14 and 6. Only reached when countCycle is
                 // at least 8, so the divisor is not zero.
-                int divideChannelCount = TCP_MAX_CMD_LEN / (countCycle / 8);
+                int divideChannelCount = Math.Max(1, TCP_MAX_CMD_LEN / (countCycle / 8));
                 // Keeps the caller's channel order within and across the frames.
                 var channelGroups = ChunkList(Channels, divideChannelCount);
                 foreach (var grouChannels in channelGroups)
