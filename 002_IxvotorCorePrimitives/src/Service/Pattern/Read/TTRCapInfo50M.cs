@@ -54,7 +54,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
                 // 1446 divided by the bytes per channel. For example, 800 cycles leave room for 14
                 // channels per frame. The divisor is not zero here, because length above the limit
                 // needs countCycle of at least 8.
-                int divideChannelCount = TCP_MAX_CMD_LEN / (countCycle / 8);
+                int divideChannelCount = Math.Max(1, TCP_MAX_CMD_LEN / (countCycle / 8));
                 var channelGroups = ChunkList(Channels, divideChannelCount);
                 foreach (var grouChannels in channelGroups)
                 {
