@@ -1407,19 +1407,24 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                 var errorLine = FlowRunnerContext.FlowContext.PatternContext.PatternStorageService
                     .GetErrorLineFormCycle(patternName, startCycle, cycleRecord);
 
-                var numberLines = new List<int>();
                 // Check mode replays the same bits through TrimChangeSingleColumn on deep
                 // consecutive source lines, so the stored copy matches what was sent. That method
-                // accepts at most 64 lines and parses the bits as a long.
-                for (int i = errorLine; i < errorLine + deep; i++)
+                // accepts at most 64 lines and parses the bits as a non-negative long, so the bits
+                // are replayed in chunks of at most 63 lines.
+                for (int start = 0; start < deep; start += 63)
                 {
-                    numberLines.Add(i);
+                    int count = Math.Min(63, deep - start);
+                    var numberLines = new List<int>();
+                    for (int i = errorLine + start; i < errorLine + start + count; i++)
+                    {
+                        numberLines.Add(i);
+                    }
+
+                    var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
+
+                    FlowRunnerContext.Pattern.CommandFactory.TrimCommand
+                        .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
                 }
-
-                var trim = Convert.ToInt64(new string(trimValue), 2);
-
-                FlowRunnerContext.Pattern.CommandFactory.TrimCommand
-                    .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
             }
 
             //打印日志
@@ -1685,17 +1690,22 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                 var errorLine = FlowRunnerContext.FlowContext.PatternContext.PatternStorageService
                     .GetErrorLineFormCycle(patternName, startCycle, cycleRecord);
 
-                var numberLines = new List<int>();
-                for (int i = errorLine; i < errorLine + deep; i++)
+                // Check mode parses trimValue as base 2, so it accepts only 0/1 text; the bits are
+                // replayed in chunks of at most 63 lines.
+                for (int start = 0; start < deep; start += 63)
                 {
-                    numberLines.Add(i);
+                    int count = Math.Min(63, deep - start);
+                    var numberLines = new List<int>();
+                    for (int i = errorLine + start; i < errorLine + start + count; i++)
+                    {
+                        numberLines.Add(i);
+                    }
+
+                    var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
+
+                    FlowRunnerContext.Pattern.CommandFactory.TrimCommand
+                        .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
                 }
-
-                // Check mode parses trimValue as base 2, so it accepts only 0/1 text.
-                var trim = Convert.ToInt64(new string(trimValue), 2);
-
-                FlowRunnerContext.Pattern.CommandFactory.TrimCommand
-                    .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
             }
 
             //打印日志
