@@ -76,7 +76,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             if (remainDeep != 0)
             {
                 deepList.Add(Convert.ToByte(remainDeep));
-                int valueInt = Convert.ToInt32(trimValueMsg.Substring(wholeDeep * MAX_DEEP), 2);
+                int valueInt = Convert.ToInt32(trimValueMsg.Substring(wholeDeep * MAX_DEEP, remainDeep), 2);
                 byte[] byteGroup = GetIntBytes(valueInt);
                 valueBytes.Add(byteGroup);
             }
