@@ -64,7 +64,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
                     // caller's signal to stop pulling.
                     if (_CTS.IsCancellationRequested)
                     {
-                        if (rtnList.Count == 0)
+                        if (rtnList.Count == 0 && _Queue.IsEmpty)
                             return null;
                         else
                             return rtnList;
