@@ -97,9 +97,9 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
         private void CheckRange(double frequency, double amplitude, double offset, double dutyRatio)
         {
             var range = Context.FlowConfiguration.PpmuForceRange;
-            // Only the positive peak, amplitude/2 + offset, is checked against the force range;
-            // the negative peak is not.
-            if (!range.IsInRange(amplitude / 2 + offset) || !_AnalogFrequencyRange.IsInRange(frequency) || !_DutyRatioRange.IsInRange(dutyRatio))
+            // Both peaks, offset + amplitude/2 and offset - amplitude/2, are checked against the
+            // force range.
+            if (!range.IsInRange(amplitude / 2 + offset) || !range.IsInRange(offset - amplitude / 2) || !_AnalogFrequencyRange.IsInRange(frequency) || !_DutyRatioRange.IsInRange(dutyRatio))
                 throw new IxvotorException(Level.Fatal, Module.Ppmu, "_20024", null, frequency, amplitude, offset, dutyRatio, _AnalogFrequencyRange, _DutyRatioRange, range);
         }
 
