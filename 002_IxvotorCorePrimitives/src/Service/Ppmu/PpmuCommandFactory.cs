@@ -49,7 +49,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
                        ? channelMapProvider.GetChannelInfos(AllSignalType.Ppmu, false)
                        : channelMapProvider.GetChannelInfos(pinNames, false)).Select(t => t.No).ToArray();
 
-            range.IsInRange(clampValue);
+            if (!range.IsInRange(clampValue)) clampValue = validClampValue;
 
             // 这里入参是 IsClampHigh，是为了保持和 python 兼容
             var clampCmds = Hardware.GetPpmuClampCmd(channels, mode, iRange, vRange, clampValue, isClampHigh, isOSPinToPin);
@@ -228,7 +228,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
             cmds.AddRange(clampHighCmd);
 
 
-            var forceCmd = GetForceCmdsByPinName(signalNames, mode, (Double)force, iRange, vRange, false);
+            var forceCmd = GetForceCmdsByPinName(signalNames, mode, (Double)force, iRange, vRange, offset);
 
             cmds.AddRange(forceCmd);
             return cmds;
