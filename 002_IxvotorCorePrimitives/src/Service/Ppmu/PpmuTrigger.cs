@@ -364,7 +364,7 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
                 for (int i = 0; i < triggerModeRanges.Count; i++)
                 {
                     TriggerModeRange triggerModeRange = triggerModeRanges[i];
-                    if (triggerModeRange.PpmuMode.IsFIMV())
+                    if (triggerModeRange.PpmuMode.IsFIMV() && iROffsetInfos.Length != 0)
                     {
                         foreach (var item in allResultInfos[i])
                         {
