@@ -130,7 +130,6 @@ namespace Ixvotor.Core.Primitives.Service.Ram
         public (bool, string) CheckIsLoading()
         {
             var notMarkRamInfos = GetNotMarkRamInfos();
-            var orderRamInfos = FlowRunnerContext.FlowContext.PatternContext.TrimInfos[FlowRunnerContext.SlotNo - 1].Select(x => { return x.Value; }).OrderBy(x => x.PatternNameOrigin).ToList();
             var errorRamPatternNames = new List<string>();
             var k7Count = FlowRunnerContext.FlowCatalog.Configuration.MAX_K7_COUNT;
             if (FlowRunnerContext.FlowConfiguration.HardwareAbstractVersion == HardwareAbstractVersion.PrimitivesV5)
@@ -138,10 +137,6 @@ namespace Ixvotor.Core.Primitives.Service.Ram
             for (int k7Index = 0; k7Index < k7Count; k7Index++)
             {
                 var k7RamInfos = notMarkRamInfos.FindAll(x =>
-                {
-                    return (int)x.K7Type == k7Index;
-                }).ToList();
-                var k7AllRamInfos = orderRamInfos.FindAll(x =>
                 {
                     return (int)x.K7Type == k7Index;
                 }).ToList();
@@ -153,9 +148,8 @@ namespace Ixvotor.Core.Primitives.Service.Ram
                                                                                        .OrderBy(x => x.PatternIndex).ToList();
                     var currentIndex = allPatternInfos.IndexOf(patternRecord);
                     // The address is found again from the row's position among the dynamic records
-                    // sorted by PatternIndex. It only matches the write address when this K7's
-                    // trim count equals the number of dynamic records.
-                    var ramAddr = 16378 - (k7AllRamInfos.Count - currentIndex);
+                    // sorted by PatternIndex, the same packing GetWriteBytes uses.
+                    var ramAddr = 16378 - (allPatternInfos.Count - currentIndex);
 
                     var command = new MemoryCommand
                     {
