@@ -285,14 +285,14 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             // DriveReturn is the return edge. Any other YType passes without a check.
             if (yType.Equals(YType.AC_TIMING_DRV_RTRN))
             {
-                NumberType DriveReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTimingInfo.DriveReturn)).Item1;
+                NumberType DriveData = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTimingInfo.DriveData)).Item1;
                 driveReturn = beginValue;
-                driveData = NumberTypeHelper.EnumToDouble(DriveReturn);
+                driveData = NumberTypeHelper.EnumToDouble(DriveData);
             }
             else if (yType.Equals(YType.AC_TIMING_DRV_DATA))
             {
-                NumberType DriveData = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTimingInfo.DriveData)).Item1;
-                driveReturn = NumberTypeHelper.EnumToDouble(DriveData);
+                NumberType DriveReturn = NumberTypeHelper.GetNumberType(Convert.ToSingle(acTimingInfo.DriveReturn)).Item1;
+                driveReturn = NumberTypeHelper.EnumToDouble(DriveReturn);
                 driveData = endValue;
             }
             else
