@@ -237,9 +237,9 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             switch (YType)
             {
                 case YType.RISING:
-                    if (!IsDebugTool)
+                    if (!IsDebugTool && YSpecName != null)
                     {
-                        // Unlike the X branch, YSpecName is not checked for null before this
+                        // As in the X branch, YSpecName is checked for null before this
                         // lookup.
                         if (_actimingsInitial[0].Period.Value.Contains(YSpecName))
                         {
