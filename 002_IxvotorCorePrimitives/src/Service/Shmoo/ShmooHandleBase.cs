@@ -136,6 +136,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                 CheckCancelFlagAndThrowException(token);
 
                 DpsInfo dps = Context.FlowCatalog.GetByName<DpsInfo>(DPSNames[i]);
+                double forceValue;
                 if (dps == null)
                 {
                     IxvotorException te = new IxvotorException(Level.错误, Module.Shmoo, $"_{(int)AppMsg.SHMOO_70127}", null, DPSNames[i]);
@@ -155,13 +156,13 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                         // because the dps is a dynamic specialized value，
                         // if original spec value are 0 ,so replace it by specialized value*dps.force
                         // else use dps.force/specValue
-                        value = specValue != 0 ? dps.Force / specValue * value :
+                        forceValue = specValue != 0 ? dps.Force / specValue * value :
                                                  dps.Force * value;
                     }
                     else
                     {
                         // not debugtool and dps value not contain spec 
-                        value = dps.Force * value;
+                        forceValue = dps.Force * value;
                     }
                 }
                 else
@@ -171,11 +172,11 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                     // but the dps force unit is V， we need to convert it to V and set into dps 
                     // if debugTool and dps value contain spec ,the actual value is be 
                     // replaced by specialized value, and same as note above
-                    value = IsDebugTool ? IxvotorUnit.Convert(value, "mV", "V") : dps.Force * value;
+                    forceValue = IsDebugTool ? IxvotorUnit.Convert(value, "mV", "V") : dps.Force * value;
                 }
-                // The scaled value is reassigned to value, so the next DPS in the loop starts from
-                // this result, not from the original argument.
-                DpsForce(DPSNames[i], value);
+                // The scaled value is kept in forceValue, so every DPS in the loop starts from the
+                // original argument.
+                DpsForce(DPSNames[i], forceValue);
             }
         }
 
