@@ -45,20 +45,31 @@ namespace Ixvotor.Core.Primitives.Service
             // change flow state without leaking it into later steps. Unlike PinMargin, this path
             // brackets the sweep this way.
             CommandFactory.RecordFlowCurrentStatus();
-            CommandFactory.Result(shmooParam, IsWriteErrorCycle, token);
-            // Restore happens only if Result returns normally; an exception or cancellation leaves
-            // the recorded status unrestored and skips PostSetup.
-            CommandFactory.RecoverFlowStatus();
-            shmooParam?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.Result(shmooParam, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                // Restore and PostSetup run even if Result throws or is cancelled.
+                CommandFactory.RecoverFlowStatus();
+                shmooParam?.PostSetup?.Invoke();
+            }
         }
 
         public void VMinVMax(VMinVMaxParameters vMinVMax, bool IsWriteErrorCycle = false, CancellationToken token = default)
         {
             vMinVMax?.PreSetup?.Invoke();
             CommandFactory.RecordFlowCurrentStatus();
-            CommandFactory.VMinVMax(vMinVMax, IsWriteErrorCycle, token);
-            CommandFactory.RecoverFlowStatus();
-            vMinVMax?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.VMinVMax(vMinVMax, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                CommandFactory.RecoverFlowStatus();
+                vMinVMax?.PostSetup?.Invoke();
+            }
         }
 
         /// <summary>

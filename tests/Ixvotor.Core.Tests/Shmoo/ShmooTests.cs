@@ -148,6 +148,8 @@ namespace Ixvotor.Core.Tests.Shmoo
 
             Assert.Equal(3, points);
             Assert.Equal(3, bench.Board.Commands.Count(t => t.Name == "CONFIG_START_PATTERN"));
+            // The supply the sweep changed is restored although the sweep was cancelled.
+            Assert.Equal(1.2, bench.Board.Dps[1].Force, 6);
             Assert.Empty(bench.StandIn.Errors);
         }
 
