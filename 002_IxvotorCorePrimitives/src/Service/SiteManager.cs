@@ -179,18 +179,24 @@ namespace Ixvotor.Core.Primitives.Service
                 // This runs before the callback so relays match the masked site set while the step
                 // runs, and again after the restore so they match the restored states.
                 SetRelayMarkStatus();//site fail设置
-                if (testCaseCallBack != null)
-                    testCaseCallBack(_Context);
-                //还原sitestate配置
-                RecoverSiteStatus(beforEnableSiteInfoStatus);
-                SetRelayMarkStatus();
+                try
+                {
+                    if (testCaseCallBack != null)
+                        testCaseCallBack(_Context);
+                }
+                finally
+                {
+                    //还原sitestate配置
+                    RecoverSiteStatus(beforEnableSiteInfoStatus);
+                    SetRelayMarkStatus();
+                }
                 return this;
             }
             catch (Exception ex)
             {
                 logger.Error(ex);
                 // Any failure, including one thrown by the callback, is rethrown as a critical
-                // IxvotorException. When that happens the site states are not restored.
+                // IxvotorException. A callback failure arrives here after the site states are restored.
                 throw new IxvotorException(Level.Critical, Module.FlowInterface, "_70141", null, ex.Message);
             }
             finally

@@ -71,7 +71,7 @@ namespace Ixvotor.Core.Tests.SystemJobs
             var ex = Assert.Throws<IxvotorException>(() => bench.Ctx.System.SiteManager.Start(new[] { 1 }, ctx => throw new InvalidOperationException("boom")));
 
             Assert.Equal("_70141: boom", ex.Message);
-            Assert.True(sites[1].IsMarked);
+            Assert.False(sites[1].IsMarked);
             Assert.Empty(bench.StandIn.Errors);
         }
     }
