@@ -120,13 +120,19 @@ namespace Ixvotor.Core.Primitives.Service
                 // The snapshot has to be taken before EnableSiteStatus changes the live objects.
                 var before = this.CloneSiteStatus();
                 this.EnableSiteStatus(enableSiteInfos);
-                if (testCaseCallBack != null)
+                try
                 {
-                    testCaseCallBack(this._Context);
+                    if (testCaseCallBack != null)
+                    {
+                        testCaseCallBack(this._Context);
+                    }
                 }
-                // Not in finally: if the callback throws, site states are not restored and the
-                // error is wrapped in exception 70141.
-                this.RecoverSiteStatus(before);
+                finally
+                {
+                    // In finally: if the callback throws, site states are still restored and the
+                    // error is wrapped in exception 70141.
+                    this.RecoverSiteStatus(before);
+                }
                 return this;
             }
             catch (Exception e)
