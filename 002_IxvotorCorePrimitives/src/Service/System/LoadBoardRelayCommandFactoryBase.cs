@@ -83,10 +83,10 @@ namespace Ixvotor.Core.Primitives.Service.System
         /// <returns></returns>
         protected byte[] HandleBit(int[] channel, BitConvert bitConvert, int maxByteCount)
         {
-            // All bytes start at zero, and each result is OR-ed in, so in OneToZero mode the
-            // cleared bit is lost, because 255 with one bit cleared is OR-ed over whatever is
-            // already there.
+            // All bytes start at zero. In OneToZero mode the first result for a byte is OR-ed in
+            // and later results are AND-ed, so every cleared bit in that byte is kept.
             byte[] data = new byte[maxByteCount];
+            bool[] touched = new bool[maxByteCount];
             int d = 0;
             IndexAndValue indexAndValue = new IndexAndValue();
             int convert = 0;
@@ -105,7 +105,15 @@ namespace Ixvotor.Core.Primitives.Service.System
                 // Index comes back reversed via 3 - index, so maxByteCount must be at least 4 or
                 // the indexing is out of range.
                 indexAndValue = this.MarkInArray(channel[i], d, convert);
-                data[indexAndValue.Index] = Convert.ToByte(data[indexAndValue.Index] | indexAndValue.Value);
+                if (bitConvert == BitConvert.OneToZero && touched[indexAndValue.Index])
+                {
+                    data[indexAndValue.Index] = Convert.ToByte(data[indexAndValue.Index] & indexAndValue.Value);
+                }
+                else
+                {
+                    data[indexAndValue.Index] = Convert.ToByte(data[indexAndValue.Index] | indexAndValue.Value);
+                }
+                touched[indexAndValue.Index] = true;
             }
             return data;
         }
