@@ -75,12 +75,12 @@ namespace Ixvotor.Core.Primitives.Service
             {
                 for (int i = 0; i < sampleCount; i++)
                 {
-                    // x counts whole samples and ignores j and period, so every repeat adds the
-                    // same points again, stacked on top of the first ones.
-                    double xValue = i + xOffset;
-                    // The slope is period divided by amplitude. Example: period 10, amplitude 5
-                    // gives y = 2x + offset. An amplitude of zero gives infinite or NaN y values.
-                    double yValue = ((period / amplitude) * xValue) + offset;
+                    // x counts whole samples, and each repeat continues after the previous one's
+                    // sampleCount points along the axis, with the same ramp.
+                    double xValue = i + (j * sampleCount) + xOffset;
+                    // The slope is amplitude divided by period. Example: period 10, amplitude 5
+                    // gives y = 0.5x + offset.
+                    double yValue = ((amplitude / period) * (i + xOffset)) + offset;
 
                     xAxisData_List.Add(xValue);
                     yAxisData_List.Add(yValue);
