@@ -74,7 +74,7 @@ namespace Ixvotor.Core.Model.Flow
         /// <summary>
         /// 所有的后代节点.
         /// </summary>
-        public IEnumerable<FlowTreeNodeBase> Descendants { get { return this.Children.Union(this.Children.SelectMany(t => t.Children)); } }
+        public IEnumerable<FlowTreeNodeBase> Descendants { get { return this.Children.Union(this.Children.SelectMany(t => t.Descendants)); } }
 
         /// <summary>
         /// 所有的后代节点及自身.
