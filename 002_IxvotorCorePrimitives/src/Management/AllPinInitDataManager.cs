@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -120,7 +121,7 @@ namespace Ixvotor.Core.Primitives.Management
                 {
                     var items = line.Split(',');
                     if (items.Length >= 2 && int.TryParse(items[0].Trim(), out int channel) && channel >= 1
-                        && double.TryParse(items[1].Trim(), out double value))
+                        && double.TryParse(items[1].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
                     {
                         channelValues[channel] = value;
                     }

@@ -1,5 +1,6 @@
 using NLog;
 using System;
+using System.Globalization;
 using Ixvotor.Core.Globalization;
 
 namespace Ixvotor.Core.Primitives.Management
@@ -33,7 +34,7 @@ namespace Ixvotor.Core.Primitives.Management
             try
             {
                 return (T)Convert.ChangeType(value,
-                    typeof(T));
+                    typeof(T), CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
@@ -57,7 +58,7 @@ namespace Ixvotor.Core.Primitives.Management
         protected bool IsDouble(string str)
         {
             double result;
-            return double.TryParse(str, out result);
+            return double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -117,9 +118,9 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     if (ranges.ContainsKey(i))
                     {
                         if (!rt[slot].ContainsKey(ranges[i]))
-                            rt[slot].Add(ranges[i], double.Parse(splitValue[i]));
+                            rt[slot].Add(ranges[i], double.Parse(splitValue[i], CultureInfo.InvariantCulture));
                         else
-                            rt[slot][ranges[i]] = double.Parse(splitValue[i]);
+                            rt[slot][ranges[i]] = double.Parse(splitValue[i], CultureInfo.InvariantCulture);
                     }
                 }
             }

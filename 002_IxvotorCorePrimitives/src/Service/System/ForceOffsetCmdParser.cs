@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 
@@ -105,8 +106,8 @@ namespace Ixvotor.Core.Primitives.Service.System
                 string rangeInfo = "_" + items[3].Trim();
                 string modeInfo = items[4].Trim();
                 OffsetValueData offsetValuedata = new OffsetValueData();
-                offsetValuedata.Gain = Convert.ToDouble(gainInfo);
-                offsetValuedata.Offset = Convert.ToDouble(offsetInof);
+                offsetValuedata.Gain = Convert.ToDouble(gainInfo, CultureInfo.InvariantCulture);
+                offsetValuedata.Offset = Convert.ToDouble(offsetInof, CultureInfo.InvariantCulture);
                 if (channelInfo.Contains(SUPPLY_FLAG))
                 {
                     //DPS
