@@ -114,7 +114,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
 
         /// <summary>
         /// Builds a single preset command: a three-byte header, a big-endian count equal to twice
-        /// the number of patterns, and then the presetting and driver data of each pattern with
+        /// the number of patterns with orders on this slot, and then the presetting and driver data of each pattern with
         /// their first 5 bytes dropped. Returns null when the slot has no pattern orders.
         /// </summary>
         private byte[] GetPreSettingStartAddr()
@@ -128,11 +128,12 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
             // Slot numbers start at 1, while the per-slot storage starts at 0.
             if (dicPatternInstruction[SlotNo - 1].Count != 0)
             {
+                var patternCount = 0;
                 patternPresettingbt = new List<byte>();
                 byte[] startBt = new byte[] { 0x0E, 0xE6, 0X06 };
                 patternPresettingbt.AddRange(startBt);
-                // Each pattern adds two entries, so 3 patterns give a count of 6, sent as 0x00
-                // 0x06.
+                // Each pattern with orders on this slot adds two entries, so 3 such patterns give
+                // a count of 6, sent as 0x00 0x06.
                 patternPresettingbt.AddRange(GetBytesCount((short)(patternInfos.Count() * 2)));
 
                 // Only the first K7 whose key exists is used for each pattern. The return leaves
@@ -144,6 +145,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
                         string name = $"{x.PatternName}_K7{(K7Type)i}_{SlotNo}";
                         if (dicPatternInstruction[SlotNo - 1].ContainsKey(name))
                         {
+                            patternCount++;
                             patternPresettingbt.AddRange(dicPatternInstruction[SlotNo - 1][name].PreSetting.Skip(5));
                             switch (dicPatternInstruction[SlotNo - 1][name].PatternType)
                             {
@@ -159,6 +161,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
                     }
                 }
                 );
+
+                byte[] byteCount = GetBytesCount((short)(patternCount * 2));
+                patternPresettingbt[startBt.Length] = byteCount[0];
+                patternPresettingbt[startBt.Length + 1] = byteCount[1];
             }
             return patternPresettingbt?.ToArray();
         }
