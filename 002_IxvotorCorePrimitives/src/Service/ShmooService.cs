@@ -34,8 +34,14 @@ namespace Ixvotor.Core.Primitives.Service
             // A null parameter object skips both hooks but is still passed on to the factory, so
             // null handling there decides the outcome.
             pinMargin?.PreSetup?.Invoke();
-            CommandFactory.PinMargin(pinMargin, IsWriteErrorCycle, token);
-            pinMargin?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.PinMargin(pinMargin, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                pinMargin?.PostSetup?.Invoke();
+            }
         }
 
         public void Result(ShmooParameters shmooParam, bool IsWriteErrorCycle = false, CancellationToken token = default)
