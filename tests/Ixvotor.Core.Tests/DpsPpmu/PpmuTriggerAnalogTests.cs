@@ -46,6 +46,23 @@ namespace Ixvotor.Core.Tests.DpsPpmu
         }
 
         [Fact]
+        public void FimvOffsetTriggerMeasureWithoutAnIRTableKeepsTheResults()
+        {
+            using var bench = new TestBench();
+
+            bench.Ctx.PPMU.Force(new[] { "IO1" }, 1e-5, PpmuMode.FIMV, PpmuIRange._20uA, VRange.Normal);
+            bench.Ctx.PPMU.Trigger.Setting(new[] { "IO1" }, 4, 10);
+            bench.Board.Run(PatternProgram.Parse("PATTERN 1 trig\nPINS 1 2\nT XX\nV XX\nT XX\nEND", new List<string>()).Single());
+            var ranges = Enumerable.Repeat(new TriggerModeRange(PpmuMode.FIMV, PpmuIRange._20uA, VRange.Normal, 1e-5), 2).ToList();
+
+            var groups = bench.Ctx.PPMU.Trigger.Measure_FIMV_Offset(new[] { "IO1" }, new[] { "IO2" }, ranges, true);
+
+            // 10 uA into the 100 kOhm pin: 1 V; no IR table, so no correction.
+            Assert.All(groups.SelectMany(t => t), t => Assert.Equal(1.0, t.Result, 1e-3));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Fact]
         public void SignalGeneratorIsDigitisedAndAnalysed()
         {
             using var bench = new TestBench();
@@ -74,6 +91,18 @@ namespace Ixvotor.Core.Tests.DpsPpmu
             Assert.Equal(1000, result.Frequency, 0);
             Assert.Equal(2.0, result.Amplitude, 1);
             Assert.Empty(bench.StandIn.Errors);
+        }
+
+        [Fact]
+        public void SignalGeneratorBelowTheForceRangeIsRefused()
+        {
+            using var bench = new TestBench();
+
+            // Force range [-8, 13]: the upper peak -1 is inside, the lower peak -9 is not.
+            var expected = bench.Ctx.PPMU.Analog.StartSignalGenerator(1, SignalType.Sine, 1000, 8.0, -5.0, 0.5, 2);
+
+            Assert.Empty(expected);
+            Assert.False(bench.Board.Ppmu[1].GeneratorOn);
         }
 
         [Fact]

@@ -100,6 +100,48 @@ namespace Ixvotor.Core.Tests.Levels
         }
 
         /// <summary>
+        /// An open between two 1/32 steps goes to the step above it: 0.49 of the period is 15.68
+        /// steps, sent as 16; 0.51 is 16.32, sent as 17.
+        /// </summary>
+        [Theory]
+        [InlineData(0.49, 16)]
+        [InlineData(0.51, 17)]
+        public void AnOpenBetweenStepsGoesToTheStepAboveIt(double open, int step)
+        {
+            using var bench = Create();
+
+            bench.Ctx.Pattern.ACTiming.Execute(Setting("IO1", 100, 0.25, 0, 0, open));
+
+            Assert.Equal((step, 0), (bench.Board.Pins[1].CompareOpen, bench.Board.Pins[1].Cross));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// Two clock (RL) timings of one name, on IO1 (channels 1, 2) and IO2 (3, 4): each clock
+        /// takes the next tap.
+        /// </summary>
+        [Theory]
+        [InlineData("V120Sync")]
+        [InlineData("V130")]
+        [InlineData("V140")]
+        public void ClockTimingsOfOneNameGetTheirOwnTaps(string hardwareVersion)
+        {
+            using var bench = Create(hardwareVersion);
+            ACTimingInfo Clock(string pin)
+            {
+                var timing = Timing(bench.Catalog, "T", 100, 0.25f, 0.5f);
+                timing.Format = FmtMode.RL;
+                timing.SignalGroup = bench.Catalog.CreateDummySignalGroup(new[] { pin });
+                return timing;
+            }
+            bench.Catalog.Update(new[] { Clock("IO1"), Clock("IO2") });
+
+            bench.Ctx.Pattern.ACTiming.Execute("T");
+
+            Assert.Equal(new[] { 0, 0, 1, 1 }, new[] { 1, 2, 3, 4 }.Select(t => bench.Board.Pins[t].Taps));
+        }
+
+        /// <summary>
         /// The packed commands go out in a 0xFF 0xEE bag; the ready-for-trim frame follows only
         /// when TTR_TRIM is off.
         /// </summary>

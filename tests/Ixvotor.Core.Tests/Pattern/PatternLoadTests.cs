@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Ixvotor.Core.Model;
 using Ixvotor.Core.Model.Pattern;
+using Ixvotor.Core.Primitives.Service.Pattern;
 using Xunit;
 
 namespace Ixvotor.Core.Tests.Pattern
@@ -48,6 +49,47 @@ namespace Ixvotor.Core.Tests.Pattern
             Assert.Equal(4, crc.Split('\n').Count(t => t.Contains("Result:  True")));
             Assert.DoesNotContain("False", crc);
             Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// Sectors 31 and 32 span two 16-sector blocks: both are erased and checked, sector 0 is
+        /// left alone.
+        /// </summary>
+        [Fact]
+        public void Erase_UnalignedRange_ErasesAndChecksTheRangeOnly()
+        {
+            using var bench = new TestBench(fill: TwoK7);
+            bench.Board.Flash[0][0] = new byte[] { 0 };
+            bench.Board.Flash[0][32 * 4096] = new byte[] { 0 };
+
+            new EraseOnorDomain(bench.Ctx).ChipErase(bench.Catalog.Configuration.StartK7Type, 31, 2);
+
+            Assert.Equal(new long[] { 0 }, bench.Board.Flash[0].Keys);
+        }
+
+        /// <summary>
+        /// K7 0 has exactly 256 directions and K7 1 has 300: K7 0 is finished after the first
+        /// group, so the second holds K7 1's last 44, a sum command per board, the start
+        /// configuration and the start command.
+        /// </summary>
+        [Fact]
+        public void DirectionGroups_BoardWithExactly256Directions_StopsAfterItsFullGroup()
+        {
+            using var bench = new TestBench(fill: TwoK7);
+            var tables = bench.Flow.PatternContext.DicK7DirectionTable[0];
+            for (int i = 2; i < 300; i++)
+            {
+                if (i < 256)
+                {
+                    tables[0].TryAdd(i.ToString("X16"), i);
+                }
+                tables[1].TryAdd(i.ToString("X16"), i);
+            }
+
+            var groups = new PatternDirectionDomain(bench.Flow.PatternContext, bench.Ctx.Pattern.Hardware).GetAllK7DireactionInstructionLinkedListSplit256(1, 2);
+
+            Assert.Equal(2, groups.Count);
+            Assert.Equal(44 + 2 + 2, groups[1].Count);
         }
     }
 }

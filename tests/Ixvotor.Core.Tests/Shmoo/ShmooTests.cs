@@ -40,7 +40,8 @@ namespace Ixvotor.Core.Tests.Shmoo
                 c.Update(new List<VariableInfo> { new VariableInfo("VDDSPEC", 1.2), new VariableInfo("TPER", 40), new VariableInfo("VOHCOEF", 1) });
                 c.Update(new List<DpsInfo>
                 {
-                    new DpsInfo { Name = "DPS_VDD", Mode = DpsMode.FVMI, IRange = DpsIRange._60mA, VRange = VRange.Normal, Unit = "V", Force = new Expressionable<double>("$VDDSPEC"), SignalGroup = c.CreateDummySignalGroup(new[] { "VDD" }) }
+                    new DpsInfo { Name = "DPS_VDD", Mode = DpsMode.FVMI, IRange = DpsIRange._60mA, VRange = VRange.Normal, Unit = "V", Force = new Expressionable<double>("$VDDSPEC"), SignalGroup = c.CreateDummySignalGroup(new[] { "VDD" }) },
+                    new DpsInfo { Name = "DPS_VCC", Mode = DpsMode.FVMI, IRange = DpsIRange._60mA, VRange = VRange.Normal, Unit = "V", Force = new Expressionable<double>(2), SignalGroup = c.CreateDummySignalGroup(new[] { "VCC" }) }
                 });
                 var timing = LevelsBench.Timing(c, "T1", 40, 0f, 0.5f);
                 timing.Period = new Expressionable<double>("$TPER");
@@ -225,6 +226,26 @@ namespace Ixvotor.Core.Tests.Shmoo
             string log = File.ReadAllText(Path.Combine(bench.Ctx.Datalog.GetOutputFolder(), DatalogFiles.RAW_TEXT_FILE));
             Assert.Contains("Vmin: 1.01" + Environment.NewLine + "Vmax: 1.5", log);
             Assert.Equal(1.2, bench.Board.Dps[1].Force, 6);
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// With two supplies, each is set from its own force and the swept point: VCC does not
+        /// change the point that VDD gets, so the window is the one found with VDD alone.
+        /// </summary>
+        [Fact]
+        public void VMinVMaxScalesEverySupplyFromTheCoefficient()
+        {
+            using var bench = Create();
+            var vmin = new VMinVMaxParameters
+            {
+                PatternName = "P1", ACTimingName = "T1", Site = 1, DPSNames = new[] { "DPS_VCC", "DPS_VDD" }, SpecName = "VDDSPEC",
+                SpecFrom = 0.6, SpecTo = 1.5, SpecStep = 3, FloatCoef = 0.01, StepAgain = 8, CellDelay = 0,
+            };
+
+            bench.Ctx.Shmoo.VMinVMax(vmin);
+
+            Assert.Equal((1.01, 1.5), (vmin.VMin, vmin.VMax));
             Assert.Empty(bench.StandIn.Errors);
         }
 
