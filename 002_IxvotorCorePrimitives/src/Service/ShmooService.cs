@@ -34,8 +34,14 @@ namespace Ixvotor.Core.Primitives.Service
             // A null parameter object skips both hooks but is still passed on to the factory, so
             // null handling there decides the outcome.
             pinMargin?.PreSetup?.Invoke();
-            CommandFactory.PinMargin(pinMargin, IsWriteErrorCycle, token);
-            pinMargin?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.PinMargin(pinMargin, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                pinMargin?.PostSetup?.Invoke();
+            }
         }
 
         public void Result(ShmooParameters shmooParam, bool IsWriteErrorCycle = false, CancellationToken token = default)
@@ -45,20 +51,31 @@ namespace Ixvotor.Core.Primitives.Service
             // change flow state without leaking it into later steps. Unlike PinMargin, this path
             // brackets the sweep this way.
             CommandFactory.RecordFlowCurrentStatus();
-            CommandFactory.Result(shmooParam, IsWriteErrorCycle, token);
-            // Restore happens only if Result returns normally; an exception or cancellation leaves
-            // the recorded status unrestored and skips PostSetup.
-            CommandFactory.RecoverFlowStatus();
-            shmooParam?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.Result(shmooParam, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                // Restore and PostSetup run even if Result throws or is cancelled.
+                CommandFactory.RecoverFlowStatus();
+                shmooParam?.PostSetup?.Invoke();
+            }
         }
 
         public void VMinVMax(VMinVMaxParameters vMinVMax, bool IsWriteErrorCycle = false, CancellationToken token = default)
         {
             vMinVMax?.PreSetup?.Invoke();
             CommandFactory.RecordFlowCurrentStatus();
-            CommandFactory.VMinVMax(vMinVMax, IsWriteErrorCycle, token);
-            CommandFactory.RecoverFlowStatus();
-            vMinVMax?.PostSetup?.Invoke();
+            try
+            {
+                CommandFactory.VMinVMax(vMinVMax, IsWriteErrorCycle, token);
+            }
+            finally
+            {
+                CommandFactory.RecoverFlowStatus();
+                vMinVMax?.PostSetup?.Invoke();
+            }
         }
 
         /// <summary>

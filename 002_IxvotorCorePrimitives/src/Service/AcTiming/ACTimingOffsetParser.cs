@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -102,6 +103,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             foreach (var line in text.Skip(1))
             {
+                if (string.IsNullOrWhiteSpace(line))
+                    continue;
                 var splitValue = line.Split(',');
                 // The second column of each data row is the slot number. Rows for a slot that
                 // repeats are merged, and a later value overwrites an earlier one for the same
@@ -115,9 +118,9 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     if (ranges.ContainsKey(i))
                     {
                         if (!rt[slot].ContainsKey(ranges[i]))
-                            rt[slot].Add(ranges[i], double.Parse(splitValue[i]));
+                            rt[slot].Add(ranges[i], double.Parse(splitValue[i], CultureInfo.InvariantCulture));
                         else
-                            rt[slot][ranges[i]] = double.Parse(splitValue[i]);
+                            rt[slot][ranges[i]] = double.Parse(splitValue[i], CultureInfo.InvariantCulture);
                     }
                 }
             }
