@@ -144,14 +144,13 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             var force = dpsInfo.Force;
             var dpsSignalNames = dpsInfo.GetSignalNames();
 
-            //#367063
             var supplyChannelInfos = Context.ChannelMapProvider.GetChannelInfos(dpsSignalNames, false).ToList();
             // With no mapped channels, non-force-all returns only the callback commands. Force-all
             // continues with an empty channel array, and the hardware layer addresses all
             // channels.
             if (supplyChannelInfos == null || supplyChannelInfos.Count() == 0)
             {
-                ///#367489 if FORCEALL，will add all channel commands
+                ///if FORCEALL，will add all channel commands
                 if (!mode.IsForceAll())
                 {
                     //No channel need to be set
@@ -182,7 +181,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             commands.AddRange(clampMax);
             //TestItem Command
             commands.AddRange(callBack(dpsInfo));
-            ///#386369  Force delay 
+            ///Force delay 
             int delay = this.Context.FlowCatalog.Configuration.DPSForceSwicthRelayDelayUs;
             if (delay != 0)
             {
@@ -230,10 +229,9 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             // any command is built.
             var supplyChannelInfos = this.UpdateDPSStatus(dpsSignalNames, mode, range, vRange, dpsInfo.Force);
 
-            //#367063
             if (supplyChannelInfos == null || supplyChannelInfos.Count() == 0)
             {
-                ///#367489 if FORCEALL，will add all channel commands
+                ///if FORCEALL，will add all channel commands
                 if (!mode.IsForceAll())
                 {
                     //No channel need to be set
@@ -247,7 +245,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             var clampMax = GetClampCmd(channels, mode, range, vRange, dpsInfo.ClampMax, dpsInfo.ClampMaxUnit, true);
             commands.AddRange(clampMin);
             commands.AddRange(clampMax);
-            ///#386369  Force delay 
+            ///Force delay 
             int delay = this.Context.FlowCatalog.Configuration.DPSForceSwicthRelayDelayUs;
             if (delay != 0)
             {
@@ -325,10 +323,9 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             // Channel infos come back with their status already updated to this force.
             var supplyChannelInfos = this.UpdateDPSStatus(pinNames, mode, range, vRange, force);
 
-            //#367063
             if (supplyChannelInfos == null || supplyChannelInfos.Count() == 0)
             {
-                ///#367489 if FORCEALL，will add all channel commands
+                ///if FORCEALL，will add all channel commands
                 if (!mode.IsForceAll())
                 {
                     return commands;
@@ -500,7 +497,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
                 var dpsChannelNumber = Context.FlowConfiguration.DpsChannelRange.Max;
                 var channels = Enumerable.Range(1, dpsChannelNumber).ToArray();
                 var markChannels = Context.ChannelMapProvider.GetChannelInfos(AllSignalType.Dps, true).Select(t => t.No);
-                //#381887 PXIAALM-258 DpsForceAll=true,relay closed markChannels=true
+                //DpsForceAll=true,relay closed markChannels=true
                 var relayChannels = channels.Where(t => !markChannels.Contains(t)).ToArray();
                 return this.GetDpsRelayCmdsByChannel(relayChannels, range.GetDpsRelayMode());
             }
@@ -556,7 +553,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
                     channels.Add(oneDpsRelayStatus.DpsChannel);
                 }
             }
-            //#390994 [PXI3k] DPS Monitor error //When all arrays are false, jump out of the generated command
+            //When all arrays are false, jump out of the generated command
             if (channels.Count == 0)
             {
                 return new List<List<byte>>();
@@ -574,7 +571,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
                 logger.Trace(sb);
             }
 
-            //#385955 PXIADPSW-408 Mark setting does not work（update 2024-06-05 just executed once）
+            //Mark setting does not work（update 2024-06-05 just executed once）
             List<List<byte>> dpsRelayCmds = this.Hardware.GetDPSRelayCmd(channels.ToArray(), dpsRelayState);
 
             List<List<byte>> allRelayCommands = new List<List<byte>>();
@@ -609,7 +606,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             var signalNames = data as string[];
             if (signalNames != null)
             {
-                //#381887 PXIAALM-258 DpsForceAll=true,relay closed markChannels=true
+                //DpsForceAll=true,relay closed markChannels=true
                 var supplyChannelInfos = Context.ChannelMapProvider.GetChannelInfos(signalNames, false).OfType<SupplyChannelInfo>();
                 supplyChannelInfos.UpdateModeIRangeVRange(mode, range, vRange, force);
                 return supplyChannelInfos;
@@ -618,7 +615,7 @@ namespace Ixvotor.Core.Primitives.Service.Dps
             var channels = data as int[];
             if (channels != null)
             {
-                //#381765 PXIAALM-253 Update DPS Status
+                //Update DPS Status
                 var supplyChannelInfos = Context.ChannelMapProvider.GetChannelInfos(channels, false).OfType<SupplyChannelInfo>();
                 supplyChannelInfos.UpdateModeIRangeVRange(mode, range, vRange, force);
                 return supplyChannelInfos;
