@@ -12,7 +12,7 @@ namespace Ixvotor.Core.Hardware
     /// <para>Packed bags: commands framed as <c>u16 (length+2), u16 sequence from 1, command</c>
     /// are sent in bags <c>0xFF 0xEE u16 frame-count frames</c> (<see cref="FunctionHandler.GetPackCmdBagsByMaxCmdCount"/>);
     /// the device runs the frames in order and answers the bag with an empty reply.</para>
-    /// Opcodes marked "first commit" have their layout fixed by the callers in Primitives.
+    /// Opcodes in the region "fixed by the callers" have their layout fixed by the callers in Primitives.
     /// </summary>
     public static class HardwareOpcodes
     {
@@ -71,63 +71,63 @@ namespace Ixvotor.Core.Hardware
 
         #endregion
 
-        #region fixed by the first commit
+        #region fixed by the callers
 
-        /// <summary>0x0F u8 sub-code, then the rest of a 14-byte frame (first commit, ReadFPGARegValue: a setting command with byte 1 replaced and byte 3 cleared): reads back from FPGA U9 the <see cref="CONFIG_WRITE"/> configuration of that sub-code; reply is that configuration command as written (0x0E 0xE6 sub-code data), empty when none was.</summary>
+        /// <summary>0x0F u8 sub-code, then the rest of a 14-byte frame (ReadFPGARegValue: a setting command with byte 1 replaced and byte 3 cleared): reads back from FPGA U9 the <see cref="CONFIG_WRITE"/> configuration of that sub-code; reply is that configuration command as written (0x0E 0xE6 sub-code data), empty when none was.</summary>
         public const byte FPGA_READ_U9 = 0x0F;
 
         /// <summary>0x12 as <see cref="FPGA_READ_U9"/>, from the other FPGA.</summary>
         public const byte FPGA_READ_U10 = 0x12;
 
-        /// <summary>0x1E u32 timeoutMs (first commit): waits until the pattern ends; reply 2 bytes, [0] = 1 on timeout, else 0.</summary>
+        /// <summary>0x1E u32 timeoutMs: waits until the pattern ends; reply 2 bytes, [0] = 1 on timeout, else 0.</summary>
         public const byte CHECK_BUSY = 0x1E;
 
-        /// <summary>0x25 b0 b1 b2 b3 (first commit): load-board relay bitmap, channel c at byte 3-(c-1)/8 bit 7-(c-1)%8, a set bit = relay enabled.</summary>
+        /// <summary>0x25 b0 b1 b2 b3: load-board relay bitmap, channel c at byte 3-(c-1)/8 bit 7-(c-1)%8, a set bit = relay enabled.</summary>
         public const byte LOAD_BOARD_RELAY = 0x25;
 
-        /// <summary>0x31 u8 times, u16 intervalUs (first commit), b updateAPI (may be absent, then 0): PPMU average read; reply per PPMU channel: u16 mean ADC code, u32 sum of the times codes.</summary>
+        /// <summary>0x31 u8 times, u16 intervalUs, b updateAPI (may be absent, then 0): PPMU average read; reply per PPMU channel: u16 mean ADC code, u32 sum of the times codes.</summary>
         public const byte PPMU_READ_AVERAGE = 0x31;
 
-        /// <summary>0x32 u8 times, u16 intervalUs (first commit): DPS average read; reply is the mean ADC code per DPS channel.</summary>
+        /// <summary>0x32 u8 times, u16 intervalUs: DPS average read; reply is the mean ADC code per DPS channel.</summary>
         public const byte DPS_READ_AVERAGE = 0x32;
 
-        /// <summary>0x3C (first commit): 0x01 trim compare data of vector lines (TrimCompareRegister), 0x02 end of that data.</summary>
+        /// <summary>0x3C: 0x01 trim compare data of vector lines (TrimCompareRegister), 0x02 end of that data.</summary>
         public const byte TRIM = 0x3C;
 
-        /// <summary>0x70 (first commit): K7 channel map.</summary>
+        /// <summary>0x70: K7 channel map.</summary>
         public const byte K7_MAP = 0x70;
 
-        /// <summary>0x71 (first commit): ONOR command of K7U1.</summary>
+        /// <summary>0x71: ONOR command of K7U1.</summary>
         public const byte ONOR_CMD = 0x71;
 
-        /// <summary>0x94 (first commit): ready for start trim.</summary>
+        /// <summary>0x94: ready for start trim.</summary>
         public const byte READY_FOR_START_TRIM = 0x94;
 
-        /// <summary>0xE0 0x0A 0x63 0x8E (first commit): PMU init after force offsets.</summary>
+        /// <summary>0xE0 0x0A 0x63 0x8E: PMU init after force offsets.</summary>
         public const byte PMU_INIT = 0xE0;
 
-        /// <summary>0xE1 0x0A 0x63 0x8E (first commit): DPS init after force offsets.</summary>
+        /// <summary>0xE1 0x0A 0x63 0x8E: DPS init after force offsets.</summary>
         public const byte DPS_INIT = 0xE1;
 
-        /// <summary>0xE4 u8 n, n x (u8 startChannel, u8 count) (first commit): DPS gang.</summary>
+        /// <summary>0xE4 u8 n, n x (u8 startChannel, u8 count): DPS gang.</summary>
         public const byte DPS_GANG = 0xE4;
 
-        /// <summary>0xE6 u8 sub-code (first commit): configuration writes, see the CONFIG_ sub-codes.</summary>
+        /// <summary>0xE6 u8 sub-code: configuration writes, see the CONFIG_ sub-codes.</summary>
         public const byte CONFIG_WRITE = 0xE6;
 
-        /// <summary>0xE6 0x01 ... (first commit): channel VOH/VOL defaults before Fpga_V2.</summary>
+        /// <summary>0xE6 0x01 ...: channel VOH/VOL defaults before Fpga_V2.</summary>
         public const byte CONFIG_CHANNEL_LEVEL = 0x01;
 
-        /// <summary>0xE6 0x04 u16 patternIndex (first commit): starts the pattern.</summary>
+        /// <summary>0xE6 0x04 u16 patternIndex: starts the pattern.</summary>
         public const byte CONFIG_START_PATTERN = 0x04;
 
-        /// <summary>0xE6 0x06 u16 count, then per pattern its presetting data and driver data (first commit): presetting table.</summary>
+        /// <summary>0xE6 0x06 u16 count, then per pattern its presetting data and driver data: presetting table.</summary>
         public const byte CONFIG_PRESETTING = 0x06;
 
         /// <summary>0xE6 0x07 u16 page, u16 count, entries as 0x06: one page of the presetting table.</summary>
         public const byte CONFIG_PRESETTING_PAGE = 0x07;
 
-        /// <summary>0xE6 0x18 0x00 u8 register, u8 k7, 0x00, u8 address, u16 value (first commit): K7/FPGA register write.</summary>
+        /// <summary>0xE6 0x18 0x00 u8 register, u8 k7, 0x00, u8 address, u16 value: K7/FPGA register write.</summary>
         public const byte CONFIG_REGISTER = 0x18;
 
         /// <summary>Register of <see cref="CONFIG_REGISTER"/>: system clock divider (address 0x00).</summary>
@@ -136,7 +136,7 @@ namespace Ixvotor.Core.Hardware
         /// <summary>Register of <see cref="CONFIG_REGISTER"/>: slave sync phase (address 0x01).</summary>
         public const byte REG_SLV_SYNC_PHASE = 0xA2;
 
-        /// <summary>Register of <see cref="CONFIG_REGISTER"/> (first commit): SOC reset (address <see cref="ADDR_SOC_RESET"/>, value 1 = hold).</summary>
+        /// <summary>Register of <see cref="CONFIG_REGISTER"/>: SOC reset (address <see cref="ADDR_SOC_RESET"/>, value 1 = hold).</summary>
         public const byte REG_SOC_RESET = 0xAA;
 
         /// <summary>Address of the SOC reset value in register <see cref="REG_SOC_RESET"/>.</summary>
@@ -258,7 +258,7 @@ namespace Ixvotor.Core.Hardware
         public const byte DCL_PRESET_VOHVOL = 0x73;
 
         /// <summary>0x7E b isVih, u16 address, u8 k7Count, u32 delay: every channel takes the preset VIH (or VIL) at address
-        /// (0x74 is the first commit's multi-K7 page write).</summary>
+        /// (0x74 is the callers' multi-K7 page write).</summary>
         public const byte DCL_FLOW_VIHVIL = 0x7E;
 
         /// <summary>0x75 en vohVol, u16 address, u8 k7Count, u32 delay: every channel takes the preset VOH/VOL pair at address (VOH, VOL or both by vohVol).</summary>
@@ -410,7 +410,7 @@ namespace Ixvotor.Core.Hardware
         /// <summary>0xB1 u8 k7, en regListType, u16 bitCount, data (bitCount/8 bytes): register write.</summary>
         public const byte REG_WRITE = 0xB1;
 
-        /// <summary>0xB2 u8 k7, en regListType, u16 bitCount (first commit: callers force byte 1 to 0xB2 to poll): register read; reply the u32 value of the register in every K7, K7 1 first (last byte non-zero = busy).</summary>
+        /// <summary>0xB2 u8 k7, en regListType, u16 bitCount (callers force byte 1 to 0xB2 to poll): register read; reply the u32 value of the register in every K7, K7 1 first (last byte non-zero = busy).</summary>
         public const byte REG_READ = 0xB2;
 
         #endregion

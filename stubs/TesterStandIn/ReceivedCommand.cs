@@ -19,7 +19,7 @@ namespace Ixvotor.Stubs.TesterStandIn
         public byte[] Bytes { get; }
 
         /// <summary>
-        /// The HardwareOpcodes name it was decoded as (or the first-commit frame name); null when
+        /// The HardwareOpcodes name it was decoded as (or the name of a frame the Primitives build directly); null when
         /// unknown.
         /// </summary>
         public string Name { get; internal set; }

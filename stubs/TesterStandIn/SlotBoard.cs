@@ -15,7 +15,7 @@ using Ixvotor.Core.Model.Relay;
 namespace Ixvotor.Stubs.TesterStandIn
 {
     /// <summary>
-    /// One slot board of the stand-in: decodes each command (HardwareOpcodes and the first-commit
+    /// One slot board of the stand-in: decodes each command (HardwareOpcodes and the Primitives' own
     /// frames), keeps the state it sets, and answers reads from that state through the DUT model.
     /// This file: framing, system, DPS, PPMU, relays, VT, levels, AC timing. Pattern engine and
     /// result memories: SlotBoard.Pattern.cs. Pattern RAM and trims: SlotBoard.Ram.cs.
@@ -480,7 +480,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                 case HardwareOpcodes.TRIM:
                     return CompareTrim(f, r);
                 case TRIM_REGISTER:
-                    r.Name = "TRIM_REGISTER (first commit 0x0E 0xEF)";
+                    r.Name = "TRIM_REGISTER (0x0E 0xEF)";
                     return TrimRegister(f);
                 case HardwareOpcodes.K7_MAP:
                 case HardwareOpcodes.READY_FOR_START_TRIM:
@@ -821,9 +821,9 @@ namespace Ixvotor.Stubs.TesterStandIn
                 }
                 case 0x74:
                 {
-                    // The first-commit multi-K7 page write of the K7Sync and K7V2 downloads (0x0E 0x74,
+                    // The multi-K7 page write of the K7Sync and K7V2 downloads (0x0E 0x74,
                     // then per K7 address, data, CRC16).
-                    r.Name = "PAGE_WRITE (first commit 0x0E 0x74)";
+                    r.Name = "PAGE_WRITE (0x0E 0x74)";
                     WritePages(f.Rest(), 0, r);
                     return Empty;
                 }
@@ -952,8 +952,8 @@ namespace Ixvotor.Stubs.TesterStandIn
         }
 
         /// <summary>
-        /// 0xE6 sub-code: 0x01 level defaults, 0x03 presetting start table (first commit,
-        /// K7U1), 0x04 start pattern, 0x06/0x07 presetting table, 0x15 debug pins (first commit), 0x18 register write.
+        /// 0xE6 sub-code: 0x01 level defaults, 0x03 presetting start table
+        /// (K7U1), 0x04 start pattern, 0x06/0x07 presetting table, 0x15 debug pins, 0x18 register write.
         /// </summary>
         private byte[] ConfigWrite(FieldReader f, ReceivedCommand r)
         {
@@ -965,7 +965,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     Settings[r.Name] = f.Rest();
                     return Empty;
                 case 0x03:
-                    r.Name = "CONFIG_PRESETTING_START (first commit 0x0E 0xE6 0x03)";
+                    r.Name = "CONFIG_PRESETTING_START (0x0E 0xE6 0x03)";
                     Settings["PRESETTING_START"] = f.Rest();
                     return Empty;
                 case HardwareOpcodes.CONFIG_START_PATTERN:
@@ -982,7 +982,7 @@ namespace Ixvotor.Stubs.TesterStandIn
                     return Empty;
                 case 0x15:
                     // The shmoo's debug-pin setting before each point: 0x15 0x00 reg, 9 x 0x00, value.
-                    r.Name = "CONFIG_DEBUG (first commit 0x0E 0xE6 0x15)";
+                    r.Name = "CONFIG_DEBUG (0x0E 0xE6 0x15)";
                     Settings[$"DEBUG/{f.U16():X4}"] = f.Rest();
                     return Empty;
                 case HardwareOpcodes.CONFIG_REGISTER:

@@ -5,7 +5,7 @@
 // Protocol. One TCP listener per slot on 127.0.0.1 (slot n on port + n - 1; each slot on its own free
 // port when started with port 0). Frames both ways: 4-byte big-endian length, then the bytes. Each
 // command gets exactly one reply frame; writes and unknown commands get an empty one. Commands are
-// those of Ixvotor.Core.Hardware.HardwareOpcodes (0x0E opcode fields) and the first-commit frames:
+// those of Ixvotor.Core.Hardware.HardwareOpcodes (0x0E opcode fields) and the frames the Primitives build directly:
 // 0xFF 0xEE bags (u16 count, frames of u16 length+2, u16 sequence, command), 0x0E 0xE6 config writes
 // (0x01, 0x03, 0x04 start pattern, 0x06, 0x07, 0x15 debug pins, 0x18 register in its 10- and 9-byte forms),
 // 0x0E 0x25 load-board relays, 0x0E 0xE4 DPS gang, 0x0E 0x1E check busy, 0x0E 0x71 / 0x0E 0x74 / file-mode

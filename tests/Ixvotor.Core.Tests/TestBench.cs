@@ -10,7 +10,7 @@ using Ixvotor.Core.Primitives;
 using Ixvotor.Core.Tests.Model;
 using Ixvotor.Stubs.TesterStandIn;
 
-// The start's background pattern pre-handle has a static cancel flag (first commit): a flow that ends cancels
+// The start's background pattern pre-handle has a static cancel flag: a flow that ends cancels
 // every flow's pre-handle, so tests run one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
