@@ -33,8 +33,9 @@ namespace Ixvotor.Core.Model.Pattern
         /// </summary>
         public void GetGrabDeep()
         {
-            // Sums the list counts across all keys, so the total is not a per-pin depth. Two pins
-            // with 3 and 5 entries give GrabDeep 8. Throws if any list is null.
+            // Sums the list counts across all capture types: each captured cycle takes one memory
+            // record that holds every pin, so 3 and 5 entries give GrabDeep 8. Throws if any list
+            // is null.
             int deep = 0;
             foreach (var pair in DicCapInfo)
             {

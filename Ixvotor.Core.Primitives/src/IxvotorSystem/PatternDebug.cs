@@ -70,8 +70,8 @@ namespace Ixvotor.Core.Primitives.IxvotorSystem
         /// <returns></returns>
         public static PatternInfo GetPatternInfo(IFlowRunnerContext context, string patternName, string actimingName, OpCode opCode)
         {
-            // Cycles found by opcode are passed on as the lines argument, so the overload maps
-            // them through DicPatCycle again.
+            // The opcode entries hold line numbers, like the lines argument, so the overload maps
+            // them through DicPatCycle.
             int[] cycles = GetCycles(context, patternName, opCode);
             return GetPatternInfo(context, patternName, actimingName, cycles);
         }

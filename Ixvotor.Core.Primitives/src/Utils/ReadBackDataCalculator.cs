@@ -255,7 +255,7 @@ namespace Ixvotor.Core.Primitives.Utils
         public static double[] CalcDPSContinuousReadBackValues(byte[] recvData, int resistance, IFlowRunnerContext context)
         {
             // recvData[0] is the group count. Each group is a start byte, a channel-count byte n,
-            // then n*4 bytes. Only the first two bytes of every 4-byte block are used as the
+            // then n*4 bytes. Only the last two bytes of every 4-byte block are used as the
             // current ADC high and low bytes.
             var initValues = context.AllPinInitDataManager.Get("DPSInitValue");
             //存储每个回读数据.
@@ -296,8 +296,8 @@ namespace Ixvotor.Core.Primitives.Utils
                 var startNum = itemData[i][0];
                 // The start byte is 1-based into the DPS init values, so a start byte of 0 throws.
                 var calcInitValue = initValues[startNum - 1];
-                // Begins at 4, which skips the two header bytes and the first two entries after
-                // them.
+                // Begins at 4, which skips the two header bytes and the first two bytes of the
+                // first block.
                 for (var j = DEFAULT_BYTE_COUNT; j < itemData[i].Count; j += DEFAULT_BYTE_COUNT)
                 {
                     var curent = CalcCurrent(itemData[i][j], itemData[i][j + 1], calcInitValue, resistance);

@@ -67,7 +67,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
             for (int i = 0; i < wholeDeep; i++)
             {
                 deepList.Add(Convert.ToByte(MAX_DEEP));
-                // 32 bits starting with '1' exceed int, so Convert throws OverflowException.
+                // 32 bits starting with '1' are read as a negative int that holds the same bits.
                 int valueInt = Convert.ToInt32(trimValueMsg.Substring(i * MAX_DEEP, MAX_DEEP), 2);
                 byte[] byteGroup = GetIntBytes(valueInt);
                 valueBytes.Add(byteGroup);
