@@ -498,8 +498,7 @@ namespace Ixvotor.Core.Model.DF
             // the filtered column also changes this one. An empty match gives a column of Length
             // 0.
             var channels = this._channels.Where(t => func.Invoke(t.Result)).ToList();
-            ChannelDataFrameColumn cidfc = new ChannelDataFrameColumn(this.Name, channels);
-            return cidfc;
+            return new ChannelDataFrameColumn(this.Name, channels);
         }
 
         /// <summary>
@@ -513,8 +512,7 @@ namespace Ixvotor.Core.Model.DF
             // Both bounds are inclusive. A NaN result fails both comparisons and is dropped, and a
             // min greater than max yields an empty column.
             var channels = this._channels.Where(t => t.Result >= min && t.Result <= max).ToList();
-            ChannelDataFrameColumn cidfc = new ChannelDataFrameColumn(this.Name, channels);
-            return cidfc;
+            return new ChannelDataFrameColumn(this.Name, channels);
         }
 
         /// <summary>

@@ -79,12 +79,12 @@ namespace Ixvotor.Core.Model.FPGA
 
 
         /// <summary>
-        /// Marks each channel in da as Changed if any field differs from last time, or is seen for
+        /// Marks each channel in channelNos as Changed if any field differs from last time, or is seen for
         /// the first time.
         /// </summary>
-        private ConTextStatus[] MakeStatus(int[] da, ACTimingInfo acTiming)
+        private ConTextStatus[] MakeStatus(int[] channelNos, ACTimingInfo acTiming)
         {
-            ConTextStatus[] status = new ConTextStatus[da.Length];
+            ConTextStatus[] status = new ConTextStatus[channelNos.Length];
             // The order of the entries fixes the keys 0..8 in _lastData; reordering them makes
             // every channel look Changed once.
             string[] conTexts = new string[]
@@ -100,31 +100,31 @@ namespace Ixvotor.Core.Model.FPGA
                 acTiming.Close.EvaluatedValue.ToString()
             };
 
-            for (int i = 0; i < da.Length; i++)
+            for (int i = 0; i < channelNos.Length; i++)
             {
                 int change = 0;
                 int keep = 0;
 
                 for (int j = 0; j < conTexts.Length; j++)
                 {
-                    if (!_lastData.ContainsKey(da[i]))
+                    if (!_lastData.ContainsKey(channelNos[i]))
                     {
-                        _lastData.TryAdd(da[i], new Dictionary<int, string>());
+                        _lastData.TryAdd(channelNos[i], new Dictionary<int, string>());
                     }
 
-                    if (!_lastData[da[i]].ContainsKey(j))
+                    if (!_lastData[channelNos[i]].ContainsKey(j))
                     {
-                        _lastData[da[i]].Add(j, "");
+                        _lastData[channelNos[i]].Add(j, "");
                     }
 
                     // An empty stored value means the field has not been seen yet, so it counts as
                     // a change.
-                    if (_lastData[da[i]][j] != "")
+                    if (_lastData[channelNos[i]][j] != "")
                     {
-                        if (_lastData[da[i]][j] != conTexts[j])
+                        if (_lastData[channelNos[i]][j] != conTexts[j])
                         {
                             change++;
-                            _lastData[da[i]][j] = conTexts[j];
+                            _lastData[channelNos[i]][j] = conTexts[j];
                         }
                         else
                         {
@@ -134,7 +134,7 @@ namespace Ixvotor.Core.Model.FPGA
                     else
                     {
                         change++;
-                        _lastData[da[i]][j] = conTexts[j];
+                        _lastData[channelNos[i]][j] = conTexts[j];
                     }
                 }
 
@@ -169,9 +169,9 @@ namespace Ixvotor.Core.Model.FPGA
 
             var pin = acTiming.GetSignalNames();
 
-            var da = flowCatalog.GetChannelInfos(slotNo,pin ).Select(t => t.No).ToArray();
+            var channelNos = flowCatalog.GetChannelInfos(slotNo,pin ).Select(t => t.No).ToArray();
 
-            var status = MakeStatus(da, acTiming);
+            var status = MakeStatus(channelNos, acTiming);
 
             // Changed only lasts one call: channels not touched this time drop back to Keep.
             for (int i = 0; i < ChannelCount; i++)
@@ -186,11 +186,11 @@ namespace Ixvotor.Core.Model.FPGA
                     LastResult[i].ConText = ConTextStatus.Keep;
                 }
             }
-            for (int j = 0; j < da.Length; j++)
+            for (int j = 0; j < channelNos.Length; j++)
             {
                 // Channel numbers are 1-based; a number of 0 or above 256 would index outside
                 // LastResult.
-                LastResult[da[j] - 1] = new FPGAChannelStatus(acTiming) { ConText = status[j], Site0 = da[j] };
+                LastResult[channelNos[j] - 1] = new FPGAChannelStatus(acTiming) { ConText = status[j], Site0 = channelNos[j] };
             }
             return LastResult;
         }

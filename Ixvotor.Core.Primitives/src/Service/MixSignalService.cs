@@ -403,19 +403,19 @@ namespace Ixvotor.Core.Primitives.Service
         /// <returns></returns>
         public double[,] MatlabCalc(double[] data)
         {
-            int Lent = data.Length;
+            int length = data.Length;
             FFTCalc fftCalc = new FFTCalc();
 
             // The samples are passed as a 1 x N row vector, with N also passed as a separate
             // argument.
-            MathWorks.MATLAB.NET.Arrays.MWNumericArray MdataSrc = new MathWorks.MATLAB.NET.Arrays.MWNumericArray(1, Lent, data);
+            MathWorks.MATLAB.NET.Arrays.MWNumericArray MdataSrc = new MathWorks.MATLAB.NET.Arrays.MWNumericArray(1, length, data);
 
             MathWorks.MATLAB.NET.Arrays.MWArray[] argsrc = new MathWorks.MATLAB.NET.Arrays.MWArray[] { MdataSrc };
 
-            MathWorks.MATLAB.NET.Arrays.MWNumericArray sum = (MathWorks.MATLAB.NET.Arrays.MWNumericArray)fftCalc.MxFFTCalc(1, argsrc[0], (MathWorks.MATLAB.NET.Arrays.MWArray)Lent)[0];
+            MathWorks.MATLAB.NET.Arrays.MWNumericArray spectrum = (MathWorks.MATLAB.NET.Arrays.MWNumericArray)fftCalc.MxFFTCalc(1, argsrc[0], (MathWorks.MATLAB.NET.Arrays.MWArray)length)[0];
 
             // The cast assumes the MATLAB function returns a two-dimensional numeric array.
-            double[,] Out = (double[,])sum.ToArray();
+            double[,] Out = (double[,])spectrum.ToArray();
 
             return Out;
         }

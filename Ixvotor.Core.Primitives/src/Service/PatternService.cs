@@ -276,8 +276,8 @@ namespace Ixvotor.Core.Primitives.Service
         {
             // The binning found for testNo is passed to the fail read so that site results can be
             // updated against it.
-            var me= Context.BinHandler.GetBinningByTestNo(testNo);
-            return CommandFactory.ReadCommand.ReadErrorMemory(patternName, new string[] { pinName }, grabErrorCount, isUpdateSiteResult, readLinesFlag, me);
+            var binningInfo = Context.BinHandler.GetBinningByTestNo(testNo);
+            return CommandFactory.ReadCommand.ReadErrorMemory(patternName, new string[] { pinName }, grabErrorCount, isUpdateSiteResult, readLinesFlag, binningInfo);
 
         }
 

@@ -493,15 +493,15 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     }
                 }
             }
-            var cs = (int)open;
+            var wholeCycles = (int)open;
 
             var coefficient = this.GetDDSRemainFrenqence(periodIn).Item1;//第一个
 
-            var loji = cs;
+            var adjustedCross = wholeCycles;
 
             if (logger.IsDebugEnabled)
             {
-                logger.Debug("GetCross(SetCross):open:{0},coefficient:{1},cross{2},just:{3}", open, coefficient, cs, delay);
+                logger.Debug("GetCross(SetCross):open:{0},coefficient:{1},cross{2},just:{3}", open, coefficient, wholeCycles, delay);
             }
 
             var remains = open % 1 ;
@@ -513,14 +513,14 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 {
                     logger.Debug($"GetCross(Adjust):(delaycycle>first.Coefficient - 1):delaycycle:{new FPGAEnum().GetIutputDelayValueResult(remains, coefficient)},coefficient:{coefficient}");
                 }
-                loji++;
+                adjustedCross++;
             }
 
             if (logger.IsDebugEnabled)
             {
-                logger.Debug("GetCross(Final):{0}", loji);
+                logger.Debug("GetCross(Final):{0}", adjustedCross);
             }
-            return loji;
+            return adjustedCross;
         }
         /// <summary>
         /// 当前脚上FPGA计数发送的各种参数
@@ -661,20 +661,20 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             // settings are expected to share one clock.
             var ddsPageCmd = GetDDSConfigCmd(settings[0].Period);
 
-            var ses = new List<List<byte>>();
-            ses.AddRange(cmds.Select(x => x.ToList()).ToList());
-            ses.AddRange(ddsPageCmd);
-            return ses;
+            var allCmds = new List<List<byte>>();
+            allCmds.AddRange(cmds.Select(x => x.ToList()).ToList());
+            allCmds.AddRange(ddsPageCmd);
+            return allCmds;
         }
 
         public List<List<byte>> GetDDSConfigCmd(double period)
         {
             List<List<byte>> cmds = new List<List<byte>>();
             var config = FlowRunnerContext.FlowConfiguration;
-            var numberer = GetDDSRemainFrenqence(period);
+            var coefficients = GetDDSRemainFrenqence(period);
 
-            var firstCofficient = numberer.Item1;
-            var secondCofficient = numberer.Item2;
+            var firstCofficient = coefficients.Item1;
+            var secondCofficient = coefficients.Item2;
             // With L2 coefficients on, a sub-coefficient of 1 sends 0 and any other value sends 1.
             // With them off, the second coefficient copies the first.
             if (FlowRunnerContext.FlowConfiguration.EnableL2FreqCoef)
@@ -852,10 +852,10 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             var config = FlowRunnerContext.FlowConfiguration;
 
-            var numberer = GetDDSRemainFrenqence(250);//for Number Align
+            var coefficients = GetDDSRemainFrenqence(250);//for Number Align
 
             //发送DDS配置命令
-            var ddsCmds = this.Hardware.GetDDSConfigCmd(250, numberer.Item1, FlowRunnerContext.FlowConfiguration.StartK7Type, config.PatternVersion >= PatternVersion.V2,
+            var ddsCmds = this.Hardware.GetDDSConfigCmd(250, coefficients.Item1, FlowRunnerContext.FlowConfiguration.StartK7Type, config.PatternVersion >= PatternVersion.V2,
                 FlowRunnerContext.FlowConfiguration.FrequencyDoubling, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod, FlowRunnerContext.FlowConfiguration.IDELAYTOTAPE);
 
             foreach (var item in ddsCmds)

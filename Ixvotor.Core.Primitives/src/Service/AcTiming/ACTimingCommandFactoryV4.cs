@@ -1419,12 +1419,12 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         {
             var flowConfig = FlowRunnerContext.FlowConfiguration;
 
-            var useDouble = 4;
+            var ddsDivider = 4;
 
-            var remainCalf = GetDDSRemainFrenqence(period);
-            var calf = remainCalf.Item1;
+            var coefficients = GetDDSRemainFrenqence(period);
+            var coefficient = coefficients.Item1;
 
-            return (int)(1000 / period * 1000 * calf / useDouble);
+            return (int)(1000 / period * 1000 * coefficient / ddsDivider);
         }
     }
 }

@@ -95,9 +95,9 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                     {
                         using (MemoryMappedViewStream view = mmf.CreateViewStream(0, streamReader.BaseStream.Length, MemoryMappedFileAccess.Read))
                         {
-                            StreamReader sw = new StreamReader(view);
+                            StreamReader reader = new StreamReader(view);
                             var index = new PatternCycleIndex(patternInfo.PatternName);
-                            var pre = GrammarTest.Run(patternInfo.PatternName, sw, index);
+                            var pre = GrammarTest.Run(patternInfo.PatternName, reader, index);
                             foreach (var item in pre.PatternLineMsgs)
                             {
                                 index.CycleTumple.Add(new CycleInfo(item.Cycle, item.RowIndex, item.Repeat));

@@ -1287,22 +1287,22 @@ namespace Ixvotor.Core.Primitives.Service.Pattern
                 {
                     // A NOR entry under the same name is saved to the NOR cache before the RAM
                     // entry overwrites it in storage.
-                    PatternOrderInfo norte = PatternOrderInfoStorage.GetInfoByPatNameWithSlot(item.PatternName, slotNo);
-                    PatternOrderInfo patternOrderInfocompile = PatternMapper.Mapper.Map<PatternOrderInfo>(item);
+                    PatternOrderInfo norOrderInfo = PatternOrderInfoStorage.GetInfoByPatNameWithSlot(item.PatternName, slotNo);
+                    PatternOrderInfo ramOrderInfo = PatternMapper.Mapper.Map<PatternOrderInfo>(item);
                     //更新 PatternStatusMatianer.PatternOrderInfoNorCache
-                    if (norte != null && norte.PatternType == PatternType.Nor)
+                    if (norOrderInfo != null && norOrderInfo.PatternType == PatternType.Nor)
                     {
-                        if (!PatternStatusMatianer.PatternOrderInfoNorCache.ContainsKey(norte.PatternName))
+                        if (!PatternStatusMatianer.PatternOrderInfoNorCache.ContainsKey(norOrderInfo.PatternName))
                         {
-                            PatternStatusMatianer.PatternOrderInfoNorCache.Add(norte.PatternName, norte);
+                            PatternStatusMatianer.PatternOrderInfoNorCache.Add(norOrderInfo.PatternName, norOrderInfo);
                         }
                         else
                         {
-                            PatternStatusMatianer.PatternOrderInfoNorCache[norte.PatternName] = norte;
+                            PatternStatusMatianer.PatternOrderInfoNorCache[norOrderInfo.PatternName] = norOrderInfo;
                         }
                     }
                     //装入 PatternOrderInfo
-                    PatternOrderInfoStorage.UpdateInfos(patternOrderInfocompile, slotNo);
+                    PatternOrderInfoStorage.UpdateInfos(ramOrderInfo, slotNo);
                 }
             }
         }

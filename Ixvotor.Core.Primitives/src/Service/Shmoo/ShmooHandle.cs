@@ -319,7 +319,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
             {
                 // Failure count for the site is the sum of error counts across all entries in the
                 // first read, summed in parallel and stopped if the token is cancelled.
-                var wk=(uint)result.DicErrorMemoryCount.AsParallel().WithCancellation(token).Sum(item => item.Value);
+                var failCount=(uint)result.DicErrorMemoryCount.AsParallel().WithCancellation(token).Sum(item => item.Value);
 
                 string cellDelay = FlowContext.ShmooDebugTool.GetDebugToolConfigValue(CELLDELAY);
                
@@ -327,7 +327,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                 // value means no delay.
                 context.System.Delay(int.TryParse(cellDelay, out int tmpCellDelay) ? tmpCellDelay : 0);
                 
-                if (PinNames != null && PinNames.Length > 0&& wk>0)
+                if (PinNames != null && PinNames.Length > 0&& failCount>0)
                 {
                     uint readCount = result.DicErrorMemoryCount.Values.Max();
                     // A maximum error count of 1 is raised to 2 before the per-pin read; counts
@@ -335,7 +335,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                     readCount = readCount == 1 ? 2 : readCount;
                     if (readCount > 8192 || readCount < 1)
                     {
-                        return (wk, result);
+                        return (failCount, result);
                     }
                     
                  
@@ -357,7 +357,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                     return (cmpErrorCount, newResult);
                 }
 
-                return (wk, result);
+                return (failCount, result);
             }
             return (0, result);
         }
