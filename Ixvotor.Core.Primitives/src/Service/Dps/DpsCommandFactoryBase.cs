@@ -272,10 +272,10 @@ namespace Ixvotor.Core.Primitives.Service.Dps
         public List<byte> GetDpsGangCmd(List<DPSGangInfo> DPSGangInfos)
         {
             List<byte> commands = new List<byte>();
-            commands.Add(0x0E);
-            commands.Add(0xE4);
-            int macInsant = DPSGangInfos.Count;
-            commands.AddRange(FunctionHandler.GetBytesByIndex(macInsant, 1));
+            commands.Add(HardwareOpcodes.HEAD);
+            commands.Add(HardwareOpcodes.DPS_GANG);
+            int gangCount = DPSGangInfos.Count;
+            commands.AddRange(FunctionHandler.GetBytesByIndex(gangCount, 1));
             foreach (var gangInfo in DPSGangInfos)
             {
                 commands.AddRange(FunctionHandler.GetBytesByIndex(gangInfo.StartChannel, 1));
