@@ -28,13 +28,13 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         private IFlowRunnerContext FlowRunnerContext { get; set; }
         public IActimingHardware Hardware { get; }
         //缓存前一条ACtiming指令的FPGA的CHx、CPx、CLK情况，算下一条指令时，比对与上一条的变化，若为发生变化，则不下发。
-        private List<FPGACHXInfo> _channelChxInfosBySlotDict = new List<FPGACHXInfo>(); 
+        private List<FPGACHXInfo> _chxInfoByChannel = new List<FPGACHXInfo>(); 
         /// <summary>
         /// Both caches are indexed by channel number minus one, so entry k holds channel k+1.
         /// InitializeFPGAChannel fills them that way, and every lookup below depends on that
         /// layout.
         /// </summary>
-        private List<FPGACPXInfo> _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+        private List<FPGACPXInfo> _cpxInfoByChannel = new List<FPGACPXInfo>();
 
         private const int DEFAULT_MAX_K7_CHANNEL_COUNT = 64;//每板的最大通道数
 
@@ -59,8 +59,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         public void Initialize()
         {
             //缓存前一条ACtiming指令的FPGA的CHx、CPx、CLK情况，算下一条指令时，比对与上一条的变化，若为发生变化，则不下发。
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
         }
         #endregion
 
@@ -82,11 +82,11 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // CompareToChx returns true when nothing changed. Only a changed channel has its
                 // cache entry replaced by the new object and flagged Valid and IsSend. Unchanged
                 // channels keep their old entry, and its flags are left as they were.
-                bool compareToChx = _channelChxInfosBySlotDict[channleNo].CompareToChx(fPGAChxes[i]); //前后数据队比较，相同返回 true, 不同为false
+                bool compareToChx = _chxInfoByChannel[channleNo].CompareToChx(fPGAChxes[i]); //前后数据队比较，相同返回 true, 不同为false
                 // fPGACpxes[i] belongs to the same channel as fPGAChxes[i] because both builders
                 // add one CHx and one CPx per channel in the same loop. Both lists must keep the
                 // same length and order.
-                bool compareToCpx = _channelCpxInfosBySlotDict[channleNo].CompareToCpx(fPGACpxes[i]);
+                bool compareToCpx = _cpxInfoByChannel[channleNo].CompareToCpx(fPGACpxes[i]);
 
                 if (logger.IsDebugEnabled)
                     logger.Debug(string.Format("channel:{0}, Compare with previous,CHX={1}，CPX={2}", fPGAChxes[i].ChannelInfo.No, compareToChx, compareToCpx));
@@ -94,16 +94,16 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 {
                     // The cache now holds this exact object, so ChangeCache writes TapsType onto
                     // it later in the same call.
-                    _channelChxInfosBySlotDict[channleNo] = fPGAChxes[i];
-                    _channelChxInfosBySlotDict[channleNo].Status = ChannelStatus.Valid;
-                    _channelChxInfosBySlotDict[channleNo].IsSend = true;
+                    _chxInfoByChannel[channleNo] = fPGAChxes[i];
+                    _chxInfoByChannel[channleNo].Status = ChannelStatus.Valid;
+                    _chxInfoByChannel[channleNo].IsSend = true;
                 }
                 if (!compareToCpx)
                 {
-                    _channelCpxInfosBySlotDict[channleNo] = fPGACpxes[i];
-                    _channelCpxInfosBySlotDict[channleNo].Status = ChannelStatus.Valid;
-                    _channelCpxInfosBySlotDict[channleNo].IsSend = true;
-                    _channelCpxInfosBySlotDict[channleNo].IsDriverSend = true;
+                    _cpxInfoByChannel[channleNo] = fPGACpxes[i];
+                    _cpxInfoByChannel[channleNo].Status = ChannelStatus.Valid;
+                    _cpxInfoByChannel[channleNo].IsSend = true;
+                    _cpxInfoByChannel[channleNo].IsDriverSend = true;
                 }
             }
 
@@ -121,12 +121,12 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             int[] channels = fPGAChxes.Select(t => t.ChannelInfo.No).ToArray();
 
             //不等于，为清楚前次active time磁墙设置，并把通道设置为默认低
-            var notUsefpgaChx = _channelChxInfosBySlotDict.FindAll(            //设置无用磁墙的通道头状态参数           
+            var notUsefpgaChx = _chxInfoByChannel.FindAll(            //设置无用磁墙的通道头状态参数           
               t => !channels.Contains(t.ChannelInfo.No)).ToList();
 
             // This uses the same predicate over a cache built in the same channel order as the CHx
             // list above. So notUsefpgaCpx[j] and notUsefpgaChx[j] refer to the same channel.
-            var notUsefpgaCpx = _channelCpxInfosBySlotDict.FindAll(        //设置无用磁墙的通道触发状态参数
+            var notUsefpgaCpx = _cpxInfoByChannel.FindAll(        //设置无用磁墙的通道触发状态参数
                t => !channels.Contains(t.ChannelInfo.No)).ToList();
 
             for (int j = 0; j < notUsefpgaChx.Count; j++)
@@ -141,16 +141,16 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 {
                     // The cast expects every cached ChannelInfo to be an IOChannelInfo.
                     // InitializeFPGAChannel and both builders only store IOChannelInfo.
-                    _channelChxInfosBySlotDict[channleNo] = new FPGACHXInfo((IOChannelInfo)channelInfo);
-                    _channelChxInfosBySlotDict[channleNo].Status = ChannelStatus.New;
-                    _channelChxInfosBySlotDict[channleNo].IsSend = true;
+                    _chxInfoByChannel[channleNo] = new FPGACHXInfo((IOChannelInfo)channelInfo);
+                    _chxInfoByChannel[channleNo].Status = ChannelStatus.New;
+                    _chxInfoByChannel[channleNo].IsSend = true;
                 }
                 if (notUsefpgaCpx[j].Status != ChannelStatus.New)
                 {
-                    _channelCpxInfosBySlotDict[channleNo] = new FPGACPXInfo((IOChannelInfo)channelInfo);
-                    _channelCpxInfosBySlotDict[channleNo].Status = ChannelStatus.New;
-                    _channelCpxInfosBySlotDict[channleNo].IsSend = true;
-                    _channelCpxInfosBySlotDict[channleNo].IsDriverSend = true;
+                    _cpxInfoByChannel[channleNo] = new FPGACPXInfo((IOChannelInfo)channelInfo);
+                    _cpxInfoByChannel[channleNo].Status = ChannelStatus.New;
+                    _cpxInfoByChannel[channleNo].IsSend = true;
+                    _cpxInfoByChannel[channleNo].IsDriverSend = true;
                 }
             }
 
@@ -175,7 +175,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     // This runs after CompareLast and CompareInit, so the tap type lands on the
                     // object now held in the cache. A channel whose signal appears in several
                     // clock entries keeps the last entry's TapsType.
-                    _channelChxInfosBySlotDict[channel - 1].TapsType = fPGAClks[i].TapsType; //TapsType是当前通道分频系数
+                    _chxInfoByChannel[channel - 1].TapsType = fPGAClks[i].TapsType; //TapsType是当前通道分频系数
                 }
             }
         }
@@ -188,15 +188,15 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         public void InitializeFPGAChannel()
         {
             var flowConfiguration = FlowRunnerContext.FlowConfiguration;
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
             // For example, MAX_K7_COUNT = 2 gives 2 * 64 = 128 channels. They are numbered 1..128
             // and sit at list indexes 0..127.
             int channelCount = flowConfiguration.MAX_K7_COUNT * DEFAULT_MAX_K7_CHANNEL_COUNT;
             for (int channelNo = 1; channelNo <= channelCount; channelNo++)
             {
-                _channelChxInfosBySlotDict.Add(new FPGACHXInfo(new IOChannelInfo { No = channelNo }));
-                _channelCpxInfosBySlotDict.Add(new FPGACPXInfo(new IOChannelInfo { No = channelNo }));
+                _chxInfoByChannel.Add(new FPGACHXInfo(new IOChannelInfo { No = channelNo }));
+                _cpxInfoByChannel.Add(new FPGACPXInfo(new IOChannelInfo { No = channelNo }));
             }
         }
 
@@ -415,7 +415,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             ChangeCache(fPGAClks, slotNo, FlowRunnerContext.ChannelMapProvider);
 
             //获取FPGA指令
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks,
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks,
                 FlowRunnerContext.FlowConfiguration.StartK7Type, 1000.0 / 15);
         }
 
@@ -449,7 +449,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             CompareLast(fPGAChxes, fPGACpxes, slotNo);
             CompareInit(fPGAChxes, slotNo);
             ChangeCache(fPGAClks, slotNo, FlowRunnerContext.ChannelMapProvider);
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks,
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks,
                 FlowRunnerContext.FlowConfiguration.StartK7Type, 1000.0 / 15);
         }
 
@@ -468,7 +468,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             ushort integer = ddsConfigResult.Item1;
             var period = 250;
             //根据Pattern2M启用设置AC时间指令
-            foreach (var item in _channelChxInfosBySlotDict)
+            foreach (var item in _chxInfoByChannel)
             {
                 item.Period = period;
                 item.Coefficient = integer;
@@ -480,7 +480,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 item.DriverData = NumberType.Delay0;
                 item.DriverReturn = NumberType.Delay0;
             }
-            foreach (var item in _channelCpxInfosBySlotDict)
+            foreach (var item in _cpxInfoByChannel)
             {
                 item.Period = period;
                 item.Coefficient = integer;
@@ -494,7 +494,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             // No clock entries are passed, so no divider is configured. SingleEdgePeriod replaces
             // the 1000.0 / 15 used by the other builders.
-            var bytesList = Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, new List<FPGACLKInfo>(),
+            var bytesList = Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, new List<FPGACLKInfo>(),
                 FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
 
             var flowConfiguration = FlowRunnerContext.FlowConfiguration;

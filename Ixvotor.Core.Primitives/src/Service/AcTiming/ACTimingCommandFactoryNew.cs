@@ -41,8 +41,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         #region 构造函数
 
 
-        private List<FPGACHXInfo> _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-        private List<FPGACPXInfo> _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+        private List<FPGACHXInfo> _chxInfoByChannel = new List<FPGACHXInfo>();
+        private List<FPGACPXInfo> _cpxInfoByChannel = new List<FPGACPXInfo>();
 
         public ACTimingCommandFactoryNew(IActimingHardware hardware, IFlowRunnerContext acTimingContext)
         {
@@ -54,8 +54,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         #region 初始化化参数
         public void Initialize()
         {
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
         }
         /// <summary>
         /// 管脚上一次使用的ACTiming记录
@@ -73,15 +73,15 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 var no = fPGAChxes[i].ChannelInfo.No - 1;
                 // A channel outside the initialized range is rejected here, before the index
                 // lookup can go out of range.
-                if (!_channelChxInfosBySlotDict.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
+                if (!_chxInfoByChannel.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
                 {
                     throw new IxvotorException(Level.Error, Module.FW, Resource._10160, null, fPGAChxes[i].ChannelInfo.No);
                 }
 
                 // The fPGAChxes and fPGACpxes lists are paired by position, so both must have been
                 // built one entry per channel in the same order.
-                var chx = _channelChxInfosBySlotDict[no].CompareToChx(fPGAChxes[i]);
-                var cpx = _channelCpxInfosBySlotDict[no].CompareToCpx(fPGACpxes[i]);
+                var chx = _chxInfoByChannel[no].CompareToChx(fPGAChxes[i]);
+                var cpx = _cpxInfoByChannel[no].CompareToCpx(fPGACpxes[i]);
                 if (logger.IsDebugEnabled)
                 {
                     logger.Debug($"channel:{fPGAChxes[i].ChannelInfo.No}, Compare with previous,CHX={chx}，CPX={cpx}");
@@ -92,19 +92,19 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // is not resent.
                 if (chx == false)
                 {
-                    _channelChxInfosBySlotDict[no] = fPGAChxes[i];
-                    _channelChxInfosBySlotDict[no].Status = ChannelStatus.OpenDrive;
-                    _channelChxInfosBySlotDict[no].IsSend = true;
+                    _chxInfoByChannel[no] = fPGAChxes[i];
+                    _chxInfoByChannel[no].Status = ChannelStatus.OpenDrive;
+                    _chxInfoByChannel[no].IsSend = true;
                 }
 
                 // CPX is compared and replaced on its own, so a channel can have its CPX resent
                 // while its CHX stays as it was.
                 if (cpx == false)
                 {
-                    _channelCpxInfosBySlotDict[no] = fPGACpxes[i];
-                    _channelCpxInfosBySlotDict[no].Status = ChannelStatus.OpenDrive;
-                    _channelCpxInfosBySlotDict[no].IsDriverSend = true;
-                    _channelCpxInfosBySlotDict[no].IsSend = true;
+                    _cpxInfoByChannel[no] = fPGACpxes[i];
+                    _cpxInfoByChannel[no].Status = ChannelStatus.OpenDrive;
+                    _cpxInfoByChannel[no].IsDriverSend = true;
+                    _cpxInfoByChannel[no].IsSend = true;
                 }
             }
         }
@@ -117,8 +117,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         {
             var channels = fPGAChxes.Select(t => t.ChannelInfo.No).ToArray();
 
-            var notOpenForChx = _channelChxInfosBySlotDict.FindAll(t => !(channels.Contains(t.ChannelInfo.No))).ToList();
-            var notOpenForCpx = _channelCpxInfosBySlotDict.FindAll(t => !(channels.Contains(t.ChannelInfo.No))).ToList();
+            var notOpenForChx = _chxInfoByChannel.FindAll(t => !(channels.Contains(t.ChannelInfo.No))).ToList();
+            var notOpenForCpx = _cpxInfoByChannel.FindAll(t => !(channels.Contains(t.ChannelInfo.No))).ToList();
             for (int i = 0; i < notOpenForChx.Count; i++)
             {
                 var chxInfo = notOpenForChx[i].ChannelInfo;
@@ -132,21 +132,21 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 if (notOpenForChx[i].Status != ChannelStatus.Close)
                 {
                     //当前的管脚是打开的。。那么进行清零赋值
-                    if (_channelChxInfosBySlotDict[no].KeepAlive == false)
+                    if (_chxInfoByChannel[no].KeepAlive == false)
                     {
-                        _channelChxInfosBySlotDict[no] = new FPGACHXInfo(chxInfo);
-                        _channelChxInfosBySlotDict[no].Status = ChannelStatus.Close;
-                        _channelChxInfosBySlotDict[no].IsSend = true;
+                        _chxInfoByChannel[no] = new FPGACHXInfo(chxInfo);
+                        _chxInfoByChannel[no].Status = ChannelStatus.Close;
+                        _chxInfoByChannel[no].IsSend = true;
                     }
                 }
 
                 // The CPX side is closed without any KeepAlive check.
                 if (notOpenForCpx[i].Status != ChannelStatus.Close)
                 {
-                    _channelCpxInfosBySlotDict[no] = new FPGACPXInfo(chxInfo);
-                    _channelCpxInfosBySlotDict[no].Status = ChannelStatus.Close;
-                    _channelCpxInfosBySlotDict[no].IsSend = true;
-                    _channelCpxInfosBySlotDict[no].IsDriverSend = true;
+                    _cpxInfoByChannel[no] = new FPGACPXInfo(chxInfo);
+                    _cpxInfoByChannel[no].Status = ChannelStatus.Close;
+                    _cpxInfoByChannel[no].IsSend = true;
+                    _cpxInfoByChannel[no].IsDriverSend = true;
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 for (int j = 0; j < channels.Length; j++)
                 {
                     var channel = channels[j];
-                    _channelChxInfosBySlotDict[channel - 1].TapsType = fPGAClks[i].TapsType;
+                    _chxInfoByChannel[channel - 1].TapsType = fPGAClks[i].TapsType;
                 }
             }
         }
@@ -177,14 +177,14 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         {
             var k7TypeNumber = FlowRunnerContext.SlotNo;
             var config = FlowRunnerContext.FlowConfiguration;
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
             // The cache holds MAX_K7_COUNT * 64 channels. For example, 2 K7 devices give 128
             // entries numbered 1..128.
             for (int i = config.MAX_K7_COUNT * DEFAULT_MAX_K7_CHANNEL_COUNT, j = 1; j <= i; j++)
             {
-                _channelChxInfosBySlotDict.Add(new FPGACHXInfo(new IOChannelInfo { No = j }));
-                _channelCpxInfosBySlotDict.Add(new FPGACPXInfo(new IOChannelInfo { No = j }));
+                _chxInfoByChannel.Add(new FPGACHXInfo(new IOChannelInfo { No = j }));
+                _cpxInfoByChannel.Add(new FPGACPXInfo(new IOChannelInfo { No = j }));
             }
         }
         private bool SelectAndSet(string functionName, List<FPGACHXInfo> fPGAChxes, List<FPGACPXInfo> fPGACpxes, List<FPGACLKInfo> fPGAClks, List<ACTimingInfo> acTimings)
@@ -752,7 +752,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             // Each matching cached channel gets the flag and is sent at once. CompareInit later
             // reads the flag to decide whether to close the channel.
-            _channelChxInfosBySlotDict.Where(x => actimingChannelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList().ForEach(x =>
+            _chxInfoByChannel.Where(x => actimingChannelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList().ForEach(x =>
             {
                 x.KeepAlive = keepAlive;
                 var send = this.Hardware.ResultChx(x);
@@ -783,7 +783,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
 
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, 66.66666666666667);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, 66.66666666666667);
         }
 
         public LinkedList<byte[]> GetFPGACmdsByFunctionName(string functionName, List<ACTimingInfo> acTimings = null)
@@ -810,7 +810,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);
 
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, 66.66666666666667);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, 66.66666666666667);
         }
 
 
@@ -822,7 +822,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         {
             var fPGAClks = new List<FPGACLKInfo>();
             int coefficient = GetDDSRemainFrenqence(250).Item1;
-            foreach (FPGACHXInfo chx in _channelChxInfosBySlotDict)
+            foreach (FPGACHXInfo chx in _chxInfoByChannel)
             {
                 chx.Period = 250;
                 chx.Coefficient = coefficient;
@@ -836,7 +836,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 chx.DriverReturn = 0;
             }
 
-            foreach (var cpx in _channelCpxInfosBySlotDict)
+            foreach (var cpx in _cpxInfoByChannel)
             {
                 cpx.Period = 250;
                 cpx.Coefficient = coefficient;
@@ -848,7 +848,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 cpx.IsDriverSend = true;
             }
 
-            var cmds = Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, new List<FPGACLKInfo>(), FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            var cmds = Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, new List<FPGACLKInfo>(), FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
 
             var config = FlowRunnerContext.FlowConfiguration;
 

@@ -34,8 +34,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         /// Entries are indexed by channel number minus one. InitializeFPGAChannel fills the list
         /// with numbers 1..N in order, and every lookup by `No - 1` depends on that layout.
         /// </summary>
-        private List<FPGACHXInfo> _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-        private List<FPGACPXInfo> _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+        private List<FPGACHXInfo> _chxInfoByChannel = new List<FPGACHXInfo>();
+        private List<FPGACPXInfo> _cpxInfoByChannel = new List<FPGACPXInfo>();
 
         private IFlowRunnerContext FlowRunnerContext
         {
@@ -56,8 +56,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
         public void Initialize()
         {
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
         }
         /// <summary>
         /// 与前一次比较
@@ -77,16 +77,16 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // range.
                 var index = fPGAChxes[i].ChannelInfo.No - 1;
                 //完全组织，如果出错则抛错误
-                if (!_channelChxInfosBySlotDict.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
+                if (!_chxInfoByChannel.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
                 {
                     throw new IxvotorException(Level.FATAL, Module.PRIMITIVE, Resource._10160, null, fPGAChxes[i].ChannelInfo.No);
                 }
                 // Equal to the cached entry means unchanged, and an unchanged entry keeps its old
                 // flags. Only entries that differ replace the cache and are flagged for sending.
-                bool isChxCompare = _channelChxInfosBySlotDict[index].CompareToChx(fPGAChxes[i]);
+                bool isChxCompare = _chxInfoByChannel[index].CompareToChx(fPGAChxes[i]);
                 // The CHX and CPX lists are built in the same loop, so position i refers to the
                 // same channel in both.
-                bool isCpxCompare = _channelCpxInfosBySlotDict[index].CompareToCpx(fPGACpxes[i]);
+                bool isCpxCompare = _cpxInfoByChannel[index].CompareToCpx(fPGACpxes[i]);
                 // At or below SingleEdgePeriod (within 1e-5) both entries count as changed, so
                 // they are always re-cached and resent.
                 if (fPGAChxes[i].Period < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(fPGAChxes[i].Period - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 0.00001)
@@ -104,18 +104,18 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // set on that stored object.
                 if (!isChxCompare)
                 {
-                    _channelChxInfosBySlotDict[index] = fPGAChxes[i];
-                    _channelChxInfosBySlotDict[index].Status = ChannelStatus.ACTiming;
-                    _channelChxInfosBySlotDict[index].IsSend = true;//强制发送命令
+                    _chxInfoByChannel[index] = fPGAChxes[i];
+                    _chxInfoByChannel[index].Status = ChannelStatus.ACTiming;
+                    _chxInfoByChannel[index].IsSend = true;//强制发送命令
                 }
                 if (!isCpxCompare)
                 {
-                    _channelCpxInfosBySlotDict[index] = fPGACpxes[i];
-                    _channelCpxInfosBySlotDict[index].Status = ChannelStatus.ACTiming;
+                    _cpxInfoByChannel[index] = fPGACpxes[i];
+                    _cpxInfoByChannel[index].Status = ChannelStatus.ACTiming;
                     // CPX entries carry a separate driver-send flag, and both flags are raised
                     // together whenever the compare side changed.
-                    _channelCpxInfosBySlotDict[index].IsDriverSend = true;
-                    _channelCpxInfosBySlotDict[index].IsSend = true;
+                    _cpxInfoByChannel[index].IsDriverSend = true;
+                    _cpxInfoByChannel[index].IsSend = true;
                 }
 
             }
@@ -131,8 +131,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             int[] channels = fPGAChxes.Select(t => t.ChannelInfo.No).ToArray();
             // These are channels cached from earlier calls that this timing does not touch. Their
             // leftover non-Normal state is reset here.
-            var notUseChx = _channelChxInfosBySlotDict.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
-            var notUseCpx = _channelCpxInfosBySlotDict.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
+            var notUseChx = _chxInfoByChannel.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
+            var notUseCpx = _cpxInfoByChannel.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
 
             // notUseCpx is paired with notUseChx by position. This relies on both caches holding
             // the same channels in the same order.
@@ -154,19 +154,19 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 {
                     // A keep-alive channel keeps its CHX entry, so its held drive state is not
                     // overwritten.
-                    if (!_channelChxInfosBySlotDict[index].KeepAlive)
+                    if (!_chxInfoByChannel[index].KeepAlive)
                     {
-                        _channelChxInfosBySlotDict[index] = new FPGACHXInfo(channel);//这里：这个channel可能已经设置为waveform或者keepalive
-                        _channelChxInfosBySlotDict[index].Status = ChannelStatus.Normal;
+                        _chxInfoByChannel[index] = new FPGACHXInfo(channel);//这里：这个channel可能已经设置为waveform或者keepalive
+                        _chxInfoByChannel[index].Status = ChannelStatus.Normal;
                         //发布wav或者关闭Waveform时重新下发
-                        double p = _channelChxInfosBySlotDict[index].Period;
+                        double p = _chxInfoByChannel[index].Period;
                         // The period is read from the fresh default entry. When it is at or below
                         // SingleEdgePeriod the reset is cached but not sent.
                         if (p < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(p - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 0.00001)
                         {
                             isSend = false;
                         }
-                        _channelChxInfosBySlotDict[index].IsSend = isSend;//强制下发
+                        _chxInfoByChannel[index].IsSend = isSend;//强制下发
                     }
                 }
                 // The CPX side is reset even for keep-alive channels. It reuses isSend, which may
@@ -175,15 +175,15 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 {
                     // The CHX period is used here even when the CHX entry was kept because of
                     // keep-alive.
-                    double p = _channelChxInfosBySlotDict[index].Period;
+                    double p = _chxInfoByChannel[index].Period;
                     if (p < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(p - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 0.00001)
                     {
                         isSend = false;
                     }
-                    _channelCpxInfosBySlotDict[index] = new FPGACPXInfo(channel);//创建一个工作状态的引脚
-                    _channelCpxInfosBySlotDict[index].Status = ChannelStatus.Normal;//状态恢复
-                    _channelCpxInfosBySlotDict[index].IsSend = isSend;
-                    _channelCpxInfosBySlotDict[index].IsDriverSend = isSend;
+                    _cpxInfoByChannel[index] = new FPGACPXInfo(channel);//创建一个工作状态的引脚
+                    _cpxInfoByChannel[index].Status = ChannelStatus.Normal;//状态恢复
+                    _cpxInfoByChannel[index].IsSend = isSend;
+                    _cpxInfoByChannel[index].IsDriverSend = isSend;
 
                 }
             }
@@ -209,7 +209,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     // Only the TapsType of the cached CHX entry changes, and no send flag is
                     // raised here. It must run after CompareLast/CompareInit, or those would
                     // replace the entry and drop the tap setting.
-                    _channelChxInfosBySlotDict[no - 1].TapsType = fPGAClks[i].TapsType;
+                    _chxInfoByChannel[no - 1].TapsType = fPGAClks[i].TapsType;
                 }
             }
         }
@@ -221,12 +221,12 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         public void InitializeFPGAChannel()
         {
             IFlowConfiguration configuration = FlowRunnerContext.FlowConfiguration;
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
             for (int i = 0; i < (configuration.MAX_K7_COUNT * DEFAULT_MAX_K7_CHANNEL_COUNT); i++)
             {
-                _channelChxInfosBySlotDict.Add(new FPGACHXInfo(new IOChannelInfo() { No = i + 1 }));
-                _channelCpxInfosBySlotDict.Add(new FPGACPXInfo(new IOChannelInfo() { No = i + 1 }));
+                _chxInfoByChannel.Add(new FPGACHXInfo(new IOChannelInfo() { No = i + 1 }));
+                _cpxInfoByChannel.Add(new FPGACPXInfo(new IOChannelInfo() { No = i + 1 }));
             }
         }
 
@@ -860,7 +860,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             // keep the new KeepAlive flag, which CompareInit later respects.
             List<ChannelInfo> channelNos = FlowRunnerContext.ChannelMapProvider.GetChannelInfos(pinNames, false);
             List<IOChannelInfo> channelInfos = ChannelMapConverter.K7Convert(channelNos, FlowRunnerContext.FlowContext.ChannelMapType).OfType<IOChannelInfo>().ToList();
-            var refValue = _channelChxInfosBySlotDict.Where(x => channelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList();
+            var refValue = _chxInfoByChannel.Where(x => channelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList();
             refValue.ForEach(x =>
             {
                 x.KeepAlive = keepAlive;
@@ -1213,7 +1213,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             CompareLast(fPGAChxes, fPGACpxes);
             CompareInit(fPGAChxes);
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);//这里切换缓存存入主从
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
 
 
         }
@@ -1231,7 +1231,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             // The coefficient is computed twice for the same period of 250, so both uses agree.
             int cf = GetDDSRemainFrenqence(250).Item1;
 
-            foreach (var item in _channelChxInfosBySlotDict)
+            foreach (var item in _chxInfoByChannel)
             {
                 item.Period = 250.0;
                 item.Coefficient = (double)cf;
@@ -1243,7 +1243,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 item.DriverData = NumberType.Zero;
                 item.DriverReturn = NumberType.Zero;
             }
-            foreach (var item in _channelCpxInfosBySlotDict)
+            foreach (var item in _cpxInfoByChannel)
             {
                 item.Period = 250.0;
                 item.Coefficient = (double)cf;
@@ -1255,7 +1255,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 item.IsDriverSend = true;
             }
 
-            var buffer = Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            var buffer = Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
 
 
             var configuration = FlowRunnerContext.FlowConfiguration;
@@ -1297,7 +1297,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             CompareInit(fPGAChxes);//初始化结果
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);//这里切换缓存存入主从
 
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
         }
         ///   0:0 1,/32 2:2/32 3:3/32 4:4/32 5:5/32 6:6/32 7：7/32 8:8/32 9:9/32 10:10/32 11:11/32 12:12/32 13:13/32 14:14/32 15:15/32 16:16/32 17:17/32 18:18/32 19:19/32 20:20/32 21:21/32 22:22/32 23:23/32 24:24/32 25:25/32 26:26/32 27:27/32 28:28/32 29:29/32 30:30/32 31:31/32 32:1
         public NumberType NumConvert(string numStr)

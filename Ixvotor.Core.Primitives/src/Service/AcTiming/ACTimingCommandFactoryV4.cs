@@ -36,8 +36,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
         //记录单个Period下的DriverOn,Data,Return
         private const int DEFAULT_MAX_K7_CHANNEL_COUNT = 64;
-        List<FPGACHXInfo> _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-        List<FPGACPXInfo> _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+        List<FPGACHXInfo> _chxInfoByChannel = new List<FPGACHXInfo>();
+        List<FPGACPXInfo> _cpxInfoByChannel = new List<FPGACPXInfo>();
 
         public ACTimingCommandFactoryV4(IActimingHardware hardware, IFlowRunnerContext acTimingContext)
         {
@@ -47,8 +47,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
         public void Initialize()
         {
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
         }
 
         /// <summary>
@@ -64,15 +64,15 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 var index = fPGAChxes[i].ChannelInfo.No - 1;
                 // A channel missing from the cache is rejected before indexing, so the two cache
                 // lists are only read at positions that were filled.
-                if (!_channelChxInfosBySlotDict.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
+                if (!_chxInfoByChannel.Any(x => x.ChannelInfo.No == fPGAChxes[i].ChannelInfo.No))
                 {
                     throw new IxvotorException(Level.Error, Module.Hardware, Resource._10160, null, fPGAChxes[i].ChannelInfo.No);
                 }
 
                 // The new CHX and CPX lists are built in step, one entry per channel in the same
                 // order, so position i in both lists refers to the same channel.
-                var chxComparedResult = _channelChxInfosBySlotDict[index].CompareToChx(fPGAChxes[i]);
-                var cpxComparedResult = _channelCpxInfosBySlotDict[index].CompareToCpx(fPGACpxes[i]);
+                var chxComparedResult = _chxInfoByChannel[index].CompareToChx(fPGAChxes[i]);
+                var cpxComparedResult = _cpxInfoByChannel[index].CompareToCpx(fPGACpxes[i]);
 
                 //20181000M1实现100ps边沿调整能力
                 if (fPGAChxes[i].Period < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(fPGAChxes[i].Period - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 10E-6f)
@@ -90,18 +90,18 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // ChangeCache must run after this step to land on it.
                 if (!chxComparedResult)
                 {
-                    _channelChxInfosBySlotDict[index] = fPGAChxes[i];
-                    _channelChxInfosBySlotDict[index].Status = ChannelStatus.Modified;
-                    _channelChxInfosBySlotDict[index].IsSend = true;
+                    _chxInfoByChannel[index] = fPGAChxes[i];
+                    _chxInfoByChannel[index].Status = ChannelStatus.Modified;
+                    _chxInfoByChannel[index].IsSend = true;
                 }
                 if (!cpxComparedResult)
                 {
-                    _channelCpxInfosBySlotDict[index] = fPGACpxes[i];
-                    _channelCpxInfosBySlotDict[index].Status = ChannelStatus.Modified;
+                    _cpxInfoByChannel[index] = fPGACpxes[i];
+                    _cpxInfoByChannel[index].Status = ChannelStatus.Modified;
                     // CPX carries a separate driver-send flag that is raised together with the
                     // general send flag whenever CPX data changes.
-                    _channelCpxInfosBySlotDict[index].IsDriverSend = true;
-                    _channelCpxInfosBySlotDict[index].IsSend = true;
+                    _cpxInfoByChannel[index].IsDriverSend = true;
+                    _cpxInfoByChannel[index].IsSend = true;
                 }
             }
 
@@ -117,10 +117,10 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             //初始默认值
             int[] channels = fPGAChxes.Select(t => t.ChannelInfo.No).ToArray();
             //当前没用到的Pin
-            List<FPGACHXInfo> notUsedChxes = _channelChxInfosBySlotDict.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
+            List<FPGACHXInfo> notUsedChxes = _chxInfoByChannel.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
             // Both lists are filtered from parallel caches with the same predicate, so
             // notUsedCpxes[i] is the same channel as notUsedChxes[i].
-            List<FPGACPXInfo> notUsedCpxes = _channelCpxInfosBySlotDict.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
+            List<FPGACPXInfo> notUsedCpxes = _cpxInfoByChannel.FindAll(t => !channels.Contains(t.ChannelInfo.No)).ToList();
 
             var lstCopyScrChannel = new List<int>();
             for (int i = 0; i < notUsedChxes.Count; i++)
@@ -138,33 +138,33 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 // it, the CPX block also sees it cleared.
                 var comparePeriod = true;
                 //比较通道时间
-                if (notUsedChxes[i].Status != ChannelStatus.Unused && !_channelChxInfosBySlotDict[index].KeepAlive)
+                if (notUsedChxes[i].Status != ChannelStatus.Unused && !_chxInfoByChannel[index].KeepAlive)
                 {
                     // A fresh FPGACHXInfo holds default timing. Its period decides whether the
                     // reset is actually sent: at or below SingleEdgePeriod it is marked not to
                     // send.
-                    _channelChxInfosBySlotDict[index] = new FPGACHXInfo(info);
-                    _channelChxInfosBySlotDict[index].Status = ChannelStatus.Unused;
-                    var period = _channelChxInfosBySlotDict[index].Period;
+                    _chxInfoByChannel[index] = new FPGACHXInfo(info);
+                    _chxInfoByChannel[index].Status = ChannelStatus.Unused;
+                    var period = _chxInfoByChannel[index].Period;
                     if (period < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(period - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 10E-6f)
                     {
                         comparePeriod = false;
                     }
-                    _channelChxInfosBySlotDict[index].IsSend = comparePeriod;
+                    _chxInfoByChannel[index].IsSend = comparePeriod;
                 }
                 if (notUsedCpxes[i].Status != ChannelStatus.Unused)
                 {
                     // The period is read from the CHX cache entry, which at this point is either
                     // the fresh default or the kept-alive entry.
-                    var period = _channelChxInfosBySlotDict[index].Period;
+                    var period = _chxInfoByChannel[index].Period;
                     if (period < FlowRunnerContext.FlowConfiguration.SingleEdgePeriod || Math.Abs(period - FlowRunnerContext.FlowConfiguration.SingleEdgePeriod) < 10E-6f)
                     {
                         comparePeriod = false;
                     }
-                    _channelCpxInfosBySlotDict[index] = new FPGACPXInfo(info);
-                    _channelCpxInfosBySlotDict[index].Status = ChannelStatus.Unused;
-                    _channelCpxInfosBySlotDict[index].IsSend = comparePeriod;
-                    _channelCpxInfosBySlotDict[index].IsDriverSend = comparePeriod;
+                    _cpxInfoByChannel[index] = new FPGACPXInfo(info);
+                    _cpxInfoByChannel[index].Status = ChannelStatus.Unused;
+                    _cpxInfoByChannel[index].IsSend = comparePeriod;
+                    _cpxInfoByChannel[index].IsDriverSend = comparePeriod;
                 }
             }
 
@@ -190,7 +190,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 for (int c = 0; c < channels.Length; c++)
                 {
                     var channel = channels[c];
-                    _channelChxInfosBySlotDict[channel - 1].TapsType = fPGAClks[i].TapsType;
+                    _chxInfoByChannel[channel - 1].TapsType = fPGAClks[i].TapsType;
                 }
             }
         }
@@ -213,13 +213,13 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     // The preferred source is the channel two numbers higher. If that channel has
                     // a zero open value or a zero coefficient, the first cached channel with both
                     // non-zero is used instead.
-                    if (_channelCpxInfosBySlotDict.Any(x => x.ChannelInfo.No == chanel + 2))
+                    if (_cpxInfoByChannel.Any(x => x.ChannelInfo.No == chanel + 2))
                     {
-                        source = _channelCpxInfosBySlotDict.FirstOrDefault(x => x.ChannelInfo.No == chanel + 2);
+                        source = _cpxInfoByChannel.FirstOrDefault(x => x.ChannelInfo.No == chanel + 2);
 
                         if (source.Open == NumberType._0 || source.Coefficient == 0)
                         {
-                            source = _channelCpxInfosBySlotDict.FirstOrDefault(x => x.Open != NumberType._0 && x.Coefficient != 0);
+                            source = _cpxInfoByChannel.FirstOrDefault(x => x.Open != NumberType._0 && x.Coefficient != 0);
                         }
 
                         if (logger.IsDebugEnabled)
@@ -232,7 +232,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         // With no higher neighbour cached, the source falls back to the first
                         // channel with a non-zero open and a non-zero coefficient. If none exists,
                         // source stays null and no copy happens.
-                        source = _channelCpxInfosBySlotDict.FirstOrDefault(x => x.Open != NumberType._0 && x.Coefficient != 0);
+                        source = _cpxInfoByChannel.FirstOrDefault(x => x.Open != NumberType._0 && x.Coefficient != 0);
 
                         if (logger.IsDebugEnabled)
                         {
@@ -240,7 +240,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         }
                     }
 
-                    var dest = _channelCpxInfosBySlotDict.FirstOrDefault(x => x.ChannelInfo.No == chanel);
+                    var dest = _cpxInfoByChannel.FirstOrDefault(x => x.ChannelInfo.No == chanel);
 
                     if (dest != null && source != null)
                     {
@@ -267,13 +267,13 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             int MaxKSum = flowConfig.MAX_K7_COUNT;//获取K7到7的数量
             int MaxChannelCount = MaxKSum * DEFAULT_MAX_K7_CHANNEL_COUNT;//默认K7的通道数量 64
 
-            _channelChxInfosBySlotDict = new List<FPGACHXInfo>();
-            _channelCpxInfosBySlotDict = new List<FPGACPXInfo>();
+            _chxInfoByChannel = new List<FPGACHXInfo>();
+            _cpxInfoByChannel = new List<FPGACPXInfo>();
 
             for (int i = 1; i <= MaxChannelCount; i++)
             {
-                _channelChxInfosBySlotDict.Add(new FPGACHXInfo(new IOChannelInfo { No = i }));
-                _channelCpxInfosBySlotDict.Add(new FPGACPXInfo(new IOChannelInfo { No = i }));
+                _chxInfoByChannel.Add(new FPGACHXInfo(new IOChannelInfo { No = i }));
+                _cpxInfoByChannel.Add(new FPGACPXInfo(new IOChannelInfo { No = i }));
             }
         }
 
@@ -949,7 +949,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             var infos = FlowRunnerContext.ChannelMapProvider.GetChannelInfos(pinNames);
             var channelInfos = ChannelMapConverter.K7Convert(infos, FlowRunnerContext.FlowContext.ChannelMapType).OfType<IOChannelInfo>().ToList();
 
-            _channelChxInfosBySlotDict.Where(x => channelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList().ForEach(x =>
+            _chxInfoByChannel.Where(x => channelInfos.Any(y => y.No == x.ChannelInfo.No)).ToList().ForEach(x =>
               {
                   x.KeepAlive = keepAlive;
                   var cmd = Hardware.ResultChx(x);
@@ -1253,7 +1253,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);
             // The whole cache is passed in, and the hardware layer uses the per-entry send flags
             // to decide which channels to emit.
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
         }
 
         /// <summary>
@@ -1265,7 +1265,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
         {
             var retrunCoefficient = GetDDSRemainFrenqence(250).Item1;
 
-            foreach (var chx in _channelChxInfosBySlotDict)
+            foreach (var chx in _chxInfoByChannel)
             {
                 chx.Period = 250;
                 chx.Coefficient = retrunCoefficient;
@@ -1278,7 +1278,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 chx.DriverReturn = NumberType._0;
             }
 
-            foreach (var cpx in _channelCpxInfosBySlotDict)
+            foreach (var cpx in _cpxInfoByChannel)
             {
                 cpx.Period = 250;
                 cpx.Coefficient = retrunCoefficient;
@@ -1290,7 +1290,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                 cpx.IsDriverSend = true;
             }
 
-            var cmdLinkedList = Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, new List<FPGACLKInfo>(), FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            var cmdLinkedList = Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, new List<FPGACLKInfo>(), FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
             var ddsCoefficient = GetDDSRemainFrenqence(250).Item1;
             var ddsCmd = Hardware.GetDDSConfigCmd(250, ddsCoefficient, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.PatternVersion >= PatternVersionType.Type_1_2, FlowRunnerContext.FlowConfiguration.FrequencyDoubling, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod, FlowRunnerContext.FlowConfiguration.IDELAYTOTAPE);
             foreach (var item in ddsCmd)
@@ -1326,7 +1326,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             CompareInit(fPGAChxesSend);
             ChangeCache(fPGAClks, FlowRunnerContext.ChannelMapProvider);
-            return Hardware.GetFPGABuffer(_channelChxInfosBySlotDict, _channelCpxInfosBySlotDict, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
+            return Hardware.GetFPGABuffer(_chxInfoByChannel, _cpxInfoByChannel, fPGAClks, FlowRunnerContext.FlowConfiguration.StartK7Type, FlowRunnerContext.FlowConfiguration.SingleEdgePeriod);
         }
 
         /// <summary>

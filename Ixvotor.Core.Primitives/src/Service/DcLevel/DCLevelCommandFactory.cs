@@ -77,7 +77,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         public IDCLevelHardware Hardware { get; }
         public IVTCommandFactory VT { get; }
-        DcLevelDictionary _slotNoByDCLevelDictionary;
+        DcLevelDictionary _dcLevelDictionary;
         private IFlowRunnerContext FlowRunnerContext { get; }
 
         public DCLevelCommandFactory(IFlowRunnerContext flowRunnerContext, IDCLevelHardware dCLevelHardware,
@@ -86,7 +86,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
             Hardware = dCLevelHardware;
             VT = vt;
             FlowRunnerContext = flowRunnerContext;
-            _slotNoByDCLevelDictionary = new DcLevelDictionary(flowRunnerContext.SlotNo);
+            _dcLevelDictionary = new DcLevelDictionary(flowRunnerContext.SlotNo);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         /// <returns>设置各Channel的VOH和VOL的指令，这里的VOH，VOL来源于DCLevel，不会影响Vih，Vil设置的指令顺序</returns>
         public List<List<byte>> GetVohVolSetAllChannelCmds(double voh, double vol, VOHVOL vohVol = VOHVOL.VOH0)
         {
-            var functionNames = _slotNoByDCLevelDictionary.DcLevelFunctionNames;
+            var functionNames = _dcLevelDictionary.DcLevelFunctionNames;
             // Reloads the presets before computing the start address, because
             // GetDCLevelStartCmdsByType derives that address from the table count filled here.
             var cmdsAll = GetPreinstallCmdsByFunctionNames(functionNames, vohValue: voh, volValue: vol);
@@ -230,7 +230,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
             }
             else
             {
-                var dict = _slotNoByDCLevelDictionary;
+                var dict = _dcLevelDictionary;
                 // Lookup uses the same FMT string as the preset table, so 1.8 must appear as
                 // "1.800000". A level not loaded by GetPreinstallCmdsByFunctionNames returns 0,
                 // which is also the address of the first preset, so a miss cannot be told apart
@@ -309,7 +309,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         {
             int slotNo = this.FlowRunnerContext.SlotNo;
             // Replaces the table with a fresh one, dropping presets and stored function names.
-            _slotNoByDCLevelDictionary = new DcLevelDictionary(slotNo);
+            _dcLevelDictionary = new DcLevelDictionary(slotNo);
             return;
         }
 
@@ -320,7 +320,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         public void UpdateDCLevelFunctionNames(List<string> dcLevelFunctionNames)
         {
             int slotNo = FlowRunnerContext.SlotNo;
-            var dictionaryForSlotNo = _slotNoByDCLevelDictionary;
+            var dictionaryForSlotNo = _dcLevelDictionary;
 
             if (dictionaryForSlotNo.UpdatedDcLevelNames == true)
             {
@@ -514,7 +514,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         private int GetShmooDecLevelAddress(DcLevelDataType dcLevelDataType, int slotNo)
         {
             //测出编码在(VIH)DCLevelBaseAddress，(VOHVOL)DCLevelVOHBaseAddress已经字典中的下标
-            int count = _slotNoByDCLevelDictionary.Count(dcLevelDataType);
+            int count = _dcLevelDictionary.Count(dcLevelDataType);
             if (dcLevelDataType == DcLevelDataType.VOHVOL)
             {
                 return count * VOHVOLADDRESSOFFSET;
@@ -524,8 +524,8 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
 
         private void InitDictionary(int slotNo)
         {
-            _slotNoByDCLevelDictionary.Clear();
-            _slotNoByDCLevelDictionary.UpdatedDcLevelNames = false;
+            _dcLevelDictionary.Clear();
+            _dcLevelDictionary.UpdatedDcLevelNames = false;
         }
 
         /// <summary>
@@ -577,7 +577,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
 
                 // The whole table for this type is replaced, not merged, so addresses from an
                 // earlier call are lost.
-                _slotNoByDCLevelDictionary.Update(dcLevelDataType, valueDict);
+                _dcLevelDictionary.Update(dcLevelDataType, valueDict);
             }
 
             //返回过滤后的value

@@ -31,7 +31,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         /// Keyed by DC level name, not by slot number. Each value holds the preload slot index
         /// given to that level.
         /// </summary>
-        Dictionary<string, TTRLevelInfo> _TTRDCLevelDicBySlotNo = new Dictionary<string, TTRLevelInfo>();
+        Dictionary<string, TTRLevelInfo> _TTRDCLevelDicByName = new Dictionary<string, TTRLevelInfo>();
 
         private IFlowRunnerContext FlowRunnerContext { get; }
 
@@ -96,7 +96,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
 
             // Preloads go out in dictionary enumeration order. Each command carries its own slot
             // index, so the order does not need to match the index.
-            foreach (var kv in _TTRDCLevelDicBySlotNo)
+            foreach (var kv in _TTRDCLevelDicByName)
             {
                 cmd = GetPreinstallCmdByTTRInfo(kv.Value);
                 cmds.Add(cmd);
@@ -106,7 +106,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
 
         private void Initialize()
         {
-            _TTRDCLevelDicBySlotNo = new Dictionary<string, TTRLevelInfo>();
+            _TTRDCLevelDicByName = new Dictionary<string, TTRLevelInfo>();
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         /// </summary>
         private void UpdateDCLevelFunctionNames(List<string> names)
         {
-            var dcLevelDic = _TTRDCLevelDicBySlotNo;
+            var dcLevelDic = _TTRDCLevelDicByName;
             dcLevelDic.Clear();
 
             logger.Debug($"MaxTTRDCLevelGroup={FlowRunnerContext.FlowConfiguration.MaxTTRDCLevelGroup}");
@@ -155,7 +155,7 @@ namespace Ixvotor.Core.Primitives.Service.DcLevel
         {
             List<List<byte>> cmds = new List<List<byte>>();
 
-            var dcLevelDic = _TTRDCLevelDicBySlotNo;
+            var dcLevelDic = _TTRDCLevelDicByName;
 
             // Uses the slot only if the level was preloaded and the caller did not ask for the
             // default address.
