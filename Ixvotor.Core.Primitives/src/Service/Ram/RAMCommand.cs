@@ -91,7 +91,7 @@ namespace Ixvotor.Core.Primitives.Service.Ram
                 // Each dynamic record gets one table row, packed so the last row lands at 16377.
                 // With 3 records the rows go to 16375, 16376 and 16377. The same rows are written
                 // again for every K7 index.
-                int ramMemAddr = 16378 - loadedPatternRecords.Count;
+                int ramMemAddr = Constants.MAX_RAM_LINES - loadedPatternRecords.Count;
                 loadedPatternRecords.ForEach(info =>
                 {
                     var patternInfo = info;
@@ -149,7 +149,7 @@ namespace Ixvotor.Core.Primitives.Service.Ram
                     var currentIndex = allPatternInfos.IndexOf(patternRecord);
                     // The address is found again from the row's position among the dynamic records
                     // sorted by PatternIndex, the same packing GetWriteBytes uses.
-                    var ramAddr = 16378 - (allPatternInfos.Count - currentIndex);
+                    var ramAddr = Constants.MAX_RAM_LINES - (allPatternInfos.Count - currentIndex);
 
                     var command = new MemoryCommand
                     {

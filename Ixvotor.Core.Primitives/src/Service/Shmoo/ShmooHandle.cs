@@ -333,7 +333,7 @@ namespace Ixvotor.Core.Primitives.Service.Shmoo
                     // A maximum error count of 1 is raised to 2 before the per-pin read; counts
                     // above 8192 (or zero) skip the per-pin read and return the summed site count.
                     readCount = readCount == 1 ? 2 : readCount;
-                    if (readCount > 8192 || readCount < 1)
+                    if (readCount > Constants.MAX_READ_ERROR_COUNT || readCount < 1)
                     {
                         return (failCount, result);
                     }

@@ -298,7 +298,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                 int pageCount = lines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES * 2;
 
                 var listCheck = PatternHardware.ReadFF(kType, startBlock, blockCount,
-                    0x1000, pageCount);
+                    Constants.PATTERN_SECTOR_SIZE, pageCount);
 
                 SendOrders(listCheck);
 
@@ -708,7 +708,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             int pageCount = patternLines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES * 2;
 
             var listPatternCrc = PatternHardware.ReadFF(k7Type, startSector, blockCount,
-                0x1000, pageCount);
+                Constants.PATTERN_SECTOR_SIZE, pageCount);
             var listReadCrc = PatternHardware.ReadCrcReg(k7Type);
             listOrders.AddRange(listPatternCrc);
             listOrders.AddRange(listReadCrc);

@@ -325,7 +325,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                 int mainLines = lines / FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES;
                 int ffLines = lines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES * 2;
                 List<byte[]> listOnorAccess_ReadModeWrite = PatternHardware.ReadFF(k7Type,
-                            startSector, mainLines, 4096, ffLines, Pattern.K7Type.K7_U0); //回读主区
+                            startSector, mainLines, Constants.PATTERN_SECTOR_SIZE, ffLines, Pattern.K7Type.K7_U0); //回读主区
                 SendOrders(listOnorAccess_ReadModeWrite);
 
                 for (int k7i = 0; k7i < k7Number; k7i++)
@@ -706,7 +706,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             int ffLines = patternLines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES * 2;
 
             List<byte[]> listOnorAccess_ReadModeWrite = PatternHardware.ReadFF(k7Type,
-                        startSector, mainLines, 4096, ffLines, Pattern.K7Type.K7_U0);   //回读主区
+                        startSector, mainLines, Constants.PATTERN_SECTOR_SIZE, ffLines, Pattern.K7Type.K7_U0);   //回读主区
             List<byte[]> listOnorAccess_ReadCrc = PatternHardware.ReadCrcReg(k7Type);
 
             bytesArray.AddRange(listOnorAccess_ReadModeWrite);

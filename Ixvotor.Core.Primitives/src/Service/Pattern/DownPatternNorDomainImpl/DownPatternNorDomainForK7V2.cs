@@ -575,7 +575,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
 
             int sectorDeep = patternLines / FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES;
             int surplusLines = patternLines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES * 2;
-            List<byte[]> listByteFFOnCommand = PatternHardware.ReadFF(k7Type, startSector, sectorDeep, 4096, surplusLines);
+            List<byte[]> listByteFFOnCommand = PatternHardware.ReadFF(k7Type, startSector, sectorDeep, Constants.PATTERN_SECTOR_SIZE, surplusLines);
             List<byte[]> listByteCheckCommand = PatternHardware.ReadCrcReg(k7Type);
 
             listByteOnCommand.AddRange(listByteFFOnCommand);

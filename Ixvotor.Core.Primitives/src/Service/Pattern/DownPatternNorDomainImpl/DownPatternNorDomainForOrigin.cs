@@ -280,7 +280,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
                
                 // 文件中存储的4K的FF
                 var listByteArrayFF = PatternHardware.ReadFF(FlowCatalog.Configuration.StartK7Type,
-                    startSector, sectorCount, 4096, lineCountInLastSector, (K7Type)0);
+                    startSector, sectorCount, Constants.PATTERN_SECTOR_SIZE, lineCountInLastSector, K7Type.K7_U0);
                 SendOrders(listByteArrayFF);
 
                 for (int k7Type = 0; k7Type < k7Num; k7Type++)
@@ -669,7 +669,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.DownPatternNorDomainImpl
             List<byte[]> listByteArray = new List<byte[]>();
             int sectorCount = patternLines / FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES;
             int lineCountInLastSector = (patternLines % FlowCatalog.Configuration.PAT_SECTOR_SIZE_LINES) * 2;
-            var listCmd1 = PatternHardware.ReadFF(k7Type, startSector, sectorCount, 4096, lineCountInLastSector, (K7Type)0);
+            var listCmd1 = PatternHardware.ReadFF(k7Type, startSector, sectorCount, Constants.PATTERN_SECTOR_SIZE, lineCountInLastSector, K7Type.K7_U0);
             var listCmd2 = PatternHardware.ReadCrcReg(k7Type);
 
             listByteArray.AddRange(listCmd1);

@@ -1345,7 +1345,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
         private void CheckGrabCount(int grabErrorCount, string patternName)
         {
             // The error count must be between 1 and 8192.
-            int maxGrabCount = 8192;
+            int maxGrabCount = Constants.MAX_READ_ERROR_COUNT;
 
             if (grabErrorCount > maxGrabCount || grabErrorCount < 1)
             {

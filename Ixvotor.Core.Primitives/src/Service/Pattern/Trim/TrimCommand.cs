@@ -1360,10 +1360,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
             }
 
             // One request can set 1 to 16378 bits.
-            if (trimValue == null || trimValue.Length == 0 || trimValue.Length > 16378)
+            if (trimValue == null || trimValue.Length == 0 || trimValue.Length > Constants.MAX_RAM_LINES)
             {
                 IxvotorException ex = new IxvotorException(Level.Error, Module.Pattern, "_50029"
-                 , null, patternName, trimValue == null ? 0 : trimValue.Length, 16378);
+                 , null, patternName, trimValue == null ? 0 : trimValue.Length, Constants.MAX_RAM_LINES);
                 logger.Error(ex);
                 throw ex;
             }
@@ -1649,10 +1649,10 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                 throw ex;
             }
 
-            if (trimValue == null || trimValue.Length == 0 || trimValue.Length > 16378)
+            if (trimValue == null || trimValue.Length == 0 || trimValue.Length > Constants.MAX_RAM_LINES)
             {
                 IxvotorException ex = new IxvotorException(Level.Error, Module.Pattern, "_50029"
-                 , null, patternName, trimValue == null ? 0 : trimValue.Length, 16378);
+                 , null, patternName, trimValue == null ? 0 : trimValue.Length, Constants.MAX_RAM_LINES);
                 logger.Error(ex);
                 throw ex;
             }
