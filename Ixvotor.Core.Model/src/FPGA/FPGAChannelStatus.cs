@@ -26,12 +26,12 @@ namespace Ixvotor.Core.Model.FPGA
         {
             this.Period = (double)ac.Period;
             this.Fmt = ac.Format;
-            this.Driver_On = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.DriveOn)).Item1;
-            this.Driver_Return = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.DriveReturn)).Item1;
-            this.Driver_Data = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.DriveData)).Item1;
-            this.Driver_Off = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.DriveOff)).Item1;
-            this.Open = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.Open)).Item1;
-            this.Close = NumberTypeHelper.GetNumberType(Convert.ToSingle((float)ac.Close)).Item1;
+            this.Driver_On = NumberTypeHelper.GetNumberType((float)ac.DriveOn).Item1;
+            this.Driver_Return = NumberTypeHelper.GetNumberType((float)ac.DriveReturn).Item1;
+            this.Driver_Data = NumberTypeHelper.GetNumberType((float)ac.DriveData).Item1;
+            this.Driver_Off = NumberTypeHelper.GetNumberType((float)ac.DriveOff).Item1;
+            this.Open = NumberTypeHelper.GetNumberType((float)ac.Open).Item1;
+            this.Close = NumberTypeHelper.GetNumberType((float)ac.Close).Item1;
             this.Compare_Mode = ac.EdgeMode;
         }
         public double Period { get; set; }

@@ -419,7 +419,7 @@ namespace Ixvotor.Core.Model.Validation
                 // Exact floating-point remainder test. With unit 50, 100 passes and 125 fails. A
                 // fractional unit can reject values that look like multiples because of binary
                 // rounding.
-                return (double)(double)v % (double)config.VTResistanceUnit == 0d;
+                return (double)v % (double)config.VTResistanceUnit == 0d;
             }, $"[Rload] must be a multiple of {config.VTResistanceUnit}, Value: {{0}}");
         }
 

@@ -106,7 +106,7 @@ namespace Ixvotor.Core.Primitives.Service
             var cmds = CommandFactory.GetForceCmdByPinName(pinNames, mode, startValue, range, vRange, false, (int)stepCount, (int)stepDelay, stepValue);
             // The clamps and relays have to settle before forcing begins, so an optional flow
             // delay is placed between them and the force commands.
-            var delayUs = ((IFlowConfigurationProvider)Context.FlowCatalog).Configuration.DPSForceSwicthRelayDelayUs;
+            var delayUs = Context.FlowCatalog.Configuration.DPSForceSwicthRelayDelayUs;
 
             if (delayUs != 0)
             {

@@ -606,7 +606,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                     if (item.Format != FmtMode.FMT_Normal)
                     {
                         //Setting the multi-cycle in the IC
-                        int maxTapIndex = ((IFlowConfigurationProvider)FlowRunnerContext.FlowCatalog).Configuration.AC_FMT_MODE ? 3 : 1;
+                        int maxTapIndex = FlowRunnerContext.FlowCatalog.Configuration.AC_FMT_MODE ? 3 : 1;
                         // The limit is checked before the increment. With AC_FMT_MODE, index can
                         // therefore reach one more than maxTapIndex when used as TapsType.
                         if (index > maxTapIndex)
@@ -615,7 +615,7 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                             logger.Error(ex);
                             throw ex;
                         }
-                        if (((IFlowConfigurationProvider)FlowRunnerContext.FlowCatalog).Configuration.AC_FMT_MODE)
+                        if (FlowRunnerContext.FlowCatalog.Configuration.AC_FMT_MODE)
                             index++;
                         FPGACLKInfo fPGAClk = new FPGACLKInfo();
                         //修正XbarX颠倒(2017-11-30)

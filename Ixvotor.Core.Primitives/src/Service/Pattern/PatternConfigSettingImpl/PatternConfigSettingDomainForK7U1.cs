@@ -84,7 +84,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
         public void SendPatternConfigCmd()
         {
             // 发送默认的Pattern的配置指令            
-            SendDefaultCmd(GetPatternDefault(((IFlowConfigurationProvider)FlowCatalog).Configuration.StartK7Type));
+            SendDefaultCmd(GetPatternDefault(FlowCatalog.Configuration.StartK7Type));
             // 发送方向Pin配置指令
             SendDirectionCmd(FlowRunnerContext.Pattern.CommandFactory.GetAllPatternDirectionInstruction(FlowContext,
                 FlowRunnerContext.Communicator.SlotNo, FlowCatalog, new PatternDirectionDomain(FlowContext.PatternContext, FlowRunnerContext.Pattern.Hardware)));
@@ -107,8 +107,6 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
 
             List<byte> bytes = null;
 
-            _ = ((IFlowConfigurationProvider)FlowCatalog).Configuration.FIRSTPAT_START_SECTOR_ADDR;
-
             if (dicPatternOrders[SlotNo - 1].Count != 0)
             {
                 var patternCount = 0;
@@ -126,7 +124,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.PatternConfigSettingImpl
                         logger.Debug($"GetPreSettingStartAddr begin pattern {pattern.PatternName} IsDynamic {pattern.IsDynamic} Index:{pattern.PatternIndex}");
                     }
 
-                    for (int indexK7 = 0; indexK7 < ((IFlowConfigurationProvider)FlowCatalog).Configuration.MAX_K7_COUNT; indexK7++)
+                    for (int indexK7 = 0; indexK7 < FlowCatalog.Configuration.MAX_K7_COUNT; indexK7++)
                     {
                         var key = $"{pattern.PatternName}_K7{(K7Type)indexK7}_{SlotNo}";
                         if (dicPatternOrders[SlotNo - 1].ContainsKey(key))

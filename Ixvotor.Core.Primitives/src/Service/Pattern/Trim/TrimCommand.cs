@@ -685,7 +685,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
             {
                 // Lines are collected per K7 in index order, so all of one pattern's U1 lines come
                 // before its U2 lines.
-                for (int i = 0; i < ((IFlowConfigurationProvider)FlowRunnerContext.FlowCatalog).Configuration.MAX_K7_COUNT; i++)
+                for (int i = 0; i < FlowRunnerContext.FlowCatalog.Configuration.MAX_K7_COUNT; i++)
                 {
                     K7Type type = (K7Type)i;
                     if (!item.Value.DicLineBytes.ContainsKey(type))
