@@ -1408,23 +1408,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                     .GetErrorLineFormCycle(patternName, startCycle, cycleRecord);
 
                 // Check mode replays the same bits through TrimChangeSingleColumn on deep
-                // consecutive source lines, so the stored copy matches what was sent. That method
-                // accepts at most 64 lines and parses the bits as a non-negative long, so the bits
-                // are replayed in chunks of at most 63 lines.
-                for (int start = 0; start < deep; start += 63)
-                {
-                    int count = Math.Min(63, deep - start);
-                    var numberLines = new List<int>();
-                    for (int i = errorLine + start; i < errorLine + start + count; i++)
-                    {
-                        numberLines.Add(i);
-                    }
-
-                    var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
-
-                    FlowRunnerContext.Pattern.CommandFactory.TrimCommand
-                        .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
-                }
+                // consecutive source lines, so the stored copy matches what was sent.
+                ReplayCheckTrim(patternName, pinName, site, errorLine, deep, trimValue);
             }
 
             //打印日志
@@ -1622,6 +1607,28 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
 
         }
 
+        /// <summary>
+        /// Replays deep bits from errorLine on through TrimChangeSingleColumn, which takes at most
+        /// 64 lines and parses them as a non-negative long: chunks of at most 63 lines.
+        /// </summary>
+        private void ReplayCheckTrim(string patternName, string pinName, int site, int errorLine, int deep, char[] trimValue)
+        {
+            for (int start = 0; start < deep; start += 63)
+            {
+                int count = Math.Min(63, deep - start);
+                var numberLines = new List<int>();
+                for (int i = errorLine + start; i < errorLine + start + count; i++)
+                {
+                    numberLines.Add(i);
+                }
+
+                var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
+
+                FlowRunnerContext.Pattern.CommandFactory.TrimCommand
+                    .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
+            }
+        }
+
         private void UpdateCompareBase(string patternName, string pinName, int site, int startCycle, int deep, char[] trimValue, (TrimOrder, int) updateInfo)
         {
             var trimInfo = updateInfo.Item1;
@@ -1690,22 +1697,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                 var errorLine = FlowRunnerContext.FlowContext.PatternContext.PatternStorageService
                     .GetErrorLineFormCycle(patternName, startCycle, cycleRecord);
 
-                // Check mode parses trimValue as base 2, so it accepts only 0/1 text; the bits are
-                // replayed in chunks of at most 63 lines.
-                for (int start = 0; start < deep; start += 63)
-                {
-                    int count = Math.Min(63, deep - start);
-                    var numberLines = new List<int>();
-                    for (int i = errorLine + start; i < errorLine + start + count; i++)
-                    {
-                        numberLines.Add(i);
-                    }
-
-                    var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
-
-                    FlowRunnerContext.Pattern.CommandFactory.TrimCommand
-                        .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
-                }
+                // Check mode parses trimValue as base 2, so it accepts only 0/1 text.
+                ReplayCheckTrim(patternName, pinName, site, errorLine, deep, trimValue);
             }
 
             //打印日志
