@@ -21,19 +21,18 @@ namespace Ixvotor.Core.Primitives.Service
         }
 
         /// <summary>
-        /// Mode, ranges, force value and delay are not used here; the call measures the named pins
-        /// with whatever settings are already in place.
+        /// Forces and measures through the setting measure, with the mode, range, force value and
+        /// delay given.
         /// </summary>
         public override List<SiteInfo> Force_N_Measure(string[] pinNames, bool judge, PpmuMode mode, PpmuIRange iRange, VRange vRange, double force, double delayUs, BinningInfo binning)
         {
-            var results = Measure(pinNames, judge, binning);
+            var results = Measure(pinNames, judge, mode, iRange, vRange, force, delayUs, binning);
             return results;
         }
         public override List<SiteInfo> Measure(string[] pinNames, bool judge, BinningInfo binning, int numberOfSamples = 1, double intervalTimeUs = 0)
         {
-            // Judging on selects hardware judging and judging off selects software judging, so a
-            // result is judged either way.
-            var judgeType = judge ? JudgeType.HardwareJudge : JudgeType.SoftwareJudge;
+            // Judging on selects hardware judging; judging off judges nothing.
+            var judgeType = judge ? JudgeType.HardwareJudge : JudgeType.NoJudge;
             var measureType = MeasureType.FMVI_Forces_Iclamps_Measure_V;
             // The interval is cut to whole microseconds, so 2.9 becomes 2.
             return this.Measure(pinNames, numberOfSamples, (int)intervalTimeUs, judgeType, measureType, binning);

@@ -401,12 +401,12 @@ namespace Ixvotor.Core.Primitives.Service
 
                 IROffsetInfo[] tempOffsetInfos = Context.OffsetManager.GetIROffset(AllSignalType.IOChannel);
 
-                // The inner measure never judges. Judging happens only after the IR correction
-                // below has been applied.
+                // The inner measure never judges. Judging happens after the IR correction below,
+                // when there is one.
                 siteInfos = Measure(pinNames, false, binning, stepCount, interval);
 
                 // Without FIMV mode or an IR table, the results from the inner Measure are
-                // returned unchanged and unjudged.
+                // judged unchanged.
                 if (ppmuStatusInfo.PpmuMode.IsFIMV() && tempOffsetInfos.Count() != 0)
                 {
                     foreach (var siteInfo in siteInfos)
@@ -429,9 +429,9 @@ namespace Ixvotor.Core.Primitives.Service
                     }
 
                     strPrint.PrintDebug();
-                    if (judge)
-                        Context.Judger.JudgeMeasure(channelinfo, binning);
                 }
+                if (judge)
+                    Context.Judger.JudgeMeasure(channelinfo, binning);
             });
             // siteInfos is assigned inside the callback, so it is empty if the callback never
             // runs.

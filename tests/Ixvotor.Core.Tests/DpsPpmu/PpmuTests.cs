@@ -122,13 +122,17 @@ namespace Ixvotor.Core.Tests.DpsPpmu
         public void Ppmu256MeasuresThroughTheAnalogRead()
         {
             using var bench = new TestBench("V160");
+            var binning = TestBench.Numeric(bench.Catalog, "VIO1", 22, "V", 0, 1, "IO1");
 
             bench.Ctx.PPMU.Force(new[] { "IO1" }, 2.0, PpmuMode.FVMV, PpmuIRange._2mA, VRange.Normal);
-            var sites = bench.Ctx.PPMU.Force_N_Measure(new[] { "IO1" }, true, PpmuMode.FVMV, PpmuIRange._2mA, VRange.Normal, 2.0, 10,
-                TestBench.Numeric(bench.Catalog, "VIO1", 22, "V", 0, 1, "IO1"));
+            Assert.All(bench.Ctx.PPMU.Measure(new[] { "IO1" }, false, binning), s => Assert.NotEqual(false, s.CurrentSiteState));
+            // Force and measure forces its own value.
+            var forced = bench.Ctx.PPMU.Force_N_Measure(new[] { "IO1" }, false, PpmuMode.FVMV, PpmuIRange._2mA, VRange.Normal, 1.5, 10, null);
+            Assert.All(forced, s => Assert.Equal(1.5, s["IO1"].Result, VOLT_STEP));
+            var sites = bench.Ctx.PPMU.Measure(new[] { "IO1" }, true, binning);
 
             Assert.Equal("PPMU_READ_ANALOG", bench.Board.Commands.Last().Name);
-            Assert.All(sites, s => Assert.Equal(2.0, s["IO1"].Result, VOLT_STEP));
+            Assert.All(sites, s => Assert.Equal(1.5, s["IO1"].Result, VOLT_STEP));
             Assert.All(sites, s => Assert.False(s.CurrentSiteState));
             Assert.Empty(bench.StandIn.Errors);
         }
@@ -158,6 +162,9 @@ namespace Ixvotor.Core.Tests.DpsPpmu
             var sites = bench.Ctx.PPMU.Measure_FIMV_Offset("IO1", "IO2", false, null, true);
 
             Assert.All(sites, s => Assert.Equal(1.0, s["IO1"].Result, VOLT_STEP));
+            // Without an IR table the results are still judged when asked.
+            var judged = bench.Ctx.PPMU.Measure_FIMV_Offset("IO1", "IO2", true, TestBench.Numeric(bench.Catalog, "VIO1", 23, "V", 0, 0.5f, "IO1"), true);
+            Assert.All(judged, s => Assert.False(s.CurrentSiteState));
             Assert.Empty(bench.StandIn.Errors);
         }
 
