@@ -378,10 +378,10 @@ namespace Ixvotor.Core.Primitives.Service.Ppmu
                                     $"referencePinchannelNo={referenceChannelInfo.No} referencePinName={referenceChannelInfo.Name}");
                             }
                             // The line resistance comes from the reference pin's channel, not the
-                            // measured channel. This applies on top of the correction already made
-                            // in CalcTriggerData.
+                            // measured channel: the measured channel's correction, already made in
+                            // CalcTriggerData, is given back.
                             var iROffset = iROffsetInfos[referenceChannelInfo.No - 1];
-                            item.Result = ReadBackDataCalculator.GetIROffsetValue(triggerModeRange.IROffsetCurrent, iROffset.IR, item.Result, sb);
+                            item.Result = ReadBackDataCalculator.GetIROffsetValue(triggerModeRange.IROffsetCurrent, iROffset.IR - iROffsetInfos[item.No - 1].IR, item.Result, sb);
                         }
                     }
                 }
