@@ -40,6 +40,22 @@ namespace Ixvotor.Core.Tests.PatternRun
         }
 
         /// <summary>
+        /// Channels are numbered across slots: slot 2 measures its channels 257 and 258 (IO1 of
+        /// sites 3 and 4).
+        /// </summary>
+        [Fact]
+        public void MeasureFrequencyByChannel_OnSlot2_TakesItsGlobalChannels()
+        {
+            using var bench = new TestBench(slots: 2);
+            using var slot2 = new FlowRunnerContext(bench.Flow, 2);
+
+            var sites = slot2.Pattern.CommandFactory.ReadCommand.MeasureFrequency(new[] { 257, 258 }, 2, 0.5, false, 600, FrequencyRange.Hz);
+
+            Assert.Equal(new[] { (3, "Hz"), (4, "Hz") }, sites.OrderBy(t => t.No).Select(t => (t.No, t["IO1"].Unit)));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
         /// Each start sets the enable bits of IO1 and IO2 (channels 1-4, word 0 of K7 1) in its
         /// register (free-running 0xCD, keep-alive 0xCE); the matching stop clears them.
         /// </summary>

@@ -1128,7 +1128,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Read
 
             if (channels == null || channels.Length == 0) return;
 
-            var overRange = channels.Max() > ioRange.Max;
+            // Channels are global: slot n holds the channels up to n times the per-slot maximum.
+            var overRange = channels.Max() > ioRange.Max * FlowRunnerContext.SlotNo;
             if (overRange)
             {
                 IxvotorException te = new IxvotorException(Level.Error, Module.Driver, "_10152", null, string.Join(",", channels), ioRange);
