@@ -1609,7 +1609,8 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
 
         /// <summary>
         /// Replays deep bits from errorLine on through TrimChangeSingleColumn, which takes at most
-        /// 64 lines and parses them as a non-negative long: chunks of at most 63 lines.
+        /// 64 lines and parses them as a non-negative long: chunks of at most 63 lines. A compare
+        /// state gives its drive bit.
         /// </summary>
         private void ReplayCheckTrim(string patternName, string pinName, int site, int errorLine, int deep, char[] trimValue)
         {
@@ -1622,7 +1623,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                     numberLines.Add(i);
                 }
 
-                var trim = Convert.ToInt64(new string(trimValue, start, count), 2);
+                var trim = Convert.ToInt64(new string(trimValue, start, count).Replace('H', '1').Replace('L', '0').Replace('X', '1'), 2);
 
                 FlowRunnerContext.Pattern.CommandFactory.TrimCommand
                     .TrimChangeSingleColumn(patternName, pinName, site, numberLines.ToArray(), trim);
@@ -1697,7 +1698,7 @@ namespace Ixvotor.Core.Primitives.Service.Pattern.Trim
                 var errorLine = FlowRunnerContext.FlowContext.PatternContext.PatternStorageService
                     .GetErrorLineFormCycle(patternName, startCycle, cycleRecord);
 
-                // Check mode parses trimValue as base 2, so it accepts only 0/1 text.
+                // Check mode replays the drive bit of each state: H and X drive 1, L drives 0.
                 ReplayCheckTrim(patternName, pinName, site, errorLine, deep, trimValue);
             }
 
