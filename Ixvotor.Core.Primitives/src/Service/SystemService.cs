@@ -32,6 +32,7 @@ namespace Ixvotor.Core.Primitives.Service
             DCSetting = new DCSettingService(new Ixvotor.Core.Primitives.Service.System.DCSettingCommandFactory(_Context));
             LoadBoardRelay = new LoadBoardRelayService(new Ixvotor.Core.Primitives.Service.System.LoadBoardRelayCommandFactory(_Context));
             SiteManager = new SiteManager(_Context);
+            Log = _Context.Log;
 
         }
 

@@ -10,6 +10,7 @@ using Ixvotor.Core.Model.Enums;
 using Ixvotor.Core.Model.Pattern;
 using Ixvotor.Core.Primitives;
 using Ixvotor.Core.Primitives.Extend;
+using Ixvotor.Core.Primitives.Service;
 using Xunit;
 using DatalogFiles = Ixvotor.Core.Primitives.Datalog;
 
@@ -42,6 +43,7 @@ namespace Ixvotor.Core.Tests.Logging
                 LogNumeric(1, "IO2", leak, 0.5e-6);
                 LogNumeric(2, "IO2", leak, 2e-6);
                 LogRawText("raw line");
+                ((SystemService)SYSTEM).Log.LogRawText("system line");
                 LogReportText("report line");
                 PostCsvHeader(new List<string> { "site", "testNo", "test", "value" });
                 PostCsvBody(1, leak, "0.5");
@@ -104,7 +106,8 @@ namespace Ixvotor.Core.Tests.Logging
             {
                 "FTR site=2 testNo=200 test=Func pin=IO1 pattern=pat F",
                 "PTR site=2 testNo=300 test=Leak pin=IO2 value=2uA low=-1 high=1 F",
-                "raw line"
+                "raw line",
+                "system line"
             }, Lines(bench, DatalogFiles.RAW_TEXT_FILE).Select(RoundValue));
             Assert.Equal(new[] { "report line" }, Lines(bench, DatalogFiles.REPORT_FILE));
             Assert.Equal(new[] { "site,testNo,test,value", "1,300,Leak,0.5", "end" }, Lines(bench, DatalogFiles.CSV_FILE));
