@@ -100,6 +100,29 @@ namespace Ixvotor.Core.Tests.Levels
         }
 
         /// <summary>
+        /// The setting commands alone, with a TDR table for another channel only: IO1's strobe
+        /// keeps the frequency delay, as in the table commands.
+        /// </summary>
+        [Theory]
+        [InlineData("V120Sync")]
+        [InlineData("V130")]
+        [InlineData("V140")]
+        public void ATdrTableForAnotherChannelKeepsTheDelayOfTheSettingCommands(string hardwareVersion)
+        {
+            using var bench = Create(hardwareVersion, files: root =>
+            {
+                Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
+                File.WriteAllText(Path.Combine(root, "DPSPPMUParam", OffsetManager.AC_TIMING_OFFSET_FILE), "minFrequency,maxFrequency,delay\n5000,20000,25\n");
+            });
+            bench.Ctx.TDROFFSET[99] = new Dictionary<TSRange, double> { [new TSRange { Header = "T1", TMin = 50, TMax = 200 }] = 1 };
+
+            bench.Ctx.Communicator.Send(bench.Ctx.Pattern.ACTiming.CommandFactory.GetACTimingCmdBySetting(new List<ACTimingSetting> { Setting("IO1", 100, 0.25, 0, 0, 0.5) }));
+
+            Assert.Equal((24, 0), (bench.Board.Pins[1].CompareOpen, bench.Board.Pins[1].Cross));
+            Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
         /// An open between two 1/32 steps goes to the step above it: 0.49 of the period is 15.68
         /// steps, sent as 16; 0.51 is 16.32, sent as 17.
         /// </summary>

@@ -414,10 +414,6 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             //如果设置了TDR表，应该在优先使用TDR表。后续的值，会覆盖上面的表格得到的结果
             if (this.FlowRunnerContext.TDROFFSET != null && this.FlowRunnerContext.TDROFFSET.Any())
             {
-                // Once any TDR table exists, Open is reset to the raw edge. If this channel has no
-                // entry or no matching range, the raw value is returned as it is.
-                Open = edgeInfo.Open;
-
                 if (FlowRunnerContext.TDROFFSET.ContainsKey(channelInfos[channelIndex].No))
                 {
                     double periodSecond = 1000.0 / period * 1000;
@@ -425,6 +421,8 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
                         FirstOrDefault(t => t.Key.TMin <= period && period <= t.Key.TMax);
                     if (target.Key != null)
                     {
+                        // When a TDR range applies, Open starts again from the raw edge.
+                        Open = edgeInfo.Open;
                         var max = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(target.Key)).Max(x => x.Value);
                         var min = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(target.Key)).Min(x => x.Value);
 

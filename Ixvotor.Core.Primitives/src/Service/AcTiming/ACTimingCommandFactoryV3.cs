@@ -531,15 +531,14 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
             Open = openInteger + openDecimal;
             if (FlowRunnerContext.TDROFFSET != null && FlowRunnerContext.TDROFFSET.Any())
             {
-                // With any TDR data loaded, the open starts from the raw edge value. A channel
-                // without a matching range then returns it unstepped.
-                Open = edgeInfo.Open;
                 if (FlowRunnerContext.TDROFFSET.ContainsKey(channelInfos[channelIndex].No))
                 {
                     double frequency = 1000.0 / period * 1000.0;
                     var range = FlowRunnerContext.TDROFFSET[channelInfos[channelIndex].No].FirstOrDefault(t => t.Key.TMin <= period && period <= t.Key.TMax);
                     if (range.Key != null)
                     {
+                        // When a TDR range applies, the open starts again from the raw edge value.
+                        Open = edgeInfo.Open;
 
                         var max = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(range.Key)).Max(x => x.Value);
                         var min = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(range.Key)).Min(x => x.Value);

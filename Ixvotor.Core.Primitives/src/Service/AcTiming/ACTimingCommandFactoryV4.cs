@@ -606,15 +606,14 @@ namespace Ixvotor.Core.Primitives.Service.AcTiming
 
             if (FlowRunnerContext.TDROFFSET != null && FlowRunnerContext.TDROFFSET.Any())
             {
-                // Whenever a TDR table has any entries, open is reset to the raw edge value first.
-                // A channel with no TDR entry therefore ends up with no frequency delay at all.
-                open = edgeInfo.Open;
                 if (FlowRunnerContext.TDROFFSET.ContainsKey(channelInfos[channelIndex].No))
                 {
                     var frequencyDou = 1000 / period * 1000;
                     var target = FlowRunnerContext.TDROFFSET[channelInfos[channelIndex].No].FirstOrDefault(t => t.Key.TMin <= period && period <= t.Key.TMax);
                     if (target.Key != null)
                     {
+                        // When a TDR range applies, open starts again from the raw edge value.
+                        open = edgeInfo.Open;
                         var tdrMax = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(target.Key)).Max(x => x.Value);
                         var tdrMin = FlowRunnerContext.TDROFFSET.SelectMany(x => x.Value).Where(x => x.Key.Equals(target.Key)).Min(x => x.Value);
                         var tdrOffSet = target.Value;
