@@ -156,10 +156,8 @@ public class ACTimingServiceBase
         // Check the Abstract version
         if (Context.FlowConfiguration.HardwareAbstractVersion == (long)HardwareAbstractVersion.AutoMount)
         {
-            // All timing infos in the catalog are fetched, but only the first one is sent; an
-            // empty catalog throws in First().
-            var acTimingInfos = Context.FlowCatalog.GetAll<ACTimingInfo>();
-            Context.Pattern.ACTiming.CommandFactory.SendClockCmd(acTimingInfos.First());
+            var acTimingInfo = Context.FlowCatalog.GetByName<ACTimingInfo>(acTimingName);
+            Context.Pattern.ACTiming.CommandFactory.SendClockCmd(acTimingInfo);
         }
 
     }
