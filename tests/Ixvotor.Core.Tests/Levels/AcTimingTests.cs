@@ -87,11 +87,7 @@ namespace Ixvotor.Core.Tests.Levels
         [Fact]
         public void TheAcOffsetFileMovesTheStrobeByItsDelay()
         {
-            using var bench = Create(files: root =>
-            {
-                Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
-                File.WriteAllText(Path.Combine(root, "DPSPPMUParam", OffsetManager.AC_TIMING_OFFSET_FILE), "minFrequency,maxFrequency,delay\n5000,20000,25\n");
-            });
+            using var bench = Create(files: WriteAcOffsetFile);
 
             bench.Ctx.Pattern.ACTiming.Execute(Setting("IO1", 100, 0.25, 0, 0, 0.5));
 
@@ -109,17 +105,22 @@ namespace Ixvotor.Core.Tests.Levels
         [InlineData("V140")]
         public void ATdrTableForAnotherChannelKeepsTheDelayOfTheSettingCommands(string hardwareVersion)
         {
-            using var bench = Create(hardwareVersion, files: root =>
-            {
-                Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
-                File.WriteAllText(Path.Combine(root, "DPSPPMUParam", OffsetManager.AC_TIMING_OFFSET_FILE), "minFrequency,maxFrequency,delay\n5000,20000,25\n");
-            });
+            using var bench = Create(hardwareVersion, files: WriteAcOffsetFile);
             bench.Ctx.TDROFFSET[99] = new Dictionary<TSRange, double> { [new TSRange { Header = "T1", TMin = 50, TMax = 200 }] = 1 };
 
             bench.Ctx.Communicator.Send(bench.Ctx.Pattern.ACTiming.CommandFactory.GetACTimingCmdBySetting(new List<ACTimingSetting> { Setting("IO1", 100, 0.25, 0, 0, 0.5) }));
 
             Assert.Equal((24, 0), (bench.Board.Pins[1].CompareOpen, bench.Board.Pins[1].Cross));
             Assert.Empty(bench.StandIn.Errors);
+        }
+
+        /// <summary>
+        /// An AC offset file giving a 25 ns delay from 5 to 20 MHz.
+        /// </summary>
+        private static void WriteAcOffsetFile(string root)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "DPSPPMUParam"));
+            File.WriteAllText(Path.Combine(root, "DPSPPMUParam", OffsetManager.AC_TIMING_OFFSET_FILE), "minFrequency,maxFrequency,delay\n5000,20000,25\n");
         }
 
         /// <summary>
